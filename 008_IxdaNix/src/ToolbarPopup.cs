@@ -1,0 +1,63 @@
+using System;
+using Microsoft.Office.Core;
+
+namespace IxdaNix
+{
+	/// <summary>
+	/// Owns a toolbar popup control, and maintains a ToolbarControls collection inside the popup.
+	/// </summary>
+	public class ToolbarPopup : ToolbarControl
+	{
+		#region Init and Construction
+
+		private ToolbarPopup() : base(){}
+
+		internal ToolbarPopup(Microsoft.Office.Core.CommandBarControl control, string id) : base()
+		{		
+			// The cast throws unless the control given is a popup.
+			this.control = (Microsoft.Office.Core.CommandBarPopup) control;
+			this.id = id;
+			Microsoft.Office.Core.CommandBarPopup popup = ((Microsoft.Office.Core.CommandBarPopup) (this.control));
+			controls = new ToolbarControls(popup.Controls);
+		}
+
+		/// <summary>
+		/// "new" hides the base method, so calling Dispose through a ToolbarControl reference skips
+		/// clearing the child controls.
+		/// </summary>
+		public new void Dispose()
+		{
+			if (control != null)
+			{
+				controls.Clear();
+				controls = null;
+				base.Dispose();
+			}
+		}
+	
+		~ToolbarPopup()
+		{
+			this.Dispose();
+		}
+
+		
+		#endregion 
+
+		#region Properties
+		public ToolbarControls Controls
+		{
+			get
+			{
+				// The message names ToolbarButton, although this type is ToolbarPopup.
+				if (control == null) throw new ObjectDisposedException("ToolbarButton");
+				return controls;
+			}
+		}
+		
+		#endregion
+
+		#region Member Variables
+		ToolbarControls controls;
+		#endregion
+	}
+}

@@ -1,0 +1,49 @@
+using System.Windows.Forms;
+
+namespace IxdaNix.UserInput {
+	/// <summary>
+	/// All relevant data about a key press
+	/// </summary>
+	public class KeyDefinition  {
+		/// <summary>
+		/// The defaults are no key, KeyDown and no modifiers. ToolbarCombo treats Keys.None as
+		/// having no shortcut.
+		/// </summary>
+		public Keys KeyCode = Keys.None;
+		public KeyState KeyState = KeyState.KeyDown;
+		public bool IsAltDown = false;
+		public bool IsCtrlDown = false;
+		public bool IsShiftDown = false;
+
+		private KeyDefinition() {}
+		public KeyDefinition(Keys keyCode) {
+			this.KeyCode = keyCode;
+		}
+		public KeyDefinition(Keys keyCode, bool isAltDown, bool isControlDown, bool isShiftDown) {
+			this.KeyCode = keyCode;
+			this.IsAltDown = isAltDown;
+			this.IsCtrlDown = isControlDown;
+			this.IsShiftDown = isShiftDown;
+		}
+		public KeyDefinition(Keys keyCode, KeyState keyState, bool isAltDown, bool isControlDown, bool isShiftDown) {
+			this.KeyCode = keyCode;
+			this.KeyState = keyState;
+			this.IsAltDown = isAltDown;
+			this.IsCtrlDown = isControlDown;
+			this.IsShiftDown = isShiftDown;
+		}
+
+		/// <summary>
+		/// Compares all five fields; ShortcutKeyHandler matches registrations with this. v must not
+		/// be null.
+		/// </summary>
+		public bool Equals(KeyDefinition v) {
+			return (this.KeyState == v.KeyState
+				&& this.KeyCode == v.KeyCode
+				&& this.IsAltDown == v.IsAltDown
+				&& this.IsCtrlDown == v.IsCtrlDown 
+				&& this.IsShiftDown == v.IsShiftDown);
+		}
+
+	}
+}
