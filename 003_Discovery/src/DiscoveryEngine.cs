@@ -85,7 +85,7 @@ namespace Discovery
 			{
 				// Files are scanned before subfolders, which are walked recursively; an unreadable
 				// folder is reported and its remaining contents skipped.
-				string[] files = System.IO.Directory.GetFiles(path, "*.DLL");
+				string[] files = System.IO.Directory.GetFiles(path, "*.dll");
 				System.Array.ForEach(files, delegate(string v) { DiscoverAssemblyPlugins(v); });
 
 				string[] folders = System.IO.Directory.GetDirectories(path, "*.*");

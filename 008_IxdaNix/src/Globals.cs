@@ -116,7 +116,7 @@ namespace IxdaNix
 				if(connectionString =="")
 					return false;
 
-				SqlDataReader DR = null;
+				IDataReader DR = null;
 				try
 				{
 					DR = SqlHelper.ExecuteReader(connectionString, CommandType.Text, "SELECT TOP 1 id FROM SysObjects");

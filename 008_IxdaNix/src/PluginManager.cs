@@ -276,7 +276,7 @@ namespace IxdaNix
 			Globals.OutputWindow.WriteLine("Discovering assemblies : " + path);
 			
 			//handle all DLLs in folder
-			string[] DLLList = Directory.GetFiles(path,"*.DLL");
+			string[] DLLList = Directory.GetFiles(path,"*.dll");
 
 			foreach(string file in DLLList)
 				DiscoverAssemblyPlugins( file );

@@ -14,35 +14,6 @@ using System.Drawing.Imaging;
 
 namespace IxdaNix
 {
-	// Summary:
-	//     Specifies the position of a command bar in windows.
-	public enum ToolbarPosition
-	{
-		// Summary:
-		//     The command bar is located at the bottom of the window.
-		Bottom = 3,
-		//
-		// Summary:
-		//     The command bar is in a floating window.
-		Floating = 4,
-		//
-		// Summary:
-		//     The command bar is located to the left of the window.
-		Left = 0,
-		//
-		// Summary:
-		//     The command bar is located in the main menu bar at the top of the window.
-		MenuBar = 6,
-		//
-		// Summary:
-		//     The command bar is located to the right of the window.
-		Right = 2,
-		//
-		// Summary:
-		//     The command bar is located at the top of the window.
-		Top = 1,
-	}
-
 	/// <summary>
 	/// Owns a toolbar object wrapping a CommandBar.  Maintains the collection of toolbar controls.
 	/// </summary>

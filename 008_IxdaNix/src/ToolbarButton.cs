@@ -33,6 +33,13 @@ namespace IxdaNix
 
 		private ToolbarButton() : base(){}
 
+		internal ToolbarButton(Microsoft.Office.Core.CommandBarControl control, string id) : base()
+		{
+			this.control = (Microsoft.Office.Core.CommandBarButton) control;
+			this.id = id;
+			((Microsoft.Office.Core.CommandBarButton) control).Click += Control_Click;
+		}
+
 		#endregion
 
 		#region Properties

@@ -17,6 +17,14 @@ namespace IxdaNix
 		private ToolbarCombo()		
 		{
 		}
+
+		internal ToolbarCombo(CommandBarControl control, ListStyle style, string id)
+		{
+			this.control = (CommandBarComboBox) control;
+			this.style = style;
+			this.id = id;
+			((CommandBarComboBox) control).Change += Control_Change;
+		}
 		
 		public event EventHandler Change;
 		

@@ -83,7 +83,7 @@ namespace IxdaNix.DOM
 			{
 				try
 				{
-					return ((EnvDTE.CodeClass)element).Access;
+					return (ElementAccess)((EnvDTE.CodeClass)element).Access;
 				}
 				catch {}
 				// A failing DTE call reads as Private rather than throwing.
@@ -93,7 +93,7 @@ namespace IxdaNix.DOM
 			{
 				try
 				{
-					((EnvDTE.CodeClass)element).Access = value;
+					((EnvDTE.CodeClass)element).Access = (vsCMAccess)value;
 				}
 				catch {}
 			}

@@ -70,11 +70,11 @@ namespace IxdaNix.DOM
 		{
 			get
 			{
-				return ((EnvDTE.CodeDelegate)element).Access;
+				return (ElementAccess)((EnvDTE.CodeDelegate)element).Access;
 			}
 			set
 			{
-				((EnvDTE.CodeDelegate)element).Access = value;
+				((EnvDTE.CodeDelegate)element).Access = (vsCMAccess)value;
 			}
 		}
 

@@ -72,11 +72,11 @@ namespace IxdaNix.DOM
 		{
 			get
 			{
-				return ((EnvDTE.CodeEnum)element).Access;
+				return (ElementAccess)((EnvDTE.CodeEnum)element).Access;
 			}
 			set
 			{
-				((EnvDTE.CodeEnum)element).Access = value;
+				((EnvDTE.CodeEnum)element).Access = (vsCMAccess)value;
 			}
 		}
 

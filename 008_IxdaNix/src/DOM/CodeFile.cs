@@ -152,7 +152,7 @@ public class FileSpan : IComparable
 		{
 			// A new FileLocation is built on every read, so callers comparing Start values compare
 			// separate wrapper instances.
-			return new FileLocation(startPoint);
+			return new FileLocation((EnvDTE.TextPoint)startPoint.Object);
 		}
 	}
 
@@ -164,7 +164,7 @@ public class FileSpan : IComparable
 	{
 		get
 		{
-			return new FileLocation(endPoint);
+			return new FileLocation((EnvDTE.TextPoint)endPoint.Object);
 		}
 	}
 
@@ -226,7 +226,7 @@ public class FileSpan : IComparable
 	{
 		// Same inclusive test as the location overload, compared against the underlying points of
 		// Start and Stop.
-		if(point.LessThan(Start.Point) || point.GreaterThan(Stop.Point))
+		if(point.LessThan(TextPoint.GetInstance(Start.Point)) || point.GreaterThan(TextPoint.GetInstance(Stop.Point)))
 		{
 			return false;
 		}
@@ -518,7 +518,7 @@ public class FileLines : IEnumerable
 				throw new IndexOutOfRangeException();
 			}
 			
-			lineAnchor = span.Start.Point.CreateEditPoint();
+			lineAnchor = EditPoint.GetInstance(span.Start.Point.CreateEditPoint());
 			// Index 0 is the span's own first line, so a span starting on line 10 maps index 2 to
 			// document line 12.
 			lineAnchor.LineDown(index);
@@ -538,7 +538,7 @@ public class FileLines : IEnumerable
 				throw new IndexOutOfRangeException();
 			}
 
-			lineAnchor = span.Start.Point.CreateEditPoint();
+			lineAnchor = EditPoint.GetInstance(span.Start.Point.CreateEditPoint());
 			lineAnchor.LineDown(index);
 			lineAnchor.StartOfLine();
 			eolAnchor = lineAnchor.CreateEditPoint();
@@ -546,7 +546,7 @@ public class FileLines : IEnumerable
 
 			// On the first line the anchor may sit at or before the span start; that case deletes
 			// and inserts instead of calling ReplaceText.
-			if(lineAnchor.GreaterThan(span.Start.Point))
+			if(lineAnchor.GreaterThan(TextPoint.GetInstance(span.Start.Point)))
 			{
 				lineAnchor.ReplaceText(eolAnchor, value, 0);
 			}
@@ -942,7 +942,7 @@ public class CodeRegion : FileSpan
 		base.Show(how);
 		// Select moves the caret to the top, and moving it again to Start without extending
 		// collapses the selection there.
-		Select().MoveTo(false, Start.Point);
+		Select().MoveTo(false, TextPoint.GetInstance(Start.Point));
 	}
 }
 
@@ -970,9 +970,8 @@ public class CodeFile : FileSpan
 	/// <returns>A reference to the instance of the object</returns>
 	internal static CodeFile GetInstance(EnvDTE.ProjectItem item)
 	{
-		// The table is looked up with the raw EnvDTE item, while TrackInstance stores the key
-		// returned by ProjectItem.GetInstance.
-		CodeFile instance = (CodeFile)instances[item];
+		// The table is looked up with the key TrackInstance stores: the item's ProjectItem wrapper.
+		CodeFile instance = (CodeFile)instances[ProjectItem.GetInstance(item)];
 		if(instance == null)
 		{
 			instance = new CodeFile(item);
@@ -1399,7 +1398,7 @@ public class CodeFile : FileSpan
 	{
 		Regions regions = new Regions();
 		ArrayList matches = new ArrayList();
-		EditPoint last, ptr = Start.Point.CreateEditPoint();
+		EditPoint last, ptr = EditPoint.GetInstance(Start.Point.CreateEditPoint());
 		// The search starts from the beginning of the document, not from the span start.
 		ptr.StartOfDocument();
 		while(!ptr.AtEndOfDocument)

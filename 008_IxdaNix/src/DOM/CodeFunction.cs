@@ -69,11 +69,11 @@ namespace IxdaNix.DOM
 		{
 			get
 			{
-				return ((EnvDTE.CodeFunction)element).Access;
+				return (ElementAccess)((EnvDTE.CodeFunction)element).Access;
 			}
 			set
 			{
-				((EnvDTE.CodeFunction)element).Access = value;
+				((EnvDTE.CodeFunction)element).Access = (vsCMAccess)value;
 			}
 		}
 
@@ -195,7 +195,7 @@ namespace IxdaNix.DOM
 		{
 			get
 			{
-				return ((EnvDTE.CodeFunction)element).FunctionKind;
+				return (FunctionKind)((EnvDTE.CodeFunction)element).FunctionKind;
 			}
 		}
 
@@ -273,12 +273,12 @@ namespace IxdaNix.DOM
 
 		internal TextPoint GetStartPoint(ElementPart part)
 		{
-			return TextPoint.GetInstance(element.GetStartPoint(part));
+			return TextPoint.GetInstance(element.GetStartPoint((vsCMPart)part));
 		}
 
 		internal TextPoint GetEndPoint(ElementPart part)
 		{
-			return TextPoint.GetInstance(element.GetEndPoint(part));
+			return TextPoint.GetInstance(element.GetEndPoint((vsCMPart)part));
 		}
 
 		/// <summary>

@@ -55,7 +55,7 @@ namespace IxdaNix.DOM
 		private CodeInterface() {}
 
 		private CodeInterface(EnvDTE.CodeInterface element)
-			:base (element) 
+			:base ((EnvDTE.CodeElement)element) 
 		{
 		}
 
@@ -86,8 +86,8 @@ namespace IxdaNix.DOM
 		/// </summary>
 		public ElementAccess Access 
 		{
-			get { return ((EnvDTE.CodeInterface) element).Access; } 
-			set { ((EnvDTE.CodeInterface) element).Access = value; }
+			get { return (ElementAccess)((EnvDTE.CodeInterface) element).Access; } 
+			set { ((EnvDTE.CodeInterface) element).Access = (vsCMAccess)value; }
 		}
 		
 		/// <summary>

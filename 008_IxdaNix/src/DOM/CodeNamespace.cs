@@ -47,7 +47,7 @@ namespace IxdaNix.DOM
 		private CodeNamespace() {}
 
 		private CodeNamespace(EnvDTE.CodeNamespace element)
-			:base (element) 
+			:base ((EnvDTE.CodeElement)element) 
 		{
 		}
 

@@ -46,7 +46,7 @@ namespace IxdaNix.DOM
 		private CodeParameter() {}
 
 		private CodeParameter(EnvDTE.CodeParameter element)
-			:base (element) 
+			:base ((EnvDTE.CodeElement)element) 
 		{
 		}
 

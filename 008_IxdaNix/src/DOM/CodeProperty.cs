@@ -46,7 +46,7 @@ namespace IxdaNix.DOM
 		private CodeProperty() {}
 
 		private CodeProperty(EnvDTE.CodeProperty element)
-			:base (element) 
+			:base ((EnvDTE.CodeElement)element) 
 		{
 		}
 
@@ -60,8 +60,8 @@ namespace IxdaNix.DOM
 		/// </summary>
 		public ElementAccess Access 
 		{
-			get { return ((EnvDTE.CodeProperty) element).Access; } 
-			set { ((EnvDTE.CodeProperty) element).Access = value; }
+			get { return (ElementAccess)((EnvDTE.CodeProperty) element).Access; } 
+			set { ((EnvDTE.CodeProperty) element).Access = (vsCMAccess)value; }
 		}
 		
 		/// <summary>

@@ -46,7 +46,7 @@ namespace IxdaNix.DOM
 		private CodeStruct() {}
 
 		private CodeStruct(EnvDTE.CodeStruct element)
-			:base (element) 
+			:base ((EnvDTE.CodeElement)element) 
 		{
 		}
 
@@ -63,8 +63,8 @@ namespace IxdaNix.DOM
 		/// </summary>
 		public ElementAccess Access 
 		{
-			get { return ((EnvDTE.CodeStruct) element).Access; } 
-			set { ((EnvDTE.CodeStruct) element).Access = value; }
+			get { return (ElementAccess)((EnvDTE.CodeStruct) element).Access; } 
+			set { ((EnvDTE.CodeStruct) element).Access = (vsCMAccess)value; }
 		}
 		
 		/// <summary>

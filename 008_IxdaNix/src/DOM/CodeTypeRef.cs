@@ -98,7 +98,7 @@ namespace IxdaNix.DOM
 		{
 			get
 			{
-				return typeRef.TypeKind;
+				return (DataType)typeRef.TypeKind;
 			}
 		}
 	}

@@ -46,7 +46,7 @@ namespace IxdaNix.DOM
 		private CodeVariable() {}
 
 		private CodeVariable(EnvDTE.CodeVariable element)
-			:base (element) 
+			:base ((EnvDTE.CodeElement)element) 
 		{}
 
 		/// <summary>
@@ -62,8 +62,8 @@ namespace IxdaNix.DOM
 		/// </summary>
 		public ElementAccess Access 
 		{
-			get { return ((EnvDTE.CodeVariable) element).Access; } 
-			set { ((EnvDTE.CodeVariable) element).Access = value; }
+			get { return (ElementAccess)((EnvDTE.CodeVariable) element).Access; } 
+			set { ((EnvDTE.CodeVariable) element).Access = (vsCMAccess)value; }
 		}
 		
 		/// <summary>

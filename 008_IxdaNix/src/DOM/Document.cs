@@ -284,6 +284,17 @@ namespace IxdaNix.DOM
 		private _dispDocumentEvents_DocumentClosingEventHandler _DocumentClosing;
 		#endregion
 
+		#region Attach Events
+		private void AttachEvents()
+		{
+			events = Globals.Application.Events.get_DocumentEvents(document);
+			_DocumentSaved = new _dispDocumentEvents_DocumentSavedEventHandler(events_DocumentSaved);
+			_DocumentClosing = new _dispDocumentEvents_DocumentClosingEventHandler(events_DocumentClosing);
+			events.DocumentSaved += _DocumentSaved;
+			events.DocumentClosing += _DocumentClosing;
+		}
+		#endregion
+
 		#region Detach Events
 		private void DetachEvents()
 		{

@@ -138,7 +138,7 @@ namespace IxdaNix.DOM
 		/// <returns>An EditPoint object already attached to the buffer.</returns>
 		public EditPoint CreateEditPoint()
 		{
-			return point.CreateEditPoint();
+			return EditPoint.GetInstance(point.CreateEditPoint());
 		}
 	
 		/// <summary>
@@ -153,7 +153,7 @@ namespace IxdaNix.DOM
 		{
 			// The argument is a raw TextPoint, unlike GreaterThan and LessThan, which take a
 			// FileLocation.
-			return this.point.EqualTo(point);
+			return this.point.EqualTo((EnvDTE.TextPoint)point.Object);
 		}
 	
 		/// <summary>
@@ -194,7 +194,7 @@ namespace IxdaNix.DOM
 		/// <returns>True if location can be shown; false if it cannot be shown.</returns>
 		public bool TryToShow(ShowMode how)
 		{
-			return point.TryToShow(how);
+			return point.TryToShow((vsPaneShowHow)how);
 		}
 	}
 }

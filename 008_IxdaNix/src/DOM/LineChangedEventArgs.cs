@@ -58,6 +58,12 @@ namespace IxdaNix.DOM
 	{
 		#region LineChangedEventArgs
 		private LineChangedEventArgs() { }
+
+		internal LineChangedEventArgs(EnvDTE.TextPoint startPoint, EnvDTE.TextPoint endPoint, int hint)
+		{
+			this.span = new FileSpan(startPoint, endPoint);
+			this.hint = new LineChangedHint(hint);
+		}
 		#endregion
 
 		#region Span property

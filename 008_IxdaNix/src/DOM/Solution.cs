@@ -41,8 +41,7 @@ namespace IxdaNix.DOM
 		internal Solution(EnvDTE.Solution solution)
 		{
 			this.solution = solution;
-			// Only the solution event wrapper is built here; the handler fields stay null until
-			// something assigns them, and detaching a null handler leaves the source unchanged.
+			// Hooks the solution and project item event sources to the handlers below.
 			AttachSolutionEvents();
 		}
 
@@ -288,6 +287,31 @@ namespace IxdaNix.DOM
 		private _dispProjectItemsEvents_ItemAddedEventHandler _ItemAdded;
 		private _dispProjectItemsEvents_ItemRemovedEventHandler _ItemRemoved;
 		private _dispProjectItemsEvents_ItemRenamedEventHandler _ItemRenamed;
+
+		private void AttachSolutionEvents()
+		{
+			events = Globals.Application.Events.SolutionEvents;
+			_BeforeClosing = new _dispSolutionEvents_BeforeClosingEventHandler(Solution_BeforeClosing);
+			_Opened = new _dispSolutionEvents_OpenedEventHandler(Solution_Opened);
+			_ProjectAdded = new _dispSolutionEvents_ProjectAddedEventHandler(Solution_ProjectAdded);
+			_ProjectRemoved = new _dispSolutionEvents_ProjectRemovedEventHandler(Solution_ProjectRemoved);
+			_ProjectRenamed = new _dispSolutionEvents_ProjectRenamedEventHandler(Solution_ProjectRenamed);
+			_QueryCloseSolution = new _dispSolutionEvents_QueryCloseSolutionEventHandler(Solution_QueryCloseSolution);
+			_SolutionRenamed = new _dispSolutionEvents_RenamedEventHandler(Solution_Renamed);
+			events.BeforeClosing += _BeforeClosing;
+			events.Opened += _Opened;
+			events.ProjectAdded += _ProjectAdded;
+			events.ProjectRemoved += _ProjectRemoved;
+			events.ProjectRenamed += _ProjectRenamed;
+			events.QueryCloseSolution += _QueryCloseSolution;
+			events.Renamed += _SolutionRenamed;
+
+			_ItemAdded = new _dispProjectItemsEvents_ItemAddedEventHandler(events_ItemAdded);
+			_ItemRemoved = new _dispProjectItemsEvents_ItemRemovedEventHandler(events_ItemRemoved);
+			_ItemRenamed = new _dispProjectItemsEvents_ItemRenamedEventHandler(events_ItemRenamed);
+			AttachVBProjectEvents();
+			AttachCSProjectEvents();
+		}
 
 		private void AttachVBProjectEvents()
 		{

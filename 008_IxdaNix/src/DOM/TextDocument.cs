@@ -48,6 +48,13 @@ namespace IxdaNix.DOM
 		private TextDocument()
 		{
 		}
+
+		private TextDocument(EnvDTE.TextDocument document)
+		{
+			this.document = document;
+			events = Globals.Application.Events.get_TextEditorEvents(document);
+			events.LineChanged += new _dispTextEditorEvents_LineChangedEventHandler(Document_LineChanged);
+		}
 		#endregion
 
 		#region Properties

@@ -195,7 +195,7 @@ namespace IxdaNix.DOM
 			// gives a freshly opened editor time to load before the next try.
 			for(int i=0; i<3 && !ret; i++) {
 				try {
-					if(point.TryToShow(how, point)) {
+					if(point.TryToShow((vsPaneShowHow)how, point)) {
 						ret = true;
 					}
 				} catch {}

@@ -219,7 +219,7 @@ namespace IxdaNix.DOM
 		/// </summary>
 		public void MoveTo(bool extend, FileLocation location)
 		{
-			MoveTo(extend, location.Point);
+			MoveTo(extend, TextPoint.GetInstance(location.Point));
 		}
 		public void MoveTo(bool extend, TextPoint point)
 		{

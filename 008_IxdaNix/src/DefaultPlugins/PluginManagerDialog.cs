@@ -196,7 +196,7 @@ namespace IxdaNix.DefaultPlugins
     private void PluginManagerDialog_Load(object sender, System.EventArgs e)
     {
       //Get our list of plugins and fill in the display
-      PluginManagerLists.Plugin[] pluginList = PluginManager.GetInstance().Plugins;
+      PluginManagerLists.PluginList pluginList = PluginManager.GetInstance().Plugins;
       // initializeComplete is still false here, so ItemCheck ignores any check changes made while
       // the list is filled.
       foreach (PluginManagerLists.Plugin plugin in pluginList) {

@@ -175,7 +175,7 @@ namespace IxdaNix.DefaultPlugins
       if (!this.Visible) return;
       // This portion is run only when the dialog is opened
       if (!initializeComplete) {
-        PluginManagerLists.Plugin[] pluginList = PluginManager.GetInstance().Plugins;
+        PluginManagerLists.PluginList pluginList = PluginManager.GetInstance().Plugins;
         foreach (PluginManagerLists.Plugin plugin in pluginList) {
           AddPluginToList(plugin);
         }

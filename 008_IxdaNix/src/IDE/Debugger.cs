@@ -20,6 +20,18 @@ namespace IxdaNix.IDE
 		{
 		}
 
+		private Debugger(EnvDTE.Debugger debugger)
+		{
+			this.debugger = debugger;
+			events = Globals.Application.Events.DebuggerEvents;
+			events.OnContextChanged += new EnvDTE._dispDebuggerEvents_OnContextChangedEventHandler(Debugger_OnContextChanged);
+			events.OnEnterBreakMode += new EnvDTE._dispDebuggerEvents_OnEnterBreakModeEventHandler(Debugger_OnEnterBreakMode);
+			events.OnEnterDesignMode += new EnvDTE._dispDebuggerEvents_OnEnterDesignModeEventHandler(Debugger_OnEnterDesignMode);
+			events.OnEnterRunMode += new EnvDTE._dispDebuggerEvents_OnEnterRunModeEventHandler(Debugger_OnEnterRunMode);
+			events.OnExceptionNotHandled += new EnvDTE._dispDebuggerEvents_OnExceptionNotHandledEventHandler(Debugger_OnExceptionNotHandled);
+			events.OnExceptionThrown += new EnvDTE._dispDebuggerEvents_OnExceptionThrownEventHandler(Debugger_OnExceptionThrown);
+		}
+
 		
 		public static Debugger GetInstance()
 		{
@@ -82,7 +94,7 @@ namespace IxdaNix.IDE
 		{
 			get
 			{
-				return debugger.CurrentMode;
+				return (DebuggerMode)debugger.CurrentMode;
 			}
 		}
 
@@ -126,7 +138,7 @@ namespace IxdaNix.IDE
 		{
 			get
 			{
-				return debugger.LastBreakReason;
+				return (DebugEventReason)debugger.LastBreakReason;
 			}
 		}
 
@@ -466,7 +478,7 @@ namespace IxdaNix.IDE
 					return;
 				}
 
-				DebugModeChangedEventArgs args = new DebugModeChangedEventArgs(Reason, (IxdaNix.IDE.ExecutionAction)ExecutionAction);
+				DebugModeChangedEventArgs args = new DebugModeChangedEventArgs((DebugEventReason)Reason, (IxdaNix.IDE.ExecutionAction)ExecutionAction);
 				EnterBreakMode(args);
 				ExecutionAction = (EnvDTE.dbgExecutionAction)args.Action;
 			}
@@ -491,7 +503,7 @@ namespace IxdaNix.IDE
 				}
 
 				// Invalid marks Action as meaningless here, and it also locks the Action setter.
-				DebugModeChangedEventArgs args = new DebugModeChangedEventArgs(Reason, ExecutionAction.Invalid);
+				DebugModeChangedEventArgs args = new DebugModeChangedEventArgs((DebugEventReason)Reason, ExecutionAction.Invalid);
 				EnterDesignMode(args);
 			}
 			catch (Exception e)
@@ -515,7 +527,7 @@ namespace IxdaNix.IDE
 					return;
 				}
 
-				DebugModeChangedEventArgs args = new DebugModeChangedEventArgs(Reason, ExecutionAction.Invalid);
+				DebugModeChangedEventArgs args = new DebugModeChangedEventArgs((DebugEventReason)Reason, ExecutionAction.Invalid);
 				EnterRunMode(args);
 			}
 			catch (Exception e)

@@ -16,7 +16,7 @@ namespace IxdaNix.IDE
 		{
 			// Both windows must wrap EnvDTE windows, because their Object values are cast to
 			// EnvDTE.Window.
-			window = Globals.Application.Windows.CreateLinkedWindowFrame((EnvDTE.Window)Window1.Object, (EnvDTE.Window)Window2.Object, Style);
+			window = Globals.Application.Windows.CreateLinkedWindowFrame((EnvDTE.Window)Window1.Object, (EnvDTE.Window)Window2.Object, (EnvDTE.vsLinkedWindowType)Style);
 			InitializeWindow(window);
 		}
 	}

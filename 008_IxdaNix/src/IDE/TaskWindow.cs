@@ -38,7 +38,7 @@ namespace IxdaNix.IDE
 		/// </summary>
 		public void AddTaskItem(string Category, string SubCategory, string Description, TaskPriority Priority, object Icon, bool Checkable, string File, int Line, bool CanUserDelete, bool FlushItem)
 		{
-			taskList.TaskItems.Add(Category, SubCategory, Description, Priority, Icon, Checkable, File, Line, CanUserDelete, FlushItem);
+			taskList.TaskItems.Add(Category, SubCategory, Description, (EnvDTE.vsTaskPriority)Priority, Icon, Checkable, File, Line, CanUserDelete, FlushItem);
 		}
 
 	}

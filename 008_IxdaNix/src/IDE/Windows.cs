@@ -487,6 +487,19 @@ public partial class Window
 	}
 	
 	/// <summary>
+	/// Sets the underlying window, hooks its events and tracks the instance.
+	/// </summary>
+	/// <param name="window">A COM Interop Primary Interop Assembly window object instance</param>
+	protected internal void InitializeWindow(EnvDTE.Window window)
+	{
+		this.window = window;
+		events = Globals.Application.Events.get_WindowEvents(window);
+		events.WindowActivated += new EnvDTE._dispWindowEvents_WindowActivatedEventHandler(Window_Activated);
+		events.WindowClosing += new EnvDTE._dispWindowEvents_WindowClosingEventHandler(Window_Closing);
+		TrackInstance(this);
+	}
+	
+	/// <summary>
 	/// Determines if the associated object or COM Interop Primary Interop Assembly is disposed.
 	/// </summary>
 	/// <remarks>
@@ -853,11 +866,11 @@ public partial class Window
 	{
 		get
 		{
-			return window.WindowState;
+			return (WindowState)window.WindowState;
 		}
 		set
 		{
-			window.WindowState = value;
+			window.WindowState = (EnvDTE.vsWindowState)value;
 		}
 	}
 
@@ -891,7 +904,7 @@ public partial class Window
 		try
 		{
 			// Errors on close, such as a window that is already closed, are ignored.
-			window.Close(Mode);
+			window.Close((EnvDTE.vsSaveChanges)Mode);
 		}
 		catch
 		{

@@ -1,0 +1,31 @@
+// Stand-in for the add-in connection interface (Extensibility) through which Visual Studio starts and
+// stops an add-in. Written from IxdaNix's Connect class.
+using System;
+
+namespace Extensibility
+{
+	public interface IDTExtensibility2
+	{
+		void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom);
+		void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom);
+		void OnAddInsUpdate(ref Array custom);
+		void OnStartupComplete(ref Array custom);
+		void OnBeginShutdown(ref Array custom);
+	}
+
+	public enum ext_ConnectMode
+	{
+		ext_cm_AfterStartup = 0,
+		ext_cm_Startup = 1,
+		ext_cm_External = 2,
+		ext_cm_CommandLine = 3
+	}
+
+	public enum ext_DisconnectMode
+	{
+		ext_dm_HostShutdown = 0,
+		ext_dm_UserClosed = 1,
+		ext_dm_UISetupComplete = 2,
+		ext_dm_SolutionClosed = 3
+	}
+}

@@ -1,0 +1,13 @@
+// Stand-in for the OLE picture type (stdole.IPictureDisp) that command bar buttons take their image as.
+using System;
+
+namespace stdole
+{
+	public interface IPictureDisp
+	{
+		int Handle { get; }
+		short Type { get; }
+		int Width { get; }
+		int Height { get; }
+	}
+}

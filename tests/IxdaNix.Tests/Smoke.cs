@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace IxdaNix.Tests
+{
+	public class Smoke
+	{
+		[Fact]
+		public void Runs()
+		{
+			Assert.Equal("IxdaNix", typeof(IxdaNix.Globals).Namespace);
+		}
+	}
+}
