@@ -415,7 +415,11 @@ namespace ApiLookup
 				url = string.Format(SEARCH_URL_GOOGLE, text);
 			
 			// The URL is handed to the shell, which opens it in the default browser.
-			System.Diagnostics.Process.Start(url);
+			// Mono's shell execute does not pass URLs on to a handler, so there xdg-open is run by name.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				System.Diagnostics.Process.Start("xdg-open", url);
+			else
+				System.Diagnostics.Process.Start(url);
 		}
 		
 		private void tvwMap_DoubleClick(object sender, System.EventArgs e)

@@ -397,7 +397,7 @@ namespace CollectionBuilder
 
 					// close file in VS.NET
 					if ( item.IsOpen( ViewMode.Code ) )
-						item.Document.Close( SaveMode.Discard );
+						item.Document.Close( SaveMode.No );
 				}
 
 				// The same radio pair sets both the type's accessibility here and the members'
@@ -425,7 +425,7 @@ namespace CollectionBuilder
 				Application.DoEvents();
 
 				// now we open it and activate it
-				item.Open( ViewMode.Smart );
+				item.Open( ViewMode.Code );
 				item.CodeFile.Activate();
 
 			}
@@ -443,7 +443,7 @@ namespace CollectionBuilder
 		/// </summary>
 		private class CollectionBuilder
 		{
-			private CodeNamespace ns;
+			private System.CodeDom.CodeNamespace ns;
 			private CodeTypeDeclaration collection;
 			private CodeDomProvider provider;
 			private ICodeGenerator generator;
@@ -470,9 +470,10 @@ namespace CollectionBuilder
 				// gives itemNameSpace "Sales" and itemType "Order".
 				int pos = ItemType.LastIndexOf(".");
 
-				itemNameSpace = ItemType.Substring(0, pos);
+				// A class outside any namespace has no dot, so its namespace is empty.
+				itemNameSpace = pos == -1 ? "" : ItemType.Substring(0, pos);
 				itemType = ItemType.Substring(pos+1);
-				itemFullName = itemNameSpace + "." + itemType;
+				itemFullName = ItemType;
 
 				provider = GetCodeDomProvider();
 
@@ -484,14 +485,14 @@ namespace CollectionBuilder
 				options.BracingStyle = "C";
 
 
-				ns = new CodeNamespace( nameSpace );
+				ns = new System.CodeDom.CodeNamespace( nameSpace );
 				ns.Imports.Add( new CodeNamespaceImport("System") );
 				ns.Imports.Add( new CodeNamespaceImport("System.Collections") );
 
 				// The item namespace is imported only when it differs from the collection's own
 				// namespace. Generated members refer to the item by its short itemType name, so
 				// they rely on this import or on sharing the namespace.
-				if ( itemNameSpace != nameSpace )
+				if ( itemNameSpace != nameSpace && itemNameSpace != "" )
 					ns.Imports.Add( new CodeNamespaceImport(itemNameSpace) );
 
 				// The type declaration must be created first, because every later step adds

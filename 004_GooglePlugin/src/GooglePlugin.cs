@@ -49,10 +49,10 @@ namespace GooglePlugin
 		public void OnConnect()
 		{
 			toolbar = new Toolbar("IxdaNix");
-			cmdRun = (ToolbarButton)toolbar.Controls.Add(ControlType.btnImageButton, "Google");
+			cmdRun = (ToolbarButton)toolbar.Controls.Add(ControlType.Button, "Google");
 			cmdRun.Caption = "Google";
             cmdRun.Tooltip = "Search Google";
-			cmdRun.ButtonStyle = ButtonStyle.btsIcon;
+			cmdRun.ButtonStyle = ButtonStyle.Icon;
 			cmdRun.Picture = GetIcon();
             cmdRun.Click += new EventHandler(cmdRun_Click);
 

@@ -112,13 +112,13 @@ namespace ScreenCapture {
 			string sp = Solution.GetInstance().StartupProject;
 			if (sp == "") {
 				// Allow user to select a startup project
-				IProject ip = IxdaNix.Globals.ActiveProject.SelectProject("Select the startup project");
+				Project ip = IxdaNix.DefaultPlugins.ProjectSelectDialog.SelectProject("Select the startup project");
 				if (ip == null) {
 					return IntPtr.Zero;
 				}
 				// Stores the chosen project as the startup project, so later captures do not ask
 				// again.
-				Solution.GetInstance().StartupProject = ip.Guid;
+				Solution.GetInstance().StartupProject = ip.Name;
 			}
 			// The startup project's assembly is the program we're interested in.
 			filename = Path.GetFileName(Solution.GetInstance().Projects[Solution.GetInstance().StartupProject].AssemblyName);
@@ -441,7 +441,14 @@ namespace ScreenCapture {
 		private void pictureBox1_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e) {
 			if (this.inSelectMode) {
 				POINT p = new POINT();								
-				GetCursorPos(ref p);				
+				try {
+					GetCursorPos(ref p);				
+				}
+				catch (TypeLoadException) {
+					// Mono has no user32: no window can be picked, and the mouse-up ends the
+					// selection with none (an exception here would end the host program).
+					return;
+				}
 				int ptr = WindowFromPoint(p.x, p.y);
 				// Zero means no window lies under the cursor, and there is nothing to highlight.
 				if (ptr <= 0) {

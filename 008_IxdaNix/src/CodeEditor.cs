@@ -248,7 +248,8 @@ namespace IxdaNix
 				MessageBox.Show("You must have a source code file open and the cursor placed in the desired location", "Cannot insert code");
 				return;
 			}
-			CodeLibrary.CodeLibrary.InsertTemplate(sel, this.Code.Text);
+			// Tags are filled as in the other paste modes and SharpInsert.
+			CodeLibrary.CodeLibrary.InsertTemplate(sel, CodeLibrary.CodeLibrary.SubstituteTags(this.Code.Text));
 		}
 
 		private void PasteAsMethod()
@@ -274,6 +275,8 @@ namespace IxdaNix
 			// the class end and not at a caret position.
 			string text = CodeLibrary.CodeLibrary.SubstituteTags(this.Code.Text);
 			text = text.Replace("{CURSOR}", "");
+			// The method ends its own line, so the class's closing line stays after it.
+			if (!text.EndsWith("\n")) text += "\r\n";
 			sel.MoveTo(false, insertPoint);
 			sel.Insert(text);
 			sel.SmartFormat();
@@ -400,7 +403,9 @@ namespace IxdaNix
 
 		private void Code_Load(object sender, System.EventArgs e)
 		{
-			this.compareSource = "";
+			// The editor of a tab first shown after its item was bound loads with the item's code,
+			// which is not a change.
+			this.compareSource = this.Code.Text;
 			// TextChanged is hooked only once the control loads; from then on every edit raises
 			// CodeChanged. Keyword edits raise it through Keyword_TextChanged.
 			this.Code.TextChanged += new EventHandler(this.Code_Changed);

@@ -1079,6 +1079,8 @@ namespace IxdaNix
 			if(node.Tag is CodeLibrary.Category)
 			{
 				((CodeLibrary.Category)node.Tag).Import(xml.DocumentElement);
+				// The children are listed again, so the imported ones join them.
+				node.Nodes.Clear();
 				ProcessCategoryClick(node);
 				if(!node.IsExpanded)
 					node.Expand();

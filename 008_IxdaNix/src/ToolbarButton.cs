@@ -21,7 +21,8 @@ namespace IxdaNix
 		Automatic = 0,
 		Caption = 2,
 		Icon = 1,
-		IconAndCaption = 3
+		IconAndCaption = 3,
+		IconAndCaptionBelow = 11
 	}
 
 	/// <summary>
@@ -137,6 +138,9 @@ namespace IxdaNix
 					case MsoButtonStyle.msoButtonIconAndCaption:
 						style = IxdaNix.ButtonStyle.IconAndCaption;
 						break;
+					case MsoButtonStyle.msoButtonIconAndCaptionBelow:
+						style = IxdaNix.ButtonStyle.IconAndCaptionBelow;
+						break;
 				}
 				return style;
 			}
@@ -160,6 +164,9 @@ namespace IxdaNix
 						break;
 					case IxdaNix.ButtonStyle.IconAndCaption:
 						button.Style = MsoButtonStyle.msoButtonIconAndCaption;
+						break;
+					case IxdaNix.ButtonStyle.IconAndCaptionBelow:
+						button.Style = MsoButtonStyle.msoButtonIconAndCaptionBelow;
 						break;
 				}
 			}

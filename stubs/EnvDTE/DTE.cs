@@ -26,16 +26,11 @@ namespace EnvDTE
 
 	public interface AddIn
 	{
-		string Name { get; }
-		string ProgID { get; }
-		bool Connected { get; set; }
-		object Object { get; set; }
 	}
 
 	public interface Events
 	{
 		DebuggerEvents DebuggerEvents { get; }
-		SelectionEvents SelectionEvents { get; }
 		SolutionEvents SolutionEvents { get; }
 		DocumentEvents get_DocumentEvents(Document WindowFilter = null);
 		TextEditorEvents get_TextEditorEvents(TextDocument TextDocumentFilter = null);
@@ -53,13 +48,6 @@ namespace EnvDTE
 		string Text { get; set; }
 		void Progress(bool InProgress, string Label = "", int AmountCompleted = 0, int Total = 0);
 	}
-
-	public interface SelectionEvents
-	{
-		event _dispSelectionEvents_OnChangeEventHandler OnChange;
-	}
-
-	public delegate void _dispSelectionEvents_OnChangeEventHandler();
 
 	public interface IDTCommandTarget
 	{

@@ -27,38 +27,31 @@ namespace EnvDTE
 		void Stop(bool WaitForDesignMode = true);
 	}
 
-	public interface Processes : IEnumerable
+	public interface Processes
 	{
-		int Count { get; }
 		Process Item(object index);
 	}
 
 	public interface Process
 	{
-		string Name { get; }
 		int ProcessID { get; }
 	}
 
 	public interface Program
 	{
-		string Name { get; }
 	}
 
 	public interface Thread
 	{
-		string Name { get; }
 	}
 
 	public interface StackFrame
 	{
-		string FunctionName { get; }
 		Expressions Locals { get; }
 	}
 
 	public interface Expressions : IEnumerable
 	{
-		int Count { get; }
-		Expression Item(object index);
 	}
 
 	public interface Expression

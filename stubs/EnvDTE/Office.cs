@@ -6,9 +6,8 @@ using System.Collections;
 
 namespace Microsoft.Office.Core
 {
-	public interface CommandBars : IEnumerable
+	public interface CommandBars
 	{
-		int Count { get; }
 		CommandBar this[object Index] { get; }
 		CommandBar Add(object Name, object Position, object MenuBar, object Temporary);
 	}
@@ -19,18 +18,14 @@ namespace Microsoft.Office.Core
 		CommandBarControls Controls { get; }
 		bool Enabled { get; set; }
 		int Left { get; set; }
-		string Name { get; set; }
 		MsoBarPosition Position { get; set; }
 		int RowIndex { get; set; }
 		int Top { get; set; }
 		bool Visible { get; set; }
-		void Delete();
 	}
 
-	public interface CommandBarControls : IEnumerable
+	public interface CommandBarControls
 	{
-		int Count { get; }
-		CommandBarControl this[object Index] { get; }
 		CommandBarControl Add(object Type, object Id, object Parameter, object Before, object Temporary);
 	}
 
@@ -40,9 +35,7 @@ namespace Microsoft.Office.Core
 		string Caption { get; set; }
 		bool Enabled { get; set; }
 		string TooltipText { get; set; }
-		MsoControlType Type { get; }
 		bool Visible { get; set; }
-		void Delete(object Temporary);
 		void SetFocus();
 	}
 
@@ -105,7 +98,8 @@ namespace Microsoft.Office.Core
 		msoButtonAutomatic = 0,
 		msoButtonIcon = 1,
 		msoButtonCaption = 2,
-		msoButtonIconAndCaption = 3
+		msoButtonIconAndCaption = 3,
+		msoButtonIconAndCaptionBelow = 11
 	}
 
 	public enum MsoComboStyle

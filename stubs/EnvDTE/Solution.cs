@@ -6,9 +6,8 @@ using System.Collections;
 
 namespace EnvDTE
 {
-	public interface Solution : IEnumerable
+	public interface Solution
 	{
-		int Count { get; }
 		string FileName { get; }
 		string FullName { get; }
 		bool IsDirty { get; set; }
@@ -28,8 +27,6 @@ namespace EnvDTE
 
 	public interface Projects : IEnumerable
 	{
-		int Count { get; }
-		Project Item(object index);
 	}
 
 	public interface Project
@@ -51,15 +48,10 @@ namespace EnvDTE
 
 	public interface ProjectItems : IEnumerable
 	{
-		int Count { get; }
-		Project ContainingProject { get; }
-		object Parent { get; }
 		ProjectItem AddFolder(string Name, string Kind = "{6BB5F8EF-4483-11D3-8BCF-00C04F8EC28C}");
 		ProjectItem AddFromDirectory(string Directory);
-		ProjectItem AddFromFile(string FileName);
 		ProjectItem AddFromFileCopy(string FilePath);
 		ProjectItem AddFromTemplate(string FileName, string Name);
-		ProjectItem Item(object index);
 	}
 
 	public interface ProjectItem
@@ -85,10 +77,10 @@ namespace EnvDTE
 		bool get_IsOpen(string ViewKind = "{FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF}");
 	}
 
+
+
 	public interface Properties : IEnumerable
 	{
-		int Count { get; }
-		Property Item(object index);
 	}
 
 	public interface Property

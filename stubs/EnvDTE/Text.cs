@@ -9,7 +9,6 @@ namespace EnvDTE
 {
 	public interface Document
 	{
-		Windows Windows { get; }
 		string FullName { get; }
 		int IndentSize { get; }
 		string Kind { get; }
@@ -26,7 +25,6 @@ namespace EnvDTE
 		void ClearBookmarks();
 		void Close(vsSaveChanges Save = vsSaveChanges.vsSaveChangesPrompt);
 		bool MarkText(string Pattern, int Flags = 0);
-		object Object(string ModelKind = "");
 		void PrintOut();
 		bool Redo();
 		bool ReplaceText(string FindText, string ReplaceText, int Flags = 0);
@@ -168,10 +166,8 @@ namespace EnvDTE
 		void WordRight(bool Extend = false, int Count = 1);
 	}
 
-	public interface TextRanges : IEnumerable
+	public interface TextRanges
 	{
-		int Count { get; }
-		TextRange Item(object index);
 	}
 
 	public interface TextRange

@@ -40,7 +40,6 @@ namespace EnvDTE
 
 	public interface Windows : IEnumerable
 	{
-		int Count { get; }
 		DTE Parent { get; }
 		Window CreateLinkedWindowFrame(Window Window1, Window Window2, vsLinkedWindowType Link);
 		Window CreateToolWindow(AddIn AddInInst, string ProgID, string Caption, string GuidPosition, ref object DocObj);
@@ -49,7 +48,6 @@ namespace EnvDTE
 
 	public interface LinkedWindows : IEnumerable
 	{
-		int Count { get; }
 		Window Parent { get; }
 		void Add(Window Window);
 		void Remove(Window Window);
@@ -105,21 +103,13 @@ namespace EnvDTE
 		TaskItems TaskItems { get; }
 	}
 
-	public interface TaskItems : IEnumerable
+	public interface TaskItems
 	{
-		int Count { get; }
 		TaskItem Add(string Category, string SubCategory, string Description, vsTaskPriority Priority = vsTaskPriority.vsTaskPriorityMedium, object Icon = null, bool Checkable = false, string File = "", int Line = -1, bool CanUserDelete = true, bool FlushItem = true);
-		TaskItem Item(object index);
 	}
 
 	public interface TaskItem
 	{
-		string Category { get; }
-		string SubCategory { get; }
-		string Description { get; set; }
-		vsTaskPriority Priority { get; set; }
-		string FileName { get; set; }
-		int Line { get; set; }
 	}
 
 	public interface HTMLWindow

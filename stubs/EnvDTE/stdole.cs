@@ -5,9 +5,5 @@ namespace stdole
 {
 	public interface IPictureDisp
 	{
-		int Handle { get; }
-		short Type { get; }
-		int Width { get; }
-		int Height { get; }
 	}
 }

@@ -536,7 +536,7 @@ namespace IxdaNix
 		#region private and internal properties
 		/// <summary>
 		/// Example: server "(local)", Windows authentication and database "CodeLibrary" give
-		/// "Provider=SQLOLEDB.1;Persist Security Info=False;Data Source=(local);Integrated
+		/// "Persist Security Info=False;Data Source=(local);Integrated
 		/// Security=SSPI;Initial Catalog=CodeLibrary;".
 		/// </summary>
 		internal string ConnectionString
@@ -546,7 +546,6 @@ namespace IxdaNix
 				string sb = "";
 
 				// add required information
-				sb += "Provider=SQLOLEDB.1;";
 				sb += "Persist Security Info=False;";
 				sb += "Data Source=" + cboServer.Text + ";";
 
@@ -587,6 +586,11 @@ namespace IxdaNix
 		#region event handlers
 		private void EditConnection_Load(object sender, System.EventArgs e)
 		{
+			// Under Mono a form without a control box loses its caption's height from the client
+			// area, which hides the buttons; the designed margin below them is given back.
+			if (cmdCancel.Bottom > ClientSize.Height)
+				ClientSize = new Size(ClientSize.Width, cmdCancel.Bottom + 7);
+
 			// sql server list
 			string[] servers;
 			// LocalOnly is read here, so it must be set before the form loads. It also turns the

@@ -717,22 +717,18 @@ namespace RSSReader
 		}
 
 		/// <summary>
-		/// Adds every imported top-level entry to the model. Only top-level feeds start an
-		/// asynchronous download, and their tag makes the callback save the result.
+		/// Adds every imported top-level entry to the model. Every imported feed, those inside
+		/// imported categories included, starts an asynchronous download, and its tag makes the
+		/// callback save the result.
 		/// </summary>
 		private void ImportSubscriptions()
 		{
 			OPMLFile opml = ImportOPML.ImportOPMLFile(subscriptions,""); 
 			if(opml==null) return;
+			foreach(OPMLItemNode feed in opml.GetAllSubscriptions())
+				FeedManager.RetrieveFeedAsync(feed.XmlUrl, feed, new RSSReader.RSS.FeedManager.RetrieveFeedAsyncCallback(FeedRetrievedCallback));
 			foreach(OPMLNode node in opml.Nodes)
-			{
-				if(node is OPMLItemNode)
-				{
-					OPMLItemNode feed = (OPMLItemNode)node;
-					FeedManager.RetrieveFeedAsync(feed.XmlUrl, feed, new RSSReader.RSS.FeedManager.RetrieveFeedAsyncCallback(FeedRetrievedCallback));
-				}
 				subscriptions.Nodes.Add(node);
-			}
 			subscriptions.SaveToFile(this.subscriptionFilePath);
 			this.RefreshTree();
 		}
@@ -851,6 +847,7 @@ namespace RSSReader
 			this.ShowStatus("Retrieving RSS Feed: " + url);
 			RSSFeed feed = FeedManager.RetrieveFeed(url);
 			if(feed==null) return;
+			FeedManager.SaveFeed(feed);
 			OPMLItemNode item = new OPMLItemNode();
 			item.Title = feed.Title;
 			item.Description = feed.Description;
@@ -995,6 +992,7 @@ namespace RSSReader
 
 		private void FeedRetrievedCallback(RSSFeed feed, object tag)
 		{
+			if(feed==null) return;
 			ShowStatus("RSS feed retrieved: " + feed.Title);
 			if(tag is OPMLItemNode)
 				FeedManager.SaveFeed(feed);
@@ -1081,22 +1079,31 @@ namespace RSSReader
 				if(url=="") continue;
 				RSSFeed comments = FeedManager.RetrieveFeed(url);
 				if(comments==null) continue;
-				item.Comments.Merge(comments);
-				item.Comments.MaxItemAge = feed.MaxItemAge;
-				FeedManager.SaveFeed(item.Comments);
+				if(item.Comments!=null)
+				{
+					item.Comments.Merge(comments);
+					comments = item.Comments;
+				}
+				comments.MaxItemAge = feed.MaxItemAge;
+				FeedManager.SaveFeed(comments);
 			}
 			RSSReaderPlugin.Plugin.VSIDE.StatusBar.Progress(false,"Done",0,0);
 		}
 		/// <summary>
 		/// Merges the freshly downloaded feed into the cached copy, keeping local state such as
-		/// read flags, then saves it and updates the tree node. Listeners receive the subscription
+		/// read flags, then saves it and updates the tree node; a feed not cached yet is saved as
+		/// it came, and a failed download changes nothing. Listeners receive the subscription
 		/// of the matching tree node, if one is still present.
 		/// </summary>
 		private void OnFeedRefreshed(RSSFeed feed, object tag)
 		{
+			if(feed==null) return;
 			ShowStatus("Refreshed RSS Feed: " + feed.Title);
             RSSFeed cachedFeed = FeedManager.GetCachedFeed(feed.XmlUrl);
-            cachedFeed.Merge(feed);
+            if(cachedFeed==null)
+                cachedFeed = feed;
+            else
+                cachedFeed.Merge(feed);
             FeedManager.SaveFeed(cachedFeed);
             UpdateFeedNode(cachedFeed);
 			if(this.NodeFeedRefreshed!=null)
@@ -1266,7 +1273,11 @@ namespace RSSReader
 					MessageBox.Show("This feed does not have a web address that can be opened in a browser.", "RSS Reader");
 					return;
 				}
-				Process.Start(url);
+				// Mono's shell start does not hand an address to the desktop's browser: xdg-open does.
+				if(Environment.OSVersion.Platform == PlatformID.Unix)
+					Process.Start("xdg-open", "\"" + url + "\"");
+				else
+					Process.Start(url);
 			}
 		}
 

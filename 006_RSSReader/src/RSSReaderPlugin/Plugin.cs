@@ -89,7 +89,7 @@ namespace RSSReaderPlugin
 			button.Caption = "RSS";
 			button.Picture = 2569;
 			button.Tooltip = "Show the IxdaNix RSS Reader window";
-			button.ButtonStyle = IxdaNix.ButtonStyle.HighTextHighIcon;
+			button.ButtonStyle = IxdaNix.ButtonStyle.IconAndCaption;
 			button.Click+=new EventHandler(button_Click);
 		}
 

@@ -255,7 +255,7 @@ namespace IxdaNix.CodeLibrary
 		{
 			try
 			{
-				SqlDataReader rdr = null;
+				IDataReader rdr = null;
 
 				try
 				{

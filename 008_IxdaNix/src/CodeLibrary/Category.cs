@@ -280,10 +280,10 @@ namespace IxdaNix.CodeLibrary
 			}
 			else if(Element.Name == "Category")
 			{
-				Category o = new Category(codeLibrary, collection, this, Element);
+				Category o = new Category(codeLibrary, this.Categories, this, Element);
 				if(codeLibrary.CategoryExists(o.ID))
 				{
-					o.id = Guid.NewGuid();
+					o.NewIDs();
 				}
 				// The new category is rebuilt with this category as its parent, so the saved row
 				// points here.
@@ -291,9 +291,13 @@ namespace IxdaNix.CodeLibrary
 			}
 			else if(Element.Name == "Item")
 			{
-				// Uses the items field directly, which is null unless Items was read before.
-				Item o = new Item(codeLibrary, items, this, Element);
-				items.Add(o);
+				// An item whose ID already exists gets a new one, as a category does above.
+				Item o = new Item(codeLibrary, this.Items, this, Element);
+				if(codeLibrary.ItemExists(o.ID))
+				{
+					o.NewID();
+				}
+				this.Items.Add(o);
 			}
 			else
 			{

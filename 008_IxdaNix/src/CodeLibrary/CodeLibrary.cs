@@ -56,7 +56,7 @@ namespace IxdaNix.CodeLibrary
 					return false;
 				}
 
-				SqlDataReader rdr = null;
+				IDataReader rdr = null;
 				try 
 				{
 					rdr = SqlHelper.ExecuteReader(connectionString, CommandType.Text, "SELECT id FROM SysObjects WHERE name='GetItemCodeKeyword' AND type='P'");
@@ -273,7 +273,7 @@ namespace IxdaNix.CodeLibrary
 
 			string resultString = "";
 
-			SqlDataReader rdr = null;
+			IDataReader rdr = null;
 
 			try 
 			{
@@ -331,7 +331,7 @@ namespace IxdaNix.CodeLibrary
 			// is matched before the one in the template.
 			templatePoint.StartOfDocument();
 			string pattern = "{CURSOR}";
-			if(templatePoint.FindPattern(pattern, (int)IxdaNix.DOM.vsFindOptions.vsFindOptionsMatchWord))
+			if(templatePoint.FindPattern(pattern, IxdaNix.DOM.FindOptions.MatchWholeWord))
 			{
 				templatePoint.Delete(pattern.Length);
 			} 
@@ -400,9 +400,12 @@ namespace IxdaNix.CodeLibrary
 				}
 
 				ImportLanguages(importData);
-				XmlNodeList categoryNodes = importData.SelectNodes("//CodeLibrary/Categories/Category");
+				// A whole library's export, or one folder's (whose root element is the Category).
+				XmlNodeList categoryNodes = importData.SelectNodes("//CodeLibrary/Categories/Category | /Category");
 
 				this.ImportCategories(categoryNodes, null);
+				// The top level is read again on its next use, so it shows what was imported.
+				categories = null;
 
 				return true;
 			}
@@ -439,7 +442,7 @@ namespace IxdaNix.CodeLibrary
 						new SqlParameter("@CategoryID", idGuid),
 						new SqlParameter("@Parent", parent),
 						new SqlParameter("@Name", name.InnerText),
-						new SqlParameter("@Notes", Convert.FromBase64String(notes.InnerText)));
+						new SqlParameter("@Notes", (notes.InnerText == "") ? null : Convert.FromBase64String(notes.InnerText)));
 				}
 
 			}
@@ -486,7 +489,7 @@ namespace IxdaNix.CodeLibrary
 						new SqlParameter("@ItemID", idGuid),
 						new SqlParameter("@Parent", parentID),
 						new SqlParameter("@Name", name.InnerText),
-						new SqlParameter("@Notes", Convert.FromBase64String(notes.InnerText)));
+						new SqlParameter("@Notes", (notes.InnerText == "") ? null : Convert.FromBase64String(notes.InnerText)));
 				}
 
 				XmlNodeList codeNodes = node.SelectNodes("CodeItems/ItemCode");
@@ -528,7 +531,7 @@ namespace IxdaNix.CodeLibrary
 					new SqlParameter("@ItemID", parentID),
 					new SqlParameter("@LanguageID", languageGuid),
 					new SqlParameter("@Keyword", keyword.InnerText),
-					new SqlParameter("@Code", Convert.FromBase64String(code.InnerText)));
+					new SqlParameter("@Code", (code.InnerText == "") ? null : Convert.FromBase64String(code.InnerText)));
 			}
 		}
 

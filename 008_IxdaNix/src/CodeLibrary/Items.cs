@@ -275,7 +275,7 @@ internal class Items:System.Collections.ICollection,System.Collections.IEnumerab
   // rows were read before the error.
   try
   {
-   SqlDataReader reader = null;
+   IDataReader reader = null;
    try
    {
     reader = SqlHelper.ExecuteReader(codeLibrary.ConnectionString,
@@ -765,7 +765,7 @@ internal class CodeItems:System.Collections.ICollection,System.Collections.IEnum
  {
   try
   {
-   SqlDataReader reader = null;
+   IDataReader reader = null;
    try
    {
     reader = SqlHelper.ExecuteReader(codeLibrary.ConnectionString,

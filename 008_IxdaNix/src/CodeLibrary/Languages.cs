@@ -275,7 +275,7 @@ public Language this[Guid LanguageID]
   // ID lookups throw.
   try
   {
-   SqlDataReader reader = null;
+   IDataReader reader = null;
    try
    {
     reader = SqlHelper.ExecuteReader(codeLibrary.ConnectionString,

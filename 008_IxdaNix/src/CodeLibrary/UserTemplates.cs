@@ -80,7 +80,8 @@ namespace IxdaNix.CodeLibrary
 				raw = CodeLibrary.GetKeywordCode(keyword);
 			}
 			catch {}
-			if (raw == null) return null;
+			// GetKeywordCode gives "" for a keyword without code, which is no template either.
+			if (raw == null || raw == "") return null;
 			return raw;
 		}
 

@@ -490,7 +490,18 @@ namespace IxdaNix.DOM
 			// A window this wrapper opened for the same view mode counts as open even if the IDE
 			// would report otherwise; the IDE is asked only when none is cached.
 			if( this.viewWindows.ContainsKey( ViewType ) )
-				return true;
+			{
+				try
+				{
+					// A window the user closed throws on any property; its entry is dropped, as Open does.
+					int top = ((EnvDTE.Window) viewWindows[ ViewType ]).Top;
+					return true;
+				}
+				catch( System.Runtime.InteropServices.COMException )
+				{
+					viewWindows.Remove( ViewType );
+				}
+			}
 			return item.get_IsOpen(view);
 		}
 		/// <summary>

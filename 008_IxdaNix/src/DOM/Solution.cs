@@ -250,6 +250,7 @@ namespace IxdaNix.DOM
 		public string StartupProject
 		{
 			get { return GetPropertyString("StartupProject"); }
+			set { SetProperty("StartupProject", value); }
 		}
 
 		public string TemplatePath

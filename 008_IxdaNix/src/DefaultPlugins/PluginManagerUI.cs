@@ -8,8 +8,8 @@ using System.Drawing;
 namespace IxdaNix.DefaultPlugins
 {
 	/// <summary>
-	/// Property page form of the plugin list. The list is filled on the first LoadSettings while
-	/// the page is visible, and check states are applied in SaveSettings.
+	/// Property page form of the plugin list. The list is filled on the first LoadSettings, and
+	/// check states are applied in SaveSettings.
 	/// </summary>
 	internal class PluginManagerUI : PropertyPageBase
 	{
@@ -170,9 +170,7 @@ namespace IxdaNix.DefaultPlugins
 		#endregion
 
     public override void LoadSettings(IProperties settings) {
-      // A page that is not shown yet is skipped. initializeComplete then stops later calls from
-      // adding the plugins a second time.
-      if (!this.Visible) return;
+      // initializeComplete stops later calls from adding the plugins a second time.
       // This portion is run only when the dialog is opened
       if (!initializeComplete) {
         PluginManagerLists.PluginList pluginList = PluginManager.GetInstance().Plugins;

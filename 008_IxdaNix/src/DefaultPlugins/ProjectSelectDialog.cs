@@ -10,7 +10,7 @@ namespace IxdaNix.DefaultPlugins
 	/// SelectProjects returns an array of them. Both read the selection as it stands when the
 	/// dialog closes, whichever button closed it.
 	/// </summary>
-	internal class ProjectSelectDialog : System.Windows.Forms.Form
+	public class ProjectSelectDialog : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Button OK;
 		private System.Windows.Forms.Button Cancel;

@@ -26,7 +26,15 @@ namespace IxdaNix.IDE
 		{
 			// Relies on AxHost's protected static helpers, which are reachable only from a
 			// subclass.
-			return AxHost.GetIPictureDispFromPicture(image);
+			try
+			{
+				return AxHost.GetIPictureDispFromPicture(image);
+			}
+			catch(System.NotImplementedException)
+			{
+				// Mono has no OLE pictures: the Visual Studio stand-in's buttons take the image as it is.
+				return new EnvDTE.Host.HostPicture(image);
+			}
 		}
 
 		/// <summary>

@@ -26,23 +26,30 @@ namespace IxdaNix.UserInput {
 		private const int WM_SYSKEYUP = 0x105;
 
 		private static LocalKeyboardHook instance;
+		private bool filtering = false;
 
 		public event KeyboardEventHandler KeyboardEvent;
 
 		private LocalKeyboardHook() {}
 
+		/// <summary>
+		/// The instance keeps its subscribers across Dispose; the next GetInstance watches the keys again.
+		/// </summary>
 		public static LocalKeyboardHook GetInstance() {
 			if (instance == null) {
 				instance = new LocalKeyboardHook();
+			}
+			if (!instance.filtering) {
 				Application.AddMessageFilter(instance);
+				instance.filtering = true;
 			}
 			return instance;
 		}
 
 		public static void Dispose() {
-			if (instance != null) {
+			if (instance != null && instance.filtering) {
 				Application.RemoveMessageFilter(instance);
-				instance = null;
+				instance.filtering = false;
 			}
 		}
 

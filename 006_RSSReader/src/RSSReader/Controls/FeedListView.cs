@@ -701,7 +701,13 @@ namespace RSSReader.Controls
 			// link opens nothing.
 			if (Uri.TryCreate(rssItem.Link, UriKind.Absolute, out link)
 				&& (link.Scheme == Uri.UriSchemeHttp || link.Scheme == Uri.UriSchemeHttps))
-				Process.Start(link.AbsoluteUri);
+			{
+				// Mono's shell start does not hand an address to the desktop's browser: xdg-open does.
+				if (Environment.OSVersion.Platform == PlatformID.Unix)
+					Process.Start("xdg-open", "\"" + link.AbsoluteUri + "\"");
+				else
+					Process.Start(link.AbsoluteUri);
+			}
 			
 		}
 

@@ -393,8 +393,9 @@ namespace RSSReader.Controls
 		protected override void OnMouseMove(System.Windows.Forms.MouseEventArgs e)
 		{
 			// During DoDragDrop the control does not get ordinary mouse moves, so a mouse move
-			// here means the drag has already finished and its state can be cleared.
-			if (inDrag)
+			// here means the drag has already finished and its state can be cleared. Mono sends
+			// one between the button release and the drop, so there the drop ends the drag.
+			if (inDrag && Type.GetType("Mono.Runtime") == null)
 				EndDrag();
 			base.OnMouseMove(e);
 		}
@@ -442,6 +443,11 @@ namespace RSSReader.Controls
 							break;
 
 				case 0x000f :	// WM_PAINT
+
+							// Mono has no user32 paint calls; its own paint path draws the tree
+							// and then calls OnPaint, which draws the owner-drawn nodes on top.
+							if (Type.GetType("Mono.Runtime") != null)
+								break;
 
 							// Get the update rect
 							RECT rcUpdate = new RECT();

@@ -35,7 +35,7 @@ namespace RSSReader.RSS
 		private bool IsRSSContentType(string contentType)
 		{
 			contentType = contentType.ToLower();
-			string[] rsstypes = {"text/xml", "application/xml", "text/rss", "xml", "rss"};
+			string[] rsstypes = {"text/xml", "application/xml", "application/rss+xml", "text/rss", "xml", "rss"};
 
 			foreach(string rsstype in rsstypes)
 				if (contentType.StartsWith(rsstype)) return true;

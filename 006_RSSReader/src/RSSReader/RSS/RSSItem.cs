@@ -223,12 +223,15 @@ namespace RSSReader.RSS
 			this.markedAsRead = GetValue( false, new string[] {"MarkedAsRead"});
 			this.markedForFollowUp = GetValue( false, new string[] {"MarkedForFollowUp"});
 
-			// The check is case-insensitive and removes 8 leading and 3 trailing characters; for
-			// example "<[CDATA[abc]]>" becomes "abc".
-			if (description.ToLower().StartsWith("<[cdata["))
+			// The check is case-insensitive and removes 9 leading and 3 trailing characters; for
+			// example "<![CDATA[abc]]>" becomes "abc".
+			if (description.ToLower().StartsWith("<![cdata["))
 			{
-				description = description.Substring(8);
+				description = description.Substring(9);
 				description = description.Substring(0, description.Length - 3);
+				// Kept escaped, as the text of any other description is, so that WriteToXml's raw
+				// write stays well-formed.
+				description = System.Web.HttpUtility.HtmlEncode(description);
 			}
 
 			// For example, a 100-character stripped description gives a title of 70 characters
