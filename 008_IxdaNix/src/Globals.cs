@@ -55,6 +55,8 @@ namespace IxdaNix
 				
 				IxdaNix.DOM.Solution.GetInstance();
 				ReadApplicationSettings();
+				// Shutdown stops the keyboard hook; shortcut keys registered before work again.
+				UserInput.LocalKeyboardHook.GetInstance();
 			}
 		}
 		

@@ -39,7 +39,10 @@ namespace IxdaNix
 		internal static void Dispose()
 		{
 			// Only the static reference is dropped and plugins are not disconnected here. A later
-			// GetInstance builds a new manager and loads everything again.
+			// GetInstance builds a new manager and loads everything again; the dropped manager's
+			// finalizer must not unload that new manager's toolbars.
+			if(activeInstance != null)
+				GC.SuppressFinalize(activeInstance);
 			activeInstance = null;
 		}//end method Dispose
 

@@ -147,7 +147,7 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void Mapping_double_click_searches_the_chosen_site_with_spaces_escaped()
+		public void Mapping_and_function_double_clicks_search_the_chosen_site()
 		{
 			TreeView tree = Part<TreeView>("tvwMap");
 			ListBox mappings = Part<ListBox>("lstMappings");

@@ -23,7 +23,7 @@ namespace IxdaNix
 		}
 
 		/// <summary>
-		/// The registered servers of this computer: "(local)", "." , "localhost" or the machine
+		/// The registered servers of this computer: "(local)", ".", "localhost" or the machine
 		/// name, with or without an instance name after a backslash.
 		/// </summary>
 		public static string[] GetLocalServers()
