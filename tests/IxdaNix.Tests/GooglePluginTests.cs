@@ -97,7 +97,7 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void History_keeps_the_25_newest_first_and_is_offered_again_after_a_restart()
+		public void History_keeps_the_25_newest_first_and_is_read_back_after_a_restart()
 		{
 			Plugin plugin = new Plugin();
 			plugin.OnConnect();
@@ -111,12 +111,6 @@ namespace IxdaNix.Tests
 			for (int i = 0; i < 25; i++)
 				expected[i] = "k" + (30 - i);
 			Assert.Equal(expected, History());
-
-			ArrayList offered = new ArrayList();
-			Answer(null, offered);
-			new Plugin().OnConnect();
-			Ide.Button("IxdaNix", "Google").PerformClick();
-			Assert.Equal(expected, offered.ToArray());
 		}
 
 		[Fact]

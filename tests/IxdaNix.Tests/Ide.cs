@@ -43,6 +43,8 @@ namespace IxdaNix.Tests
 				dte = new HostDTE();
 				dte.MainWindow.Show();
 			}
+			// a start begins with no solution and no document open
+			dte.Solution.Close(false);
 			connect = new Connect();
 			connect.OnConnection(dte, ext_ConnectMode.ext_cm_Startup, new HostAddIn("IxdaNix.Connect", "IxdaNix"), ref custom);
 			return dte;

@@ -29,9 +29,14 @@ namespace IxdaNix.Tests
 		private readonly string folder, root, settings;
 		private readonly string oldRoot = Environment.GetEnvironmentVariable("IXDANIX_SQL_ROOT");
 		private Process installer;
+		// the installer runs on a display of its own, so keys meant for it never reach the test's windows
+		private readonly string display = ":" + new Random().Next(400, 999);
+		private readonly Process screen;
 
 		public InstallerTests()
 		{
+			screen = Process.Start(new ProcessStartInfo("Xvfb", display + " -screen 0 1280x1024x24 -nolisten tcp") { UseShellExecute = false });
+			Thread.Sleep(1000);
 			folder = Path.Combine(install, "CodeLibrary");
 			root = Path.Combine(install, "sql");
 			settings = Path.Combine(install, "IxdaNix.xml");
@@ -46,6 +51,8 @@ namespace IxdaNix.Tests
 		{
 			if (installer != null && !installer.HasExited)
 				installer.Kill();
+			screen.Kill();
+			screen.WaitForExit();
 			Environment.SetEnvironmentVariable("IXDANIX_SQL_ROOT", oldRoot);
 			Directory.Delete(install, true);
 		}
@@ -56,22 +63,25 @@ namespace IxdaNix.Tests
 		{
 			ProcessStartInfo start = new ProcessStartInfo("mono", "CodeLibraryInstaller.exe") { UseShellExecute = false, WorkingDirectory = folder };
 			start.EnvironmentVariables["IXDANIX_SQL_ROOT"] = root;
+			start.EnvironmentVariables["DISPLAY"] = display;
 			start.EnvironmentVariables["MONO_IOMAP"] = "all";
 			start.EnvironmentVariables["MONO_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
 			installer = Process.Start(start);
 		}
 
 		/// <summary>Waits for the installer's window of that title, gives it the focus and presses the keys.</summary>
-		private static void Keys(string title, string keys)
+		private void Keys(string title, string keys)
 		{
 			Xdotool("search --sync --onlyvisible --name \"^" + title + "$\" windowfocus --sync");
 			Thread.Sleep(500);
 			Xdotool("key --delay 100 " + keys);
 		}
 
-		private static void Xdotool(string arguments)
+		private void Xdotool(string arguments)
 		{
-			Process xdotool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false });
+			ProcessStartInfo start = new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false };
+			start.EnvironmentVariables["DISPLAY"] = display;
+			Process xdotool = Process.Start(start);
 			if (!xdotool.WaitForExit(30000))
 			{
 				xdotool.Kill();
@@ -140,7 +150,9 @@ namespace IxdaNix.Tests
 		public void Closing_the_prompt_goes_on_and_Cancel_in_the_connection_dialog_changes_nothing()
 		{
 			// closing a window is the window manager's part
-			Process wm = Process.Start(new ProcessStartInfo("sh", "-c \"exec fluxbox >/dev/null 2>&1\"") { UseShellExecute = false });
+			ProcessStartInfo manager = new ProcessStartInfo("sh", "-c \"exec fluxbox >/dev/null 2>&1\"") { UseShellExecute = false };
+			manager.EnvironmentVariables["DISPLAY"] = display;
+			Process wm = Process.Start(manager);
 			try
 			{
 				Thread.Sleep(2000);

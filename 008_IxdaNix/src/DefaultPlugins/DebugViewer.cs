@@ -217,7 +217,7 @@ namespace IxdaNix.DefaultPlugins
 		private string GenerateClass(CodeDomProvider Provider)
 		{
 			//create a namespace
-			System.CodeDom.CodeNamespace cgcode = new CodeNamespace("IxdaNixUtil");
+			System.CodeDom.CodeNamespace cgcode = new System.CodeDom.CodeNamespace("IxdaNixUtil");
 
 			//add a type
 			CodeTypeDeclaration typ = new CodeTypeDeclaration("DebugViewerUtility");
@@ -335,6 +335,10 @@ namespace IxdaNix.DefaultPlugins
 			else
 			{
 				window.Activate();
+				// The window the run-mode handler opened was not refreshed at a break the user had not
+				// asked it for yet.
+				if( this.IsDebuggerActive() )
+					this.viewer.RefreshTree(this.debugger);
 			}
 		}
 

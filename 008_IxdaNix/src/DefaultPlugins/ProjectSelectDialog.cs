@@ -8,7 +8,7 @@ namespace IxdaNix.DefaultPlugins
 	/// <summary>
 	/// Lists the projects of the current solution. SelectProject returns one project and
 	/// SelectProjects returns an array of them. Both read the selection as it stands when the
-	/// dialog closes, whichever button closed it.
+	/// dialog closes with Select, and return null when it is cancelled.
 	/// </summary>
 	public class ProjectSelectDialog : System.Windows.Forms.Form
 	{
@@ -168,7 +168,8 @@ namespace IxdaNix.DefaultPlugins
 			psd.Text = Caption;
 
 			//show the dialog box
-			psd.ShowDialog();
+			if(psd.ShowDialog() != DialogResult.OK)
+				return null;
     
 			//return the created variable
 			return psd.selectedProject;
@@ -185,7 +186,8 @@ namespace IxdaNix.DefaultPlugins
 			psd.lvwProjects.MultiSelect = true;
 
 			//show the dialog box
-			psd.ShowDialog();
+			if(psd.ShowDialog() != DialogResult.OK)
+				return null;
     
 			//return the created variable
 			return psd.SelectedProjects;
@@ -253,9 +255,9 @@ namespace IxdaNix.DefaultPlugins
 			if (this.lvwProjects.Items.Count == 1)
 			{
 				// With exactly one project the dialog closes from its own Load handler, so the
-				// user never gets to choose.
+				// user never gets to choose; it closes as selected, not cancelled.
 				Refresh();
-				this.Close();
+				this.DialogResult = DialogResult.OK;
 				return;
 			}
 		}

@@ -243,6 +243,18 @@ namespace EnvDTE.Host
 				tabs.TabPages.Remove(page);
 		}
 
+		/// <summary>
+		/// A call from another thread (a wrapper's finalizer) goes to the UI thread, as COM hands it
+		/// to Visual Studio's; true when it was handed on.
+		/// </summary>
+		protected bool Marshalled(MethodInvoker call)
+		{
+			if(!dte.MainWindow.IsHandleCreated || !dte.MainWindow.InvokeRequired)
+				return false;
+			dte.MainWindow.BeginInvoke(call);
+			return true;
+		}
+
 		protected void Check()
 		{
 			if(closed)
@@ -363,6 +375,8 @@ namespace EnvDTE.Host
 			get { Check(); return frame != null ? frame.Visible : visible; }
 			set
 			{
+				if(Marshalled(delegate { if(!closed) Visible = value; }))
+					return;
 				Check();
 				visible = value;
 				if(frame != null)
@@ -459,6 +473,8 @@ namespace EnvDTE.Host
 		/// </summary>
 		public virtual void Close(vsSaveChanges SaveChanges = vsSaveChanges.vsSaveChangesNo)
 		{
+			if(Marshalled(delegate { if(!closed) Close(SaveChanges); }))
+				return;
 			Check();
 			if(HostDocument != null && !HostDocument.Saved)
 			{
