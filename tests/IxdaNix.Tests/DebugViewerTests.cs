@@ -19,7 +19,7 @@ namespace IxdaNix.Tests
 	{
 		private const string Program = "namespace Demo\n{\n\tpublic static class Program\n\t{\n\t\tpublic static void Main() {}\n\t}\n}\n";
 
-		private const string Utility =
+		internal const string Utility =
 			"namespace IxdaNixUtil\n" +
 			"{\n" +
 			"\tpublic class DebugViewerUtility\n" +

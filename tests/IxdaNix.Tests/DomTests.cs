@@ -35,15 +35,7 @@ namespace IxdaNix.Tests
 			"\tpublic enum Color { Red, Green }\n" +
 			"}\n";
 
-		private const string Utility =
-			"namespace IxdaNixUtil\n" +
-			"{\n" +
-			"\tpublic class DebugViewerUtility\n" +
-			"\t{\n" +
-			"\t\tpublic static string ConvertToXml(System.Data.DataSet Data) { return Data.GetXml(); }\n" +
-			"\t\tpublic static string ConvertToXml(System.Data.DataTable Data) { System.Data.DataSet ds = new System.Data.DataSet(); ds.Tables.Add(Data.Copy()); return ds.GetXml(); }\n" +
-			"\t}\n" +
-			"}\n";
+		private const string Utility = DebugViewerTests.Utility;
 
 		/// <summary>A project of the files given opened as the solution; the DOM's item of the first file.</summary>
 		private static ProjectItem Open(out string folder, params string[] files)

@@ -1,2 +1,2 @@
-// The tests (tests/IxdaNix.Tests) reach the library's internal classes.
+// The tests (tests/IxdaNix.Tests) reach the add-in's internal classes.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("IxdaNix.Tests")]
