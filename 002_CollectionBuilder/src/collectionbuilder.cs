@@ -268,6 +268,7 @@ namespace CollectionBuilder
 			this.AcceptButton = this.cmdOK;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.CancelButton = this.cmdCancel;
+			this.Text = "IxdaNix CollectionBuilder Plugin - Generate New Collection";
 			this.ClientSize = new System.Drawing.Size(556, 462);
 			this.ControlBox = false;
 			this.Controls.Add(this.grpEvents);
@@ -278,7 +279,6 @@ namespace CollectionBuilder
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
 			this.Name = "CollectionProperties";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Text = "IxdaNix CollectionBuilder Plugin - Generate New Collection";
 			this.Load += new System.EventHandler(this.CollectionProperties_Load);
 			this.grpGeneralProperties.ResumeLayout(false);
 			this.grpEvents.ResumeLayout(false);

@@ -96,6 +96,7 @@ namespace GooglePlugin
 			this.AcceptButton = this.Search;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.CancelButton = this.Cancel;
+			this.Text = "Search Google - Enter Keywords";
 			this.ClientSize = new System.Drawing.Size(410, 116);
 			this.ControlBox = false;
 			this.Controls.Add(this.Keywords);
@@ -105,7 +106,6 @@ namespace GooglePlugin
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Name = "EnterSearchText";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Text = "Search Google - Enter Keywords";
 			this.Load += new System.EventHandler(this.EnterSearchText_Load);
 			this.ResumeLayout(false);
 

@@ -366,6 +366,7 @@ namespace ScreenCapture {
 			// StartSelectCapture
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.Text = "Start SelectObject Capture";
 			this.ClientSize = new System.Drawing.Size(272, 136);
 			this.ControlBox = false;
 			this.Controls.Add(this.label1);
@@ -373,7 +374,6 @@ namespace ScreenCapture {
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Name = "StartSelectCapture";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Text = "Start SelectObject Capture";
 			this.ResumeLayout(false);
 		}
 		#endregion

@@ -171,6 +171,7 @@ namespace IxdaNix
 			// PropertyPageUI
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.Text = "IxdaNix Preferences";
 			this.ClientSize = new System.Drawing.Size(618, 484);
 			this.ControlBox = false;
 			this.Controls.Add(this.pnlProperties);
@@ -181,7 +182,6 @@ namespace IxdaNix
 			this.MinimumSize = new System.Drawing.Size(500, 300);
 			this.Name = "PropertyPageUI";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-			this.Text = "IxdaNix Preferences";
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.PropertyPageUI_Closing);
 			this.Load += new System.EventHandler(this.PropertyPageUI_Load);
 			this.pnlTree.ResumeLayout(false);

@@ -25,6 +25,11 @@ namespace DevEnv
 		static int Main(string[] args)
 		{
 			Application.EnableVisualStyles();
+			// as in Visual Studio, an exception that an add-in's window lets escape is shown, and the host goes on
+			Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e)
+			{
+				MessageBox.Show(e.Exception.Message, "DevEnv", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			};
 			HostDTE dte = new HostDTE();
 			string folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
 			IDTExtensibility2 connect = null;

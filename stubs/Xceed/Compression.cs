@@ -1,16 +1,25 @@
 // Stand-in for Xceed.Compression (Xceed Streaming Compression Library), which can't be had here, with the
 // members IxdaNix's Compression class calls. QuickCompression compresses a whole byte array in one call
-// with System.IO.Compression.DeflateStream and expands it again; Licenser.LicenseKey is a plain property
-// (the stand-in has no licensing of its own).
+// with System.IO.Compression.DeflateStream and expands it again. The component's licence check stays in force:
+// the stand-in can't tell a valid key, so, as a licence server's stand-in does, it refuses every key, and
+// QuickCompression throws while unlicensed. Only a test's own call (the internal Licenser.Licensed) marks it
+// licensed; no start, setting, environment variable, date or key does.
 using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.IO;
 using System.IO.Compression;
+
+[assembly: InternalsVisibleTo("IxdaNix.Tests")]
 
 namespace Xceed.Compression
 {
 	public sealed class Licenser
 	{
 		private static string licenseKey = "";
+
+		// set by a test's own call only
+		internal static bool Licensed;
 
 		private Licenser() {}
 
@@ -25,8 +34,15 @@ namespace Xceed.Compression
 	{
 		private QuickCompression() {}
 
+		private static void CheckLicense()
+		{
+			if(!Licenser.Licensed)
+				throw new LicenseException(typeof(QuickCompression), null, "Xceed Compression is not licensed: the licence key was refused.");
+		}
+
 		public static byte[] Compress(byte[] buffer)
 		{
+			CheckLicense();
 			if(buffer == null) throw new ArgumentNullException("buffer");
 			using(MemoryStream output = new MemoryStream())
 			{
@@ -40,6 +56,7 @@ namespace Xceed.Compression
 
 		public static byte[] Decompress(byte[] buffer)
 		{
+			CheckLicense();
 			if(buffer == null) throw new ArgumentNullException("buffer");
 			using(MemoryStream input = new MemoryStream(buffer))
 			using(DeflateStream inflate = new DeflateStream(input, CompressionMode.Decompress))

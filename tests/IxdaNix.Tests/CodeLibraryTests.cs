@@ -26,12 +26,15 @@ namespace IxdaNix.Tests
 		public CodeLibraryTests()
 		{
 			Environment.SetEnvironmentVariable("IXDANIX_SQL_ROOT", root);
+			// notes and code are compressed: the tests' own call marks the Xceed stand-in licensed
+			Xceed.Compression.Licenser.Licensed = true;
 			connection = Restore("CodeLibrary");
 			Globals.Properties.SetProperty(Library.CONNECTIONKEY, connection);
 		}
 
 		public void Dispose()
 		{
+			Xceed.Compression.Licenser.Licensed = false;
 			Globals.Properties.SetProperty(Library.CONNECTIONKEY, oldConnection);
 			Environment.SetEnvironmentVariable("IXDANIX_SQL_ROOT", oldRoot);
 			Directory.Delete(root, true);
@@ -411,6 +414,16 @@ namespace IxdaNix.Tests
 		#endregion
 
 		#region Faults
+		[Fact]
+		public void UnlicensedCompressionRefusesToSaveOrReadCode()
+		{
+			MakeFolder(new Library(), "Loops", "forlicence");
+			Xceed.Compression.Licenser.Licensed = false;
+			ItemCode code = CSharp(new Library().Categories["Loops"].Items["Loop"]);
+			Assert.Throws<System.ComponentModel.LicenseException>(() => code.Code);
+			Assert.Throws<System.ComponentModel.LicenseException>(() => code.Code = "while(true) {}");
+		}
+
 		[Fact]
 		public void UnknownKeywordIsNoTemplate()
 		{

@@ -227,6 +227,7 @@ namespace IxdaNix
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.CancelButton = this.cmdCancel;
+			this.Text = "Connect to SQL Server";
 			this.ClientSize = new System.Drawing.Size(338, 256);
 			this.ControlBox = false;
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
@@ -251,7 +252,6 @@ namespace IxdaNix
 			this.MinimizeBox = false;
 			this.Name = "EditConnection";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Text = "Connect to SQL Server";
 			this.Load += new System.EventHandler(this.EditConnection_Load);
 			this.Activated += new System.EventHandler(this.EditConnection_Activated);
 			this.ResumeLayout(false);
@@ -586,11 +586,6 @@ namespace IxdaNix
 		#region event handlers
 		private void EditConnection_Load(object sender, System.EventArgs e)
 		{
-			// Under Mono a form without a control box loses its caption's height from the client
-			// area, which hides the buttons; the designed margin below them is given back.
-			if (cmdCancel.Bottom > ClientSize.Height)
-				ClientSize = new Size(ClientSize.Width, cmdCancel.Bottom + 7);
-
 			// sql server list
 			string[] servers;
 			// LocalOnly is read here, so it must be set before the form loads. It also turns the

@@ -57,6 +57,7 @@ namespace IxdaNix
 			// Progress
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.Text = "Installing the CodeLibrary database";
 			this.ClientSize = new System.Drawing.Size(338, 84);
 			this.ControlBox = false;
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
@@ -65,7 +66,6 @@ namespace IxdaNix
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Name = "Progress";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Text = "Installing the CodeLibrary database";
 			this.ResumeLayout(false);
 		}
 

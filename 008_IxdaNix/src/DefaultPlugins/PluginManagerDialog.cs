@@ -154,6 +154,7 @@ namespace IxdaNix.DefaultPlugins
       // PluginManagerDialog
       // 
       this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+      this.Text = "IxdaNix Plugin Preferences";
       this.ClientSize = new System.Drawing.Size(624, 470);
       this.ControlBox = false;
       this.Controls.Add(this.Cancel);
@@ -167,7 +168,6 @@ namespace IxdaNix.DefaultPlugins
       this.MinimizeBox = false;
       this.Name = "PluginManagerDialog";
       this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-      this.Text = "IxdaNix Plugin Preferences";
       this.Load += new System.EventHandler(this.PluginManagerDialog_Load);
       this.ResumeLayout(false);
 

@@ -107,6 +107,7 @@ namespace IxdaNix.DefaultPlugins
 			this.AcceptButton = this.OK;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.CancelButton = this.Cancel;
+			this.Text = "Select the Project";
 			this.ClientSize = new System.Drawing.Size(472, 440);
 			this.ControlBox = false;
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
@@ -116,7 +117,6 @@ namespace IxdaNix.DefaultPlugins
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Name = "ProjectSelectDialog";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-			this.Text = "Select the Project";
 			this.Load += new System.EventHandler(this.ProjectSelectDialog_Load);
 			this.ResumeLayout(false);
 
