@@ -176,21 +176,25 @@ namespace IxdaNix.Tests
 		[Fact]
 		public void A_VB_project_gets_a_VB_collection()
 		{
-			// the stand-in's code model reads C# files only, so the class comes from a C# file of the .vbproj
-			string folder = Path.GetDirectoryName(Ide.Project("Order.cs", Order));
+			string folder = Path.GetDirectoryName(Ide.Project("Models.vb", "Namespace Shop\n\tPublic Class Product\n\tEnd Class\n\n\tPublic Interface IPriced\n\tEnd Interface\nEnd Namespace\n",
+				"Customer.vb", "Public Class Customer\n\tPublic Name As String\nEnd Class\n"));
 			string project = Path.Combine(folder, "Demo.vbproj");
-			File.WriteAllText(project, "<Project><PropertyGroup><RootNamespace>Demo</RootNamespace></PropertyGroup><ItemGroup><Compile Include=\"Order.cs\" /></ItemGroup></Project>");
+			File.WriteAllText(project, "<Project><PropertyGroup><RootNamespace>Demo</RootNamespace></PropertyGroup><ItemGroup><Compile Include=\"Models.vb\" /><Compile Include=\"Customer.vb\" /></ItemGroup></Project>");
 			dte.Solution.Open(project);
 
-			Generate("Shop.Sales.Order", null, true, false);
+			List<string> seen = new List<string>();
+			Generate("Shop.Product", null, true, false, seen);
 			Click();
 
-			// the new file takes the extension of the class's own file
-			string text = File.ReadAllText(Path.Combine(folder, "OrderCollection.cs"));
-			Assert.Contains("Namespace Shop.Sales", text);
-			Assert.Contains("Public Class OrderCollection\n        Inherits Object\n        Implements System.Collections.ICollection", text.Replace("\r\n", "\n"));
+			// the VB files' classes and interfaces are offered; the new file takes the extension of the class's own file
+			Assert.Equal(new[] { "Shop.IPriced", "Customer", "Shop.Product", "ProductCollection Shop" }, seen);
+			string text = File.ReadAllText(Path.Combine(folder, "ProductCollection.vb"));
+			Assert.Contains("Namespace Shop", text);
+			Assert.Contains("Public Class ProductCollection\n        Inherits Object\n        Implements System.Collections.ICollection", text.Replace("\r\n", "\n"));
+			Assert.Contains("Public Overridable Function Add(ByVal value As Product) As Integer", text);
 			Assert.Contains("RaiseEvent Inserting(Me, value)", text);
-			Assert.Contains("Public Overridable Function GetEnumerator() As System.Collections.IEnumerator Implements System.Collections.IEnumerable.GetEnumerator", text);
+			Assert.NotNull(Globals.ActiveProject.Find("ProductCollection.vb"));
+			Assert.Equal("ProductCollection.vb", dte.ActiveDocument.Name);
 		}
 
 		[Fact]

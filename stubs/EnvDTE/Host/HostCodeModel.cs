@@ -5,7 +5,8 @@
 // buffer, by part) and members; types of members and bases are resolved over the project's sources
 // and the framework. The model is parsed again after an edit; an element that is still there stays the
 // same object. Setting a name, access, modifier, type or comment, or adding an attribute or a base,
-// edits the text. A VB file has no code model here. Own code.
+// edits the text. A VB file's model (from Microsoft.CodeAnalysis.VisualBasic) has its namespaces,
+// classes and interfaces only, with their names, full names and spans. Own code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +18,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
+using VB = Microsoft.CodeAnalysis.VisualBasic;
 
 namespace EnvDTE.Host
 {
@@ -64,7 +66,7 @@ namespace EnvDTE.Host
 			if(tree != null && buffer.Version == version)
 				return;
 			version = buffer.Version;
-			tree = CSharpSyntaxTree.ParseText(buffer.Text, path: item.FullPath);
+			tree = item.FullPath.EndsWith(".vb", StringComparison.OrdinalIgnoreCase) ? VB.VisualBasicSyntaxTree.ParseText(buffer.Text, path: item.FullPath) : CSharpSyntaxTree.ParseText(buffer.Text, path: item.FullPath);
 			semantic = null;
 			previous = known;
 			known = new Dictionary<string, HostCodeElement>();
@@ -104,13 +106,13 @@ namespace EnvDTE.Host
 					foreach(AttributeSyntax attribute in ((AttributeListSyntax)child).Attributes)
 						Add(list, ordinals, parent, new HostCodeAttribute(), attribute, child);
 				}
-				else if(child is NamespaceDeclarationSyntax)
+				else if(child is NamespaceDeclarationSyntax || child is VB.Syntax.NamespaceBlockSyntax)
 					Add(list, ordinals, parent, new HostCodeNamespace(), child, null);
-				else if(child is ClassDeclarationSyntax)
+				else if(child is ClassDeclarationSyntax || child is VB.Syntax.ClassBlockSyntax)
 					Add(list, ordinals, parent, new HostCodeClass(), child, null);
 				else if(child is StructDeclarationSyntax)
 					Add(list, ordinals, parent, new HostCodeStruct(), child, null);
-				else if(child is InterfaceDeclarationSyntax)
+				else if(child is InterfaceDeclarationSyntax || child is VB.Syntax.InterfaceBlockSyntax)
 					Add(list, ordinals, parent, new HostCodeInterface(), child, null);
 				else if(child is EnumDeclarationSyntax)
 					Add(list, ordinals, parent, new HostCodeEnum(), child, null);
@@ -659,7 +661,7 @@ namespace EnvDTE.Host
 	{
 		NamespaceDeclarationSyntax Syntax { get { return (NamespaceDeclarationSyntax)node; } }
 		public override vsCMElement Kind { get { return vsCMElement.vsCMElementNamespace; } }
-		internal override TextSpan NameSpan { get { return Syntax.Name.Span; } }
+		internal override TextSpan NameSpan { get { return node is VB.Syntax.NamespaceBlockSyntax ? ((VB.Syntax.NamespaceBlockSyntax)node).NamespaceStatement.Name.Span : Syntax.Name.Span; } }
 		internal override SyntaxToken OpenBrace { get { return Syntax.OpenBraceToken; } }
 		internal override SyntaxToken CloseBrace { get { return Syntax.CloseBraceToken; } }
 
@@ -689,6 +691,8 @@ namespace EnvDTE.Host
 			{
 				if(node is BaseTypeDeclarationSyntax)
 					return ((BaseTypeDeclarationSyntax)node).Identifier.Span;
+				if(node is VB.Syntax.TypeBlockSyntax)
+					return ((VB.Syntax.TypeBlockSyntax)node).BlockStatement.Identifier.Span;
 				return ((DelegateDeclarationSyntax)node).Identifier.Span;
 			}
 		}

@@ -696,12 +696,12 @@ namespace EnvDTE.Host
 			return document;
 		}
 
-		/// <summary>The code model of a C# file (from its buffer); other files have none (a VB file neither).</summary>
+		/// <summary>The code model of a C# or VB file (from its buffer); other files have none.</summary>
 		public FileCodeModel FileCodeModel
 		{
 			get
 			{
-				if(isFolder || !fullPath.EndsWith(".cs", StringComparison.OrdinalIgnoreCase))
+				if(isFolder || !(fullPath.EndsWith(".cs", StringComparison.OrdinalIgnoreCase) || fullPath.EndsWith(".vb", StringComparison.OrdinalIgnoreCase)))
 					return null;
 				if(codeModel == null)
 					codeModel = new HostFileCodeModel(this);
