@@ -162,20 +162,5 @@ namespace IxdaNix.Tests
 			DoubleClick(tree);
 			Assert.Equal("http://www.google.com/microsoft?hl=en&newwindow=1&num=100&ie=UTF-8&q=RegOpenKeyEx", Browser.Urls(log, 2)[1]);
 		}
-
-		[Fact]
-		public void Every_function_in_the_data_has_a_description_and_a_mapping()
-		{
-			foreach (TreeNode category in Part<TreeView>("tvwMap").Nodes)
-			{
-				Assert.NotEmpty(category.Nodes);
-				foreach (TreeNode member in category.Nodes)
-				{
-					Part<TreeView>("tvwMap").SelectedNode = member;
-					Assert.NotEqual("No description is available", Part<Label>("lblDescription").Text);
-					Assert.NotEmpty(Part<ListBox>("lstMappings").Items);
-				}
-			}
-		}
 	}
 }

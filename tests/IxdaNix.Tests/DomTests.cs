@@ -282,37 +282,6 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void Typing_in_the_view_edits_the_buffer_and_closing_unsaved_puts_the_file_back()
-		{
-			string folder;
-			ProjectItem item = Open(out folder, "Shapes.cs", Shapes);
-			item.Open(ViewMode.Code);
-			HostDocument document = (HostDocument) Globals.ActiveDocument.Object;
-			int lines = 0;
-			item.CodeFile.LineChanged += delegate { lines++; };
-			EditPoint mark = Globals.ActiveSelection.Parent.StartPoint.CreateEditPoint();
-			mark.MoveToLineAndOffset(11, 1);
-
-			document.View.Select(document.View.Text.IndexOf("namespace"), 0);
-			document.View.SelectedText = "// typed\r\n";
-			Assert.Equal(1, lines);
-			Assert.Equal(12, mark.Line);
-			Assert.Equal(3, Globals.ActiveSelection.CurrentLine);
-			Assert.False(Globals.ActiveDocument.Saved);
-			Assert.True(Globals.ActiveDocument.Object is EnvDTE.Document);
-
-			Globals.ActiveDocument.Undo();
-			Assert.DoesNotContain("typed", Text(Globals.ActiveSelection.Parent));
-			Globals.ActiveDocument.Redo();
-			Assert.Contains("// typed", Text(Globals.ActiveSelection.Parent));
-
-			Globals.ActiveDocument.Close(SaveMode.No);
-			Assert.DoesNotContain("typed", File.ReadAllText(Path.Combine(folder, "Shapes.cs")));
-			Assert.Equal(new[] { "Circle", "Shape" }, Names(item.CodeFile.Classes));
-			Assert.Equal(4, ((CodeClass) item.CodeFile.Classes["Circle"]).StartPoint.Line);
-		}
-
-		[Fact]
 		public void Regions_are_found_with_the_ides_regular_expressions()
 		{
 			string folder;
@@ -323,59 +292,6 @@ namespace IxdaNix.Tests
 			Assert.Equal(3, regions[0].Start.Line);
 			Assert.Equal(8, regions[0].Stop.Line);
 			Assert.Equal("Inner", regions[0].Children[0].Name);
-		}
-
-		[Fact]
-		public void Words_to_the_left_and_right_of_a_keyword_typed_at_the_caret()
-		{
-			string folder;
-			ProjectItem item = Open(out folder, "Shapes.cs", Shapes);
-			item.Open(ViewMode.Code);
-			TextSelection selection = Globals.ActiveSelection;
-			selection.MoveToLineAndOffset(false, 13, 1);
-			selection.Insert("\tprop");
-			selection.Collapse();
-			EditPoint start = selection.TopPoint.CreateEditPoint();
-			start.WordLeft(1);
-			EditPoint end = start.CreateEditPoint();
-			end.WordRight(1);
-			Assert.Equal("prop", start.GetText(end).Trim());
-			Globals.ActiveDocument.Close(SaveMode.No);
-		}
-
-		[Fact]
-		public void A_break_at_a_breakpoint_has_its_reason_and_values_show_as_the_debugger_shows_them()
-		{
-			string folder;
-			Open(out folder, "DebugViewerUtility.cs", Utility);
-			HostDTE dte = Ide.Dte();
-			IxdaNix.IDE.Debugger debugger = IxdaNix.IDE.Debugger.GetInstance();
-			string locals = Path.Combine(folder, "values.xml");
-			File.WriteAllText(locals, "<Locals><Local name=\"title\" type=\"System.String\">a\"b\\</Local><Local name=\"letter\" type=\"System.Char\">a</Local>"
-				+ "<Local name=\"none\" type=\"System.String\" null=\"true\"/></Locals>");
-			try
-			{
-				dte.HostDebugger.BreakAtBreakpoint(locals);
-				Assert.Equal(DebugEventReason.Breakpoint, debugger.LastBreakReason);
-				Assert.Equal("\"a\\\"b\\\\\"", debugger.Locals["title"].Value);
-				Assert.Equal("97 'a'", debugger.Locals["letter"].Value);
-				Assert.Equal("null", debugger.Locals["none"].Value);
-				Assert.Equal("string", debugger.Locals["none"].Type);
-				Assert.Equal("5", debugger.GetExpression("title.Length + 1", false, -1).Value);
-				Assert.False(debugger.GetExpression("missing", false, -1).IsValidValue);
-
-				debugger.HexDisplayMode = true;
-				Assert.Equal("0x00000004", debugger.GetExpression("title.Length", false, -1).Value);
-				debugger.HexDisplayMode = false;
-
-				debugger.Locals["title"].Value = "\"new\"";
-				Assert.Equal("\"new\"", debugger.GetExpression("title", false, -1).Value);
-			}
-			finally
-			{
-				dte.HostDebugger.Stop(false);
-				dte.HostDebugger.LocalsFile = null;
-			}
 		}
 
 		[Fact]

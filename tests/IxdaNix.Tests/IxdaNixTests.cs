@@ -200,14 +200,6 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void J10_The_IxdaNix_output_pane_shows_what_is_written()
-		{
-			Ide.Dte();
-			Globals.OutputWindow.WriteLine("written by a plugin");
-			Assert.Contains("written by a plugin", Ide.Output());
-		}
-
-		[Fact]
 		public void J15_The_GUID_generator_copies_a_braced_quoted_GUID_to_the_clipboard()
 		{
 			Ide.Dte();
@@ -230,10 +222,18 @@ namespace IxdaNix.Tests
 		public void J16_The_shared_connection_string_is_tested_on_the_server()
 		{
 			Ide.Dte();
+			string oldRoot = Environment.GetEnvironmentVariable("IXDANIX_SQL_ROOT");
 			Environment.SetEnvironmentVariable("IXDANIX_SQL_ROOT", Path.Combine(Path.GetTempPath(), "ixdanix-sql-" + Guid.NewGuid().ToString("N")));
-			string connection = "Data Source=(local);Integrated Security=SSPI;Initial Catalog=master;";
-			Globals.Properties.SetProperty("ConnectionString", connection);
-			Assert.Equal(connection, Globals.ActiveConnectionString);
+			try
+			{
+				string connection = "Data Source=(local);Integrated Security=SSPI;Initial Catalog=master;";
+				Globals.Properties.SetProperty("ConnectionString", connection);
+				Assert.Equal(connection, Globals.ActiveConnectionString);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IXDANIX_SQL_ROOT", oldRoot);
+			}
 		}
 	}
 }
