@@ -102,7 +102,8 @@ namespace ScreenCapture {
 			if (window == null) {
 				throw new ArgumentException("There is no window " + hwnd + " in this program.", "hwnd");
 			}
-			return window.Parent == null ? window.Bounds : window.Parent.RectangleToScreen(window.Bounds);
+			// clipped to the screen, as Windows clips the copy: a maximized window's frame reaches past it
+			return Rectangle.Intersect(window.Parent == null ? window.Bounds : window.Parent.RectangleToScreen(window.Bounds), SystemInformation.VirtualScreen);
 		}
 	}
 }

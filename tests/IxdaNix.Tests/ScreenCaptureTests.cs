@@ -180,9 +180,22 @@ namespace IxdaNix.Tests
 			Assert.Empty(Capture(2));
 			Assert.Equal(dte.MainWindow.Bounds.Size, Shown());
 
+			// maximized, the window's frame reaches past the screen (set so by hand: no window manager here maximizes)
+			Rectangle normal = dte.MainWindow.Bounds;
+			dte.MainWindow.Bounds = Rectangle.Inflate(Screen.PrimaryScreen.Bounds, 4, 4);
+			try
+			{
+				Assert.Empty(Capture(2));
+				Assert.Equal(Screen.PrimaryScreen.Bounds.Size, Shown());
+			}
+			finally
+			{
+				dte.MainWindow.Bounds = normal;
+			}
+
 			ListBox captures = Captures();
-			Assert.Equal(2, captures.Items.Count);
-			Assert.Equal(1, captures.SelectedIndex);
+			Assert.Equal(3, captures.Items.Count);
+			Assert.Equal(2, captures.SelectedIndex);
 
 			dte.Solution.Close(false);
 			Assert.Equal("Startup Project", Types()[0]);

@@ -201,6 +201,9 @@ namespace EnvDTE.Host
 						{
 							e.Cancel = true;
 							Visible = false;
+							// Mono's Form.Close (the close box) marks the form closed all the same, and
+							// Form.ActiveForm passes over a closed form: the mark goes once Close returns.
+							form.BeginInvoke((MethodInvoker)delegate { typeof(Form).GetField("closed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, false); });
 						}
 					};
 				}
