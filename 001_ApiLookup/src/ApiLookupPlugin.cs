@@ -57,6 +57,11 @@ namespace ApiLookup
 
 		public void OnDisconnect(IxdaNix.PluginInterface.DisconnectMode disconnectMode)
 		{
+			if (this.toolbar != null)
+			{
+				this.toolbar.Dispose();
+				this.toolbar = null;
+			}
 		}
 
 		#endregion

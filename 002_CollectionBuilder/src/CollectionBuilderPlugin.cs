@@ -13,7 +13,7 @@ namespace CollectionBuilder
 	public class CollectionBuilderPlugin : IIxdaNixPlugin
 	{
 		/// <summary>
-		/// Created in OnConnect; OnDisconnect leaves the toolbar and handler in place.
+		/// Created in OnConnect; OnDisconnect disposes the toolbar, which removes its button.
 		/// </summary>
 		private Toolbar toolbar;
 		private ToolbarButton cmdRun;
@@ -91,6 +91,11 @@ namespace CollectionBuilder
 		/// <param name="disconnectMode">Why the plugin is being disconnected.</param>
 		public void OnDisconnect(DisconnectMode disconnectMode)
 		{
+			if(toolbar != null)
+			{
+				toolbar.Dispose();
+				toolbar = null;
+			}
 		}
 
 		/// <summary>

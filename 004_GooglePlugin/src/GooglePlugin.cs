@@ -61,6 +61,11 @@ namespace GooglePlugin
 
 		public void OnDisconnect(DisconnectMode disconnectMode)
 		{
+			if (toolbar != null)
+			{
+				toolbar.Dispose();
+				toolbar = null;
+			}
 		}
 		#endregion
 

@@ -78,6 +78,16 @@ namespace ScreenCapture {
 
 		
 		public void OnDisconnect(DisconnectMode disconnectMode) {
+			if (this.toolbar != null) {
+				this.toolbar.Dispose();
+				this.toolbar = null;
+			}
+			// The solution's events must no longer reach the disposed combo.
+			Solution.GetInstance().Opened -= new EventHandler(ScreenCapturePlugin_Opened);
+			Solution.GetInstance().BeforeClosing -= new EventHandler(ScreenCapturePlugin_BeforeClosing);
+			Solution.GetInstance().ProjectAdded -= new ProjectAddedEventHandler(ScreenCapturePlugin_ProjectAdded);
+			Solution.GetInstance().ProjectRemoved -= new ProjectRemovedEventHandler(ScreenCapturePlugin_ProjectRemoved);
+			Solution.GetInstance().ProjectRenamed -= new ProjectRenamedEventHandler(ScreenCapturePlugin_ProjectRenamed);
 			try {
 				this.hotkey.Close();
 				this.hotkey = null;

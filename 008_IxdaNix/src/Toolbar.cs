@@ -64,13 +64,22 @@ namespace IxdaNix
 		/// </summary>
 		public void Dispose()
 		{
+			Dispose(true);
+		}
+
+		/// <summary>
+		/// Disposes without saving the layout when the caller has saved it already.
+		/// </summary>
+		private void Dispose(bool saveLayout)
+		{
 			try
 			{
 				if(controls != null)
 				{
 					// The layout is saved while the bar is still visible so the stored Visible
 					// flag reflects its last state.
-					SaveLayout();
+					if(saveLayout)
+						SaveLayout();
 					this.Visible = false;
 					// Must come before the loop in DisposeAll continues, which takes instances[0]
 					// each pass and only ends once each Dispose removes itself.
@@ -123,12 +132,18 @@ namespace IxdaNix
 		{
 			if (instances != null)
 			{
+				// Every layout is saved before any bar is hidden: a hidden bar moves the bars
+				// after it in its row.
+				foreach (Toolbar toolbar in instances)
+				{
+					toolbar.SaveLayout();
+				}
 				// If a Dispose ever failed before RemoveInstance, instances[0] would stay put and
 				// this loop would never end.
 				while (instances.Count > 0)
 				{
 					Toolbar toolbar = (Toolbar) instances[0];
-					toolbar.Dispose();
+					toolbar.Dispose(false);
 					
 				}
 				instances = null;

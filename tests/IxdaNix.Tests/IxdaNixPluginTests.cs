@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
+using EnvDTE.Host;
 using IxdaNix.DefaultPlugins;
 using Xunit;
 
@@ -19,6 +20,17 @@ namespace IxdaNix.Tests
 				if (item.Text == name)
 					return item;
 			return null;
+		}
+
+		/// <summary>The shown buttons of that caption on the command bar named (none while the bar is hidden).</summary>
+		private static int Buttons(string name, string caption)
+		{
+			HostCommandBar bar = (HostCommandBar) Ide.Dte().CommandBars[name];
+			int count = 0;
+			foreach (HostCommandBarControl control in bar.HostControls.List)
+				if (bar.Visible && control.Caption == caption && control.Visible)
+					count++;
+			return count;
 		}
 
 		[Fact]
@@ -62,6 +74,7 @@ namespace IxdaNix.Tests
 					ListView plugins = Ide.Find<ListView>(dialog, "lvwPlugins");
 					listsSystemPlugin = Item(plugins, "IxdaNix") != null;
 					Item(plugins, "GUID Generator").Checked = load;
+					Item(plugins, "RSS Reader Plugin").Checked = load;
 					Ide.Find<Button>(dialog, "OK").PerformClick();
 				});
 				Ide.Button("IxdaNix", "Plugin Manager").Item.PerformClick();
@@ -69,9 +82,11 @@ namespace IxdaNix.Tests
 
 			manage(false);
 			Assert.Null(Ide.Button("IxdaNix", "Create GUID"));
+			Assert.Equal(0, Buttons("RSS Reader Plugin", "RSS"));
 			Assert.False(listsSystemPlugin);
 			manage(true);
 			Assert.NotNull(Ide.Button("IxdaNix", "Create GUID"));
+			Assert.Equal(1, Buttons("RSS Reader Plugin", "RSS"));
 		}
 
 		[Fact]

@@ -151,13 +151,28 @@ namespace IxdaNix.Tests
 			Assert.Equal(1, changes);
 			Assert.Equal("two", combo.Text);
 
+			// Two bars in a row after a bar that two plugins share, made in the order plugins connect:
+			// the two keep their order over two starts.
+			Func<Toolbar[]> connect = delegate
+			{
+				Toolbar[] made = { new Toolbar("Tests"), new Toolbar("Tests2"), new Toolbar("Tests"), new Toolbar("Tests3") };
+				foreach (Toolbar each in made)
+					((ToolbarButton) each.Controls.Add(ControlType.Button, "Show")).Caption = each.ID;
+				return made;
+			};
 			toolbar.Position = ToolbarPosition.Bottom;
-			toolbar.Dispose();
-			Ide.Stop();
-			Ide.Start(false, false);
-			Toolbar restored = new Toolbar("Tests");
-			Assert.Equal(ToolbarPosition.Bottom, restored.Position);
-			restored.Dispose();
+			Toolbar[] bars = connect();
+			bars[1].Position = ToolbarPosition.Bottom;
+			bars[3].Position = ToolbarPosition.Bottom;
+			for (int start = 0; start < 2; start++)
+			{
+				Ide.Stop();
+				Ide.Start(false, false);
+				bars = connect();
+				Assert.Equal(ToolbarPosition.Bottom, bars[0].Position);
+				Assert.True(bars[1].Left < bars[3].Left);
+			}
+			Ide.Start();
 		}
 
 		[Fact]

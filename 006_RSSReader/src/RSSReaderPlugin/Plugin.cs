@@ -68,6 +68,11 @@ namespace RSSReaderPlugin
 		{
 			try
 			{
+				if(toolbar != null)
+				{
+					toolbar.Dispose();
+					toolbar = null;
+				}
 				if(feedViewWindow != null)
 					feedViewWindow.Close(IxdaNix.DOM.SaveMode.No);
 				if(tvwSubscriptions != null)

@@ -143,10 +143,10 @@ namespace EnvDTE.Host
 		HostBarDock Dock { get { return position == MsoBarPosition.msoBarFloating ? null : dte.MainWindow.PanelFor(position); } }
 		int left;
 
-		/// <summary>The bar's place along its row (a floating bar: its form's screen position); bars in a row go in this order.</summary>
+		/// <summary>The bar's place along its row as if the row did not wrap (a floating bar: its form's screen position); bars in a row go in this order.</summary>
 		public int Left
 		{
-			get { return Dock == null ? floatForm.Left : (Dock.Vertical ? strip.Top : strip.Left); }
+			get { return Dock == null ? floatForm.Left : Dock.PlaceOf(strip); }
 			set
 			{
 				left = value;
@@ -182,7 +182,8 @@ namespace EnvDTE.Host
 
 	/// <summary>
 	/// A bar area of the main window (top, bottom, left or right): rows of command bars, each row a
-	/// flow of tool strips ordered by the place asked for.
+	/// flow of tool strips ordered by the place asked for, that wraps where the window is too small for
+	/// it (in Visual Studio bars that don't fit go to a new row).
 	/// </summary>
 	public class HostBarDock : Panel
 	{
@@ -205,6 +206,20 @@ namespace EnvDTE.Host
 			return rows.FindIndex(r => r.Controls.Contains(strip));
 		}
 
+		/// <summary>Where a strip lies along its row as if the row did not wrap: the length of the shown strips before it.</summary>
+		public int PlaceOf(ToolStrip strip)
+		{
+			int place = 0;
+			foreach(Control each in rows[RowOf(strip)].Controls)
+			{
+				if(each == strip)
+					break;
+				if(each.Visible)
+					place += Vertical ? each.Height : each.Width;
+			}
+			return place;
+		}
+
 		/// <summary>Puts a strip into a row (a new last row when past the last), ordered by its place.</summary>
 		public void Place(ToolStrip strip, int row, int place)
 		{
@@ -214,7 +229,7 @@ namespace EnvDTE.Host
 				FlowLayoutPanel added = new FlowLayoutPanel();
 				added.AutoSize = true;
 				added.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-				added.WrapContents = false;
+				added.WrapContents = true;
 				added.Margin = Padding.Empty;
 				added.FlowDirection = Vertical ? FlowDirection.TopDown : FlowDirection.LeftToRight;
 				added.Dock = Vertical ? DockStyle.Left : DockStyle.Top;
@@ -598,7 +613,11 @@ namespace EnvDTE.Host
 
 		public void Clear()
 		{
-			Quietly(delegate { combo.Items.Clear(); });
+			Quietly(delegate
+			{
+				combo.Items.Clear();
+				combo.Text = "";
+			});
 		}
 
 		public void RemoveItem(int Index)
@@ -612,6 +631,8 @@ namespace EnvDTE.Host
 			set
 			{
 				base.Visible = value;
+				// Mono leaves the box of a hidden tool strip combo on the strip
+				combo.Control.Visible = value;
 				label.Available = value && style == MsoComboStyle.msoComboLabel;
 			}
 		}
