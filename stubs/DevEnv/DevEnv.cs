@@ -65,7 +65,7 @@ namespace DevEnv
 
 			dte.MainWindow.FormClosing += delegate(object sender, FormClosingEventArgs e)
 			{
-				dte.Solution.Close(false);
+				dte.MainWindow.CloseSolution();
 				if(dte.Solution.IsOpen)
 				{
 					e.Cancel = true;

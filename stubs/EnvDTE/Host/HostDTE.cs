@@ -136,12 +136,15 @@ namespace EnvDTE.Host
 			command(CommandArgs ?? "");
 		}
 
-		/// <summary>Saves every open document that has changes.</summary>
+		/// <summary>Saves every open document that has changes, and every project file whose items changed.</summary>
 		public void SaveAll()
 		{
 			foreach(HostWindow window in windows.List.ToArray())
 				if(window.HostDocument != null && !window.HostDocument.Saved)
 					window.HostDocument.Save();
+			foreach(HostProject project in solution.ProjectList)
+				if(project.IsDirty)
+					project.Save();
 		}
 
 		/// <summary>Makes a window the active one and raises WindowActivated(got, lost).</summary>

@@ -35,7 +35,7 @@ namespace EnvDTE.Host
 			MenuStrip menu = new MenuStrip();
 			ToolStripMenuItem file = new ToolStripMenuItem("&File");
 			file.DropDownItems.Add(new ToolStripMenuItem("&Open Solution or Project...", null, delegate { OpenSolution(); }));
-			file.DropDownItems.Add(new ToolStripMenuItem("&Close Solution", null, delegate { dte.Solution.Close(false); }));
+			file.DropDownItems.Add(new ToolStripMenuItem("&Close Solution", null, delegate { CloseSolution(); }));
 			file.DropDownItems.Add(new ToolStripMenuItem("Save &All", null, delegate { dte.SaveAll(); }, Keys.Control | Keys.Shift | Keys.S));
 			file.DropDownItems.Add(new ToolStripSeparator());
 			file.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, delegate { Close(); }));
@@ -149,8 +149,37 @@ namespace EnvDTE.Host
 			{
 				dialog.Filter = "Solutions and projects|*.sln;*.csproj;*.vbproj|All files|*.*";
 				if(dialog.ShowDialog(this) == DialogResult.OK)
-					dte.Solution.Open(dialog.FileName);
+				{
+					CloseSolution();
+					if(!dte.Solution.IsOpen)
+						dte.Solution.Open(dialog.FileName);
+				}
 			}
+		}
+
+		/// <summary>
+		/// Closes the solution as the IDE's Close Solution and exit do: when documents or projects have
+		/// unsaved changes it asks first whether to save them (Cancel leaves the solution open).
+		/// </summary>
+		public void CloseSolution()
+		{
+			HostSolution solution = (HostSolution)dte.Solution;
+			System.Collections.Generic.List<string> changed = new System.Collections.Generic.List<string>();
+			foreach(HostWindow window in ((HostWindows)dte.Windows).List)
+				if(window.HostDocument != null && window.HostDocument.ProjectItem != null && !window.HostDocument.Saved)
+					changed.Add(window.HostDocument.Name);
+			foreach(HostProject project in solution.ProjectList)
+				if(project.IsDirty)
+					changed.Add(project.Name);
+			bool save = false;
+			if(changed.Count > 0)
+			{
+				DialogResult answer = MessageBox.Show(this, "Save changes to the following items?\r\n\r\n" + string.Join("\r\n", changed), Text, MessageBoxButtons.YesNoCancel);
+				if(answer == DialogResult.Cancel)
+					return;
+				save = answer == DialogResult.Yes;
+			}
+			solution.Close(save);
 		}
 
 		internal void DebuggerModeChanged(dbgDebugMode mode)

@@ -100,13 +100,14 @@ namespace EnvDTE.Host
 			dte.HostEvents.HostSolutionEvents.RaiseOpened();
 		}
 
-		/// <summary>Closes the solution unless a QueryCloseSolution handler cancels; its documents close too.</summary>
+		/// <summary>Closes the solution unless a QueryCloseSolution handler cancels; debugging stops first, its documents close too.</summary>
 		public void Close(bool SaveFirst = false)
 		{
 			if(!isOpen)
 				return;
 			if(dte.HostEvents.HostSolutionEvents.RaiseQueryCloseSolution())
 				return;
+			dte.HostDebugger.Stop(false);
 			dte.HostEvents.HostSolutionEvents.RaiseBeforeClosing();
 			foreach(HostWindow window in ((HostWindows)dte.Windows).List.ToArray())
 			{

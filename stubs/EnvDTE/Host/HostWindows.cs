@@ -245,10 +245,15 @@ namespace EnvDTE.Host
 
 		/// <summary>
 		/// A call from another thread (a wrapper's finalizer) goes to the UI thread, as COM hands it
-		/// to Visual Studio's; true when it was handed on.
+		/// to Visual Studio's; true when it was handed on. Once the main window has closed, the
+		/// message loop has ended and the windows are gone: a call then fails as a call into an IDE
+		/// that has shut down does (run on the calling thread, a hide would wait for ever for the
+		/// window system's answer that only the ended loop reads).
 		/// </summary>
 		protected bool Marshalled(MethodInvoker call)
 		{
+			if(dte.MainWindow.IsDisposed)
+				throw new COMException("The object invoked has disconnected from its clients.", unchecked((int)0x80010108));
 			if(!dte.MainWindow.IsHandleCreated || !dte.MainWindow.InvokeRequired)
 				return false;
 			dte.MainWindow.BeginInvoke(call);
