@@ -40,12 +40,21 @@ namespace IxdaNix.Tests
 		{
 			Timer timer = new Timer();
 			timer.Interval = 50;
+			DateTime deadline = DateTime.Now.AddSeconds(30);
 			timer.Tick += delegate
 			{
 				CollectionProperties form = Application.OpenForms.OfType<CollectionProperties>().FirstOrDefault(f => f.Visible);
 				ComboBox classes = form == null ? null : Ide.Find<ComboBox>(form, "cboClassName");
 				if (classes == null || classes.Items.Count == 0)
+				{
+					// a list that stays empty: the dialog closes, and the test fails on what was offered
+					if (form != null && DateTime.Now > deadline)
+					{
+						timer.Dispose();
+						form.Close();
+					}
 					return;
+				}
 				timer.Dispose();
 				List<string> names = classes.Items.Cast<object>().Select(i => i.ToString()).ToList();
 				if (seen != null)
