@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CollectionBuilder;
 using EnvDTE.Host;
@@ -69,28 +68,6 @@ namespace IxdaNix.Tests
 				Ide.Find<Button>(form, "cmdOK").PerformClick();
 			};
 			timer.Start();
-		}
-
-		/// <summary>Answers the next message box of that caption with the result given; its text comes back.</summary>
-		private static List<string> Box(string caption, DialogResult answer)
-		{
-			List<string> texts = new List<string>();
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-					if (form.Text == caption && form.Visible)
-					{
-						timer.Dispose();
-						// Mono's MessageBox form keeps its text in this field
-						texts.Add((string) form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
-						form.DialogResult = answer;
-						return;
-					}
-			};
-			timer.Start();
-			return texts;
 		}
 
 		private static void Click()
@@ -165,14 +142,14 @@ namespace IxdaNix.Tests
 			string first = File.ReadAllText(file);
 
 			Generate("Customer", null, false, true);
-			List<string> asked = Box("Duplicate Class Name", DialogResult.No);
+			List<string> asked = Ide.Box("Duplicate Class Name", DialogResult.No);
 			Click();
 			Assert.Equal(new[] { "CustomerCollection.cs already exists in your project.  Do you wish to replace it?" }, asked);
 			Assert.Equal(first, File.ReadAllText(file));
 
 			// Yes: the open document closes unsaved and the new file is opened in its place
 			Generate("Customer", null, false, true);
-			asked = Box("Duplicate Class Name", DialogResult.Yes);
+			asked = Ide.Box("Duplicate Class Name", DialogResult.Yes);
 			Click();
 			Assert.Single(asked);
 			string second = File.ReadAllText(file);
@@ -210,7 +187,7 @@ namespace IxdaNix.Tests
 		public void With_no_project_it_asks_for_one()
 		{
 			dte.Solution.Close(false);
-			List<string> asked = Box("IxdaNix Collection Builder", DialogResult.OK);
+			List<string> asked = Ide.Box("IxdaNix Collection Builder", DialogResult.OK);
 			Click();
 			Assert.Equal(new[] { "Please load a project before running this plugin" }, asked);
 			Assert.Null(Ide.Open<CollectionProperties>());

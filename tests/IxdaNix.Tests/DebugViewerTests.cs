@@ -34,37 +34,9 @@ namespace IxdaNix.Tests
 		{
 			string project = Ide.Project(files);
 			string folder = Path.GetDirectoryName(project);
-			DataSet data = new DataSet("Shop");
-			DataTable orders = data.Tables.Add("Orders");
-			orders.Columns.Add("Id", typeof(int));
-			orders.Columns.Add("Item", typeof(string));
-			orders.Rows.Add(1, "Pen");
-			orders.Rows.Add(2, "Ink");
-			StringWriter written = new StringWriter();
-			data.WriteXml(written, XmlWriteMode.WriteSchema);
-			File.WriteAllText(Path.Combine(folder, "Demo.locals.xml"), "<Locals><Local name=\"ds\" type=\"System.Data.DataSet\">" + written + "</Local>"
-				+ "<Local name=\"orders\" type=\"System.Data.DataTable\" dataSet=\"ds\" table=\"Orders\"/>"
-				+ "<Local name=\"count\" type=\"System.Int32\">2</Local></Locals>");
+			Ide.LocalsFile(folder);
 			dte.Solution.Open(project);
 			return folder;
-		}
-
-		/// <summary>Answers the next message box of that caption.</summary>
-		private static void Box(string caption, DialogResult answer)
-		{
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-					if (form.Text == caption && form.Visible)
-					{
-						timer.Dispose();
-						form.DialogResult = answer;
-						return;
-					}
-			};
-			timer.Start();
 		}
 
 		/// <summary>The viewer's tree, where the Data Viewer window is open.</summary>
@@ -114,7 +86,7 @@ namespace IxdaNix.Tests
 				Assert.True(button.Enabled);
 
 				// one project: the project dialog closes by itself with it selected
-				Box("Data Viewer Requirements", DialogResult.Yes);
+				Ide.Box("Data Viewer Requirements", DialogResult.Yes);
 				button.PerformClick();
 				Assert.True(File.Exists(Path.Combine(folder, "DebugViewerUtility.cs")));
 				Assert.NotNull(Solution.GetInstance().Projects["Demo"].Find("DebugViewerUtility.cs"));
@@ -146,7 +118,7 @@ namespace IxdaNix.Tests
 			try
 			{
 				dte.HostDebugger.BreakAtBreakpoint();
-				Box("Data Viewer Requirements", DialogResult.Yes);
+				Ide.Box("Data Viewer Requirements", DialogResult.Yes);
 				Ide.Answer<ProjectSelectDialog>(delegate(ProjectSelectDialog dialog)
 				{
 					ListView projects = Ide.Find<ListView>(dialog, "lvwProjects");

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
-using System.Xml;
 using EnvDTE.Host;
 using IxdaNix.DOM;
 using IxdaNix.IDE;
@@ -171,7 +169,7 @@ namespace IxdaNix.Tests
 			string folder;
 			Open(out folder, "DebugViewerUtility.cs", Utility);
 			HostDTE dte = Ide.Dte();
-			dte.HostDebugger.LocalsFile = LocalsFile(folder);
+			dte.HostDebugger.LocalsFile = Ide.LocalsFile(folder);
 			IxdaNix.IDE.Debugger debugger = IxdaNix.IDE.Debugger.GetInstance();
 			List<string> events = new List<string>();
 			IxdaNix.IDE.Debugger.EnterRunModeEventHandler run = delegate(IxdaNix.IDE.Debugger.DebugModeChangedEventArgs e) { events.Add("run " + e.Reason); };
@@ -208,24 +206,6 @@ namespace IxdaNix.Tests
 				dte.HostDebugger.Stop(false);
 				dte.HostDebugger.LocalsFile = null;
 			}
-		}
-
-		/// <summary>A locals file beside the project: a DataSet "Shop" with two orders, its table and a number.</summary>
-		private static string LocalsFile(string folder)
-		{
-			DataSet data = new DataSet("Shop");
-			DataTable orders = data.Tables.Add("Orders");
-			orders.Columns.Add("Id", typeof(int));
-			orders.Columns.Add("Item", typeof(string));
-			orders.Rows.Add(1, "Pen");
-			orders.Rows.Add(2, "Ink");
-			StringWriter written = new StringWriter();
-			data.WriteXml(written, XmlWriteMode.WriteSchema);
-			string path = Path.Combine(folder, "Demo.locals.xml");
-			File.WriteAllText(path, "<Locals><Local name=\"ds\" type=\"System.Data.DataSet\">" + written + "</Local>"
-				+ "<Local name=\"orders\" type=\"System.Data.DataTable\" dataSet=\"ds\" table=\"Orders\"/>"
-				+ "<Local name=\"count\" type=\"System.Int32\">2</Local></Locals>");
-			return path;
 		}
 
 		private static string[] Names(CodeElements elements)

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using EnvDTE.Host;
 using Extensibility;
@@ -163,6 +166,46 @@ namespace IxdaNix.Tests
 			for (int i = 0; i + 1 < files.Length; i += 2)
 				File.WriteAllText(Path.Combine(dir, files[i]), files[i + 1]);
 			return project;
+		}
+
+		/// <summary>Answers the next message box of that caption with the result given; its text comes back.</summary>
+		public static List<string> Box(string caption, DialogResult answer)
+		{
+			List<string> texts = new List<string>();
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+					if (form.Text == caption && form.Visible)
+					{
+						timer.Dispose();
+						// Mono's MessageBox form keeps its text in this field
+						texts.Add((string) form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
+						form.DialogResult = answer;
+						return;
+					}
+			};
+			timer.Start();
+			return texts;
+		}
+
+		/// <summary>A locals file beside the project: a DataSet "Shop" with two orders, its table and a number.</summary>
+		public static string LocalsFile(string folder)
+		{
+			DataSet data = new DataSet("Shop");
+			DataTable orders = data.Tables.Add("Orders");
+			orders.Columns.Add("Id", typeof(int));
+			orders.Columns.Add("Item", typeof(string));
+			orders.Rows.Add(1, "Pen");
+			orders.Rows.Add(2, "Ink");
+			StringWriter written = new StringWriter();
+			data.WriteXml(written, XmlWriteMode.WriteSchema);
+			string path = Path.Combine(folder, "Demo.locals.xml");
+			File.WriteAllText(path, "<Locals><Local name=\"ds\" type=\"System.Data.DataSet\">" + written + "</Local>"
+				+ "<Local name=\"orders\" type=\"System.Data.DataTable\" dataSet=\"ds\" table=\"Orders\"/>"
+				+ "<Local name=\"count\" type=\"System.Int32\">2</Local></Locals>");
+			return path;
 		}
 	}
 }

@@ -16,22 +16,9 @@ namespace IxdaNix.DefaultPlugins
 	{
 		private System.Windows.Forms.TreeView tvwData;
 
-		//the designer-initialized Container value
-		private System.ComponentModel.Container components = null;
-
 		public DebugViewerControl()
 		{
 			InitializeComponent();
-		}
-
-		protected override void Dispose(bool disposing)
-		{
-			if(disposing)
-			{
-				if(components != null)
-					components.Dispose();
-			}
-			base.Dispose(disposing);
 		}
 
 		#region Windows Form Designer generated code
