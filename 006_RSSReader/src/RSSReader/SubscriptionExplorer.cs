@@ -535,6 +535,8 @@ namespace RSSReader
 		/// </summary>
 		private void tvwSubscriptions_AfterSelect(object sender, TreeViewEventArgs e)
 		{
+			if(e.Node==null)
+				return;
 			try
 			{
 				this.Cursor = Cursors.WaitCursor;
