@@ -113,6 +113,18 @@ namespace EnvDTE.Host
 				outer.SplitterDistance = 220;
 				inner.SplitterDistance = Math.Max(100, inner.Height - 220);
 			};
+			// fluxbox moves a topmost dialog's whole transient group into the layer above, so after an add-in's
+			// topmost dialog (About) the main window would stay above every later dialog; Visual Studio's window
+			// never takes that layer, so it is asked to leave it when a dialog's close enables it again (TopMost
+			// tells the window manager only of a change, hence on and off)
+			EnabledChanged += delegate
+			{
+				if(Enabled)
+				{
+					TopMost = true;
+					TopMost = false;
+				}
+			};
 		}
 
 		public TabControl DocumentTabs { get { return documentTabs; } }
