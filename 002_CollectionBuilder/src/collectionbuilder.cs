@@ -369,7 +369,7 @@ namespace CollectionBuilder
 				Project project = Globals.ActiveProject;
 
 				// The combo text is GenerationTarget.ToString, which is the full class name, so
-				// the builder receives a dotted name.
+				// the builder receives a dotted name (no dot for a class outside any namespace).
 				string className = cboClassName.Text.Trim();
 				string collectionName = txtCollectionName.Text.Trim();
 				string collectionNamespace = txtCollectionNamespace.Text.Trim();
@@ -407,7 +407,7 @@ namespace CollectionBuilder
 				CollectionBuilder builder = new CollectionBuilder( collectionName, collectionNamespace, className, CollectionScope );
 
 				// AddEvents must run before the public AddCollectionMethods below. The Add,
-				// Remove, Insert and Clear generators check eventsExist at the moment they build
+				// Remove, RemoveAt, Insert and Clear generators check eventsExist at the moment they build
 				// their statements, so reversing the order would produce members that never raise
 				// the events.
 				if ( chkCreateEvents.Checked )
@@ -817,22 +817,27 @@ namespace CollectionBuilder
 				method.Comments.Add( new CodeCommentStatement("Removes the <see cref='" + itemFullName + "'/> object at the specified index from the <see cref='" + classFullName + "'/> collection.", true) );
 				method.Comments.Add( new CodeCommentStatement("</summary>", true) );
 
-				// gets the object at the specified index
+				// gets the object at the specified index, as "value" for the events
 				method.Statements.Add(
-					new CodeVariableDeclarationStatement( typeof(object), "obj",
-					new CodeIndexerExpression( 
+					new CodeVariableDeclarationStatement( itemType, "value",
+					new CodeCastExpression( itemType, new CodeIndexerExpression(
 					new CodeVariableReferenceExpression("items"),
-					new CodeArgumentReferenceExpression("index") )));
+					new CodeArgumentReferenceExpression("index") ))));
 
+				method.Statements.Add( CallChangedEvent("Removing") );
 
-				// removes the object at the specified index
+				method.Statements.Add( CallIncrementVersion() );
+
+				// removes the object at the specified index, not the first one equal to it
 				method.Statements.Add(
 					new CodeExpressionStatement(
 					new CodeMethodInvokeExpression(
-					new CodeThisReferenceExpression(),
-					"Remove",
-					new CodeCastExpression(itemType, new CodeVariableReferenceExpression("obj") )
+					new CodeVariableReferenceExpression("items"),
+					"RemoveAt",
+					new CodeArgumentReferenceExpression("index")
 					)));
+
+				method.Statements.Add( CallChangedEvent("RemoveComplete") );
 
 				collection.Members.Add( method );
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using CollectionBuilder;
 using EnvDTE.Host;
@@ -76,14 +77,19 @@ namespace IxdaNix.Tests
 			Ide.Pump(100);
 		}
 
-		/// <summary>The C# files of the folder compiled together: the errors.</summary>
-		private static string[] Errors(string folder)
+		/// <summary>The C# files of the folder compiled together.</summary>
+		private static CSharpCompilation Compile(string folder)
 		{
-			CSharpCompilation compilation = CSharpCompilation.Create("Check",
+			return CSharpCompilation.Create("Check",
 				Directory.GetFiles(folder, "*.cs").Select(f => CSharpSyntaxTree.ParseText(File.ReadAllText(f))),
 				new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
 				new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
-			return compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => d.ToString()).ToArray();
+		}
+
+		/// <summary>The errors of the folder's C# files compiled together.</summary>
+		private static string[] Errors(string folder)
+		{
+			return Compile(folder).GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error).Select(d => d.ToString()).ToArray();
 		}
 
 		[Fact]
@@ -129,6 +135,34 @@ namespace IxdaNix.Tests
 			Assert.Contains("public virtual int Add(Customer value)", text);
 			Assert.DoesNotContain(" event ", text);
 			Assert.Empty(Errors(folder));
+		}
+
+		[Fact]
+		public void The_generated_RemoveAt_removes_the_item_at_the_index_even_when_an_equal_one_comes_first()
+		{
+			string project = Ide.Project("Customer.cs", Customer);
+			dte.Solution.Open(project);
+			Generate("Customer", null, true, false);
+			Click();
+
+			// the generated collection built and run: a, b, a without the item at 2 is a, b
+			Assembly assembly;
+			using (MemoryStream image = new MemoryStream())
+			{
+				Assert.True(Compile(Path.GetDirectoryName(project)).Emit(image).Success);
+				assembly = Assembly.Load(image.ToArray());
+			}
+			Type type = assembly.GetType("Demo.CustomerCollection");
+			object customers = Activator.CreateInstance(type);
+			object a = Activator.CreateInstance(assembly.GetType("Customer")), b = Activator.CreateInstance(assembly.GetType("Customer"));
+			foreach (object customer in new[] { a, b, a })
+				type.GetMethod("Add").Invoke(customers, new[] { customer });
+			type.GetMethod("RemoveAt").Invoke(customers, new object[] { 2 });
+
+			PropertyInfo item = type.GetProperty("Item");
+			Assert.Equal(2, ((System.Collections.ICollection) customers).Count);
+			Assert.Same(a, item.GetValue(customers, new object[] { 0 }));
+			Assert.Same(b, item.GetValue(customers, new object[] { 1 }));
 		}
 
 		[Fact]
