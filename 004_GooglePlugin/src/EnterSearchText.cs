@@ -123,8 +123,10 @@ namespace GooglePlugin
                 form.Keywords.Items.Add(s);
 
             DialogResult result = form.ShowDialog();
+            string keywords = form.Keywords.Text.Trim();
+            form.Dispose();
             if (result == DialogResult.OK)
-                return form.Keywords.Text.Trim();
+                return keywords;
 			// Empty here makes PerformSearch return without searching or touching the recent list.
 			return string.Empty;
 		}

@@ -26,8 +26,9 @@ namespace GooglePlugin
 			// the icon file breaks the lookup.
 			using(Stream stream = type.Assembly.GetManifestResourceStream(type.Namespace + ".GoogleIcon.png"))
 			{
-				Image image = Image.FromStream(stream);
-				return image;
+				// An image read from a stream needs the stream for its lifetime; the copy doesn't.
+				using(Image image = Image.FromStream(stream))
+					return new Bitmap(image);
 			}
 		}
 
