@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 using Library = IxdaNix.CodeLibrary.CodeLibrary;
@@ -133,6 +134,24 @@ namespace IxdaNix.Tests
 			string log = File.ReadAllText(Path.Combine(folder, "setup.log"));
 			Assert.Contains("Password=*****;", log);
 			Assert.DoesNotContain("s3cret", log);
+		}
+
+		[Fact]
+		public void The_connection_dialog_keeps_the_server_and_database_of_the_connection_it_edits()
+		{
+			// a second server, listed after the local one
+			Directory.CreateDirectory(Path.Combine(root, "Other"));
+			Ide.Answer<Installer::IxdaNix.EditConnection>(delegate(Installer::IxdaNix.EditConnection form)
+			{
+				// OK is on only while a server and a database are filled in
+				Ide.Find<Button>(form, Ide.Find<Button>(form, "cmdOK").Enabled ? "cmdOK" : "cmdCancel").PerformClick();
+			});
+			Assert.Equal("Persist Security Info=False;Data Source=Other;Integrated Security=SSPI;Initial Catalog=Lib;",
+				Installer::IxdaNix.EditConnection.Edit("Data Source=Other;Initial Catalog=Lib;Integrated Security=SSPI"));
+
+			// no database typed or chosen
+			using (Installer::IxdaNix.EditConnection form = new Installer::IxdaNix.EditConnection())
+				Assert.Equal("", form.Database);
 		}
 
 		[Fact]

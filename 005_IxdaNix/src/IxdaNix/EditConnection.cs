@@ -389,6 +389,10 @@ namespace IxdaNix
 				}
 			}
 
+			// Integrated Security after the database key empties the list through the radio handlers.
+			if ((database != "") && (cboDatabase.Items.Count == 0))
+				Database = database;
+
 			// A parsed database name is kept only if the server answers silently with the parsed
 			// credentials; otherwise the list is emptied.
 			if ((database != "") && (!Connect(false)) )
@@ -478,7 +482,7 @@ namespace IxdaNix
 			{
 				// Typed text takes precedence over the selected item.
 				string database = cboDatabase.Text;
-				if (database == "")
+				if (database == "" && cboDatabase.SelectedIndex != -1)
 					database = (string) cboDatabase.Items[cboDatabase.SelectedIndex];
 				return database;
 			}
@@ -600,7 +604,8 @@ namespace IxdaNix
 
 			foreach(string svr in servers)
 				cboServer.Items.Add(svr);
-			if (cboServer.Items.Count > 0)
+			// A parsed server stays; the first one is chosen in a fixed list or an empty box.
+			if (cboServer.Items.Count > 0 && (localOnly || cboServer.Text == ""))
 				cboServer.SelectedIndex = 0;
 		}
 

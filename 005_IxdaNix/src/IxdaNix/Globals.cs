@@ -149,6 +149,7 @@ namespace IxdaNix
 			catch (Exception ex)
 			{
 				PublishError(ex);
+				throw;
 			}
 		}
 		#endregion
