@@ -211,8 +211,8 @@ namespace ScreenCapture {
 		}
 
 		/// <summary>
-		/// The catch drops only the startup-project entry. The three fixed entries are always added
-		/// after it.
+		/// The catch keeps the startup-project entry with its generic label. The three fixed entries
+		/// are always added after it.
 		/// </summary>
 		private void LoadCaptureTypes(bool SetStartupProjectName) {
 			this.captureType.Clear();
@@ -229,7 +229,8 @@ namespace ScreenCapture {
 				this.captureType.AddItem(startupproject);
 			}
 			catch (Exception) {
-				// Do nothing.
+				// The entry stays, so the fixed entries keep their indices.
+				this.captureType.AddItem("Startup Project");
 			}
 			this.captureType.AddItem(CT_DESKTOP);
 			this.captureType.AddItem(CT_ACTIVE);
@@ -491,8 +492,13 @@ namespace ScreenCapture {
 					this.HiliteWindow(this.selectedWindow);
 				}
 				this.inSelectMode = false;
-				// now call our delegate
-				this.selectHandler(this.selectedWindow);							
+				// now call our delegate; a failed capture (e.g. the window vanished) is shown, and the overlay still closes
+				try {
+					this.selectHandler(this.selectedWindow);
+				}
+				catch (Exception ex) {
+					MessageBox.Show("There was an error capturing a snapshot: " + ex.Message, "IxdaNix Screen Capture");
+				}
 			}
 			// The overlay closes on every mouse-up, whether or not a selection was in progress.
 			this.Close();

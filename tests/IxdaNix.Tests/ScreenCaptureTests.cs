@@ -213,6 +213,27 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
+		public void A_picked_window_that_vanished_is_reported_and_the_overlay_closes()
+		{
+			Form gone = new Form();
+			IntPtr handle = gone.Handle;
+			gone.Dispose();
+			StartSelectCapture.SelectWindow(delegate { ScreenCapture.Capture.CaptureWindow(handle); });
+			StartSelectCapture overlay = Ide.Open<StartSelectCapture>();
+
+			// the mouse pressed on the overlay's picture and released over the window
+			MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0);
+			List<string> shown = Boxes(delegate
+			{
+				foreach (string handler in new[] { "pictureBox1_MouseDown", "pictureBox1_MouseUp" })
+					typeof(StartSelectCapture).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(overlay, new object[] { overlay, mouse });
+			});
+
+			Assert.StartsWith("There was an error capturing a snapshot: There is no window " + handle + " in this program.", Assert.Single(shown));
+			Assert.True(overlay.IsDisposed);
+		}
+
+		[Fact]
 		public void Startup_project_entry_needs_a_project_and_run_mode_and_captures_nothing_else()
 		{
 			Assert.Equal(new[] { "This plugin captures screenshots of your program running in debug mode.  Please load a project and run it before using this plugin." }, Capture(0));
