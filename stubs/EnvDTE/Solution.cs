@@ -50,6 +50,7 @@ namespace EnvDTE
 	{
 		ProjectItem AddFolder(string Name, string Kind = "{6BB5F8EF-4483-11D3-8BCF-00C04F8EC28C}");
 		ProjectItem AddFromDirectory(string Directory);
+		ProjectItem AddFromFile(string FileName);
 		ProjectItem AddFromFileCopy(string FilePath);
 		ProjectItem AddFromTemplate(string FileName, string Name);
 	}

@@ -158,6 +158,7 @@ namespace IxdaNix.Tests
 			HostTaskItem task = dte.TaskList.HostTaskItems.List.Find(t => t.Description == "Check the shapes");
 			Assert.Equal(3, task.Line);
 
+			Assert.Null(command.LinkedWindowFrame);
 			LinkedWindowFrame frame = new LinkedWindowFrame(command, TaskWindow.GetInstance(), LinkedWindowStyle.Tabbed);
 			Assert.Equal(2, ((HostLinkedWindowFrame) frame.Object).Members.List.Count);
 			frame.Close(SaveMode.No);
@@ -305,6 +306,92 @@ namespace IxdaNix.Tests
 				dte.HostDebugger.Stop(false);
 				dte.HostDebugger.LocalsFile = null;
 			}
+		}
+
+		[Fact]
+		public void Removing_one_of_two_overloads_removes_that_one()
+		{
+			string folder;
+			ProjectItem item = Open(out folder, "Pen.cs", "class Pen\n{\n\tvoid Draw(int x) { }\n\tvoid Draw(string s) { }\n}\n");
+			CodeElements members = ((CodeClass) item.CodeFile.Classes["Pen"]).Members;
+			CodeElement second = members[1];
+			members.Remove(second);
+			Assert.Equal(1, members.Count);
+			Assert.False(members.Contains(second));
+		}
+
+		[Fact]
+		public void One_live_wrapper_per_element_and_none_after_it_is_disposed()
+		{
+			string folder;
+			ProjectItem item = Open(out folder, "Shapes.cs", Shapes);
+			CodeFile file = item.CodeFile;
+			CodeClass circle = (CodeClass) file.Classes["Circle"];
+			((CodeProperty) circle.Members["Radius"]).Dispose();
+			Assert.Equal("Radius", circle.Members["Radius"].Name);
+			CodeFunction draw = (CodeFunction) ((CodeInterface) file.GetChildrenOfType(typeof(CodeInterface))[0]).Members["Draw"];
+			((CodeParameter) draw.Parameters["x"]).Dispose();
+			Assert.Equal("x", draw.Parameters["x"].Name);
+
+			item.Open(ViewMode.Code);
+			List<int> changed = new List<int>();
+			file.LineChanged += delegate(object sender, LineChangedEventArgs e) { changed.Add(e.Span.Start.Line); };
+			file.Dispose();
+			Globals.ActiveSelection.Insert("// shapes\n");
+			Assert.Empty(changed);
+
+			EditPoint point = Globals.ActiveSelection.Parent.StartPoint.CreateEditPoint();
+			Assert.Same(point, EditPoint.GetInstance((EnvDTE.EditPoint) point.Object));
+			Globals.ActiveDocument.Close(SaveMode.No);
+		}
+
+		[Fact]
+		public void Attributes_of_a_struct_and_a_property_and_the_accessors_are_among_their_children()
+		{
+			string folder;
+			ProjectItem item = Open(out folder, "Point.cs", "using System;\nnamespace Demo\n{\n\t[Serializable]\n\tpublic struct Point\n\t{\n\t\tprivate int x;\n\t\t[Obsolete]\n\t\tpublic int X { get { return x; } set { x = value; } }\n\t}\n}\n");
+			CodeFile file = item.CodeFile;
+			Assert.Equal(new[] { "Serializable", "Obsolete" }, Names(file.GetChildrenOfType(typeof(CodeAttribute))));
+			CodeProperty x = (CodeProperty) ((CodeStruct) file.GetChildrenOfType(typeof(CodeStruct))[0]).Members["X"];
+			Assert.Equal(2, x.GetChildrenOfType(typeof(CodeFunction)).Count);
+		}
+
+		/// <summary>Removes the project Demo as the IDE does; its raw project comes back, its old wrapper is dropped.</summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static EnvDTE.Project RemoveDemo()
+		{
+			Project old = Solution.GetInstance().Projects["Demo"];
+			old.Delete();
+			return (EnvDTE.Project) old.Object;
+		}
+
+		private static void Collect()
+		{
+			for (int i = 0; i < 3; i++)
+			{
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+			}
+		}
+
+		[Fact]
+		public void A_wrapper_made_after_the_old_one_was_dropped_stays_when_the_old_one_is_collected()
+		{
+			string folder;
+			Open(out folder, "Shapes.cs", Shapes);
+			EnvDTE.Project raw = RemoveDemo();
+			Project fresh = Project.GetInstance(raw);
+			Collect();
+			Assert.Same(fresh, Project.GetInstance(raw));
+
+			Ide.Start();
+			Solution solution = Solution.GetInstance();
+			Collect();
+			Assert.Same(solution, Solution.GetInstance());
+			List<string> opened = new List<string>();
+			solution.Opened += delegate { opened.Add(solution.FileName); };
+			Open(out folder, "Shapes.cs", Shapes);
+			Assert.Equal(1, opened.Count);
 		}
 	}
 }

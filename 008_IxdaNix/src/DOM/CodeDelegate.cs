@@ -240,9 +240,7 @@ namespace IxdaNix.DOM
                 return this;
             }
 
-            // The null check is on Members while the loop walks Children, so children are searched
-            // only when Members is non-empty.
-            if (this.Members != null && Members.Count > 0)
+            if (this.Children != null && Children.Count > 0)
             {
                 foreach (CodeElement child in this.Children)
                 {

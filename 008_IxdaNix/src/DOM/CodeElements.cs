@@ -242,7 +242,7 @@ namespace IxdaNix.DOM
 
 		public void Remove(CodeElement item)
 		{
-			Remove(item.Name);
+			items.Remove(item);
 		}
 
 		#endregion 

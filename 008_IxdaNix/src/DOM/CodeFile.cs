@@ -1086,6 +1086,10 @@ public class CodeFile : FileSpan
 			// The instance is removed from the cache before its fields are cleared, while
 			// projectItem is still available as the key.
 			RemoveInstance(this);
+			if(textDocument != null)
+			{
+				textDocument.LineChanged -= new IxdaNix.DOM.LineChangedEventHandler(TextDocument_LineChanged);
+			}
 			fcm = null;
 			textDocument = null;
 			document = null;

@@ -51,9 +51,18 @@ namespace IxdaNix.DOM
 		}
 
 		/// <summary>
-		/// There is no Dispose override here, so the base Dispose runs and the entry in instances
-		/// is never removed.
+		/// Removes the cache entry before the base Dispose clears the element key, so a later
+		/// GetInstance builds a new wrapper.
 		/// </summary>
+		internal new void Dispose()
+		{
+			if (!this.IsDisposed)
+			{
+				RemoveInstance(this);
+				base.Dispose();
+			}
+		}
+
 		~CodeParameter() 
 		{
 			this.Dispose();

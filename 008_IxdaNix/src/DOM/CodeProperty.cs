@@ -50,6 +50,19 @@ namespace IxdaNix.DOM
 		{
 		}
 
+		/// <summary>
+		/// Removes the cache entry before the base Dispose clears the element key, so a later
+		/// GetInstance builds a new wrapper.
+		/// </summary>
+		internal new void Dispose()
+		{
+			if (!this.IsDisposed)
+			{
+				RemoveInstance(this);
+				base.Dispose();
+			}
+		}
+
 		~CodeProperty() 
 		{
 			this.Dispose();
@@ -193,10 +206,12 @@ namespace IxdaNix.DOM
 			CodeElements candidateElements = new CodeElements(parentCodeFile);
 			try
 			{
-				// CodeFunction is excluded here, so the CodeFunction branches below can never be
-				// reached.
-				if (type == typeof(CodeNamespace) || type == typeof(CodeClass) || type == typeof(CodeFunction) || type == typeof(CodeProperty))
+				if (type == typeof(CodeNamespace) || type == typeof(CodeClass) || type == typeof(CodeProperty))
 					return candidateElements;
+
+				// The property's own attributes are in their own DTE collection.
+				if (type == typeof(CodeAttribute) && this.Attributes != null)
+					candidateElements.AppendFrom(this.Attributes);
 
 				// Each call to Getter goes back to EnvDTE and the function cache.
 				if (this.Getter != null)

@@ -51,8 +51,18 @@ namespace IxdaNix.DOM
 		}
 
 		/// <summary>
-		/// There is no Dispose override, so the cache entry outlives disposal.
+		/// Removes the cache entry before the base Dispose clears the element key, so a later
+		/// GetInstance builds a new wrapper.
 		/// </summary>
+		internal new void Dispose()
+		{
+			if (!this.IsDisposed)
+			{
+				RemoveInstance(this);
+				base.Dispose();
+			}
+		}
+
 		~CodeStruct()
 		{
 			this.Dispose();
@@ -252,10 +262,13 @@ namespace IxdaNix.DOM
 			CodeElements candidateElements = new CodeElements(parentCodeFile);
 			try
 			{
-				// Namespaces and classes are assumed absent inside a struct. Attributes are never
-				// searched here, even when CodeAttribute is asked for.
-				if (type == typeof(CodeNamespace) || type == typeof(CodeClass))
+				// Namespaces are absent inside a struct; nested classes are among the members.
+				if (type == typeof(CodeNamespace))
 					return candidateElements;
+
+				// The struct's own attributes are in their own DTE collection.
+				if (type == typeof(CodeAttribute) && this.Attributes != null)
+					candidateElements.AppendFrom(this.Attributes);
 
 				CodeElements elements = this.Members;
 				if (elements != null && elements.Count > 0)

@@ -50,8 +50,18 @@ namespace IxdaNix.DOM
 		{}
 
 		/// <summary>
-		/// Base Dispose only; the entry in instances is not removed here.
+		/// Removes the cache entry before the base Dispose clears the element key, so a later
+		/// GetInstance builds a new wrapper.
 		/// </summary>
+		internal new void Dispose()
+		{
+			if (!this.IsDisposed)
+			{
+				RemoveInstance(this);
+				base.Dispose();
+			}
+		}
+
 		~CodeVariable() 
 		{
 			this.Dispose();

@@ -21,6 +21,7 @@ namespace IxdaNix.DOM
 			EditPoint instance = instances[EditPoint] as EditPoint;
 			if(instance == null){
 				instance = new EditPoint(EditPoint);
+				TrackInstance(instance);
 			}
 			return instance;
 		}

@@ -42,7 +42,8 @@ namespace IxdaNix.DOM
 		}
 		private static void RemoveInstance(Project instance)
 		{
-			if( instances.ContainsKey( instance.project ) )
+			// Only its own entry: a wrapper dropped by OnRemoved must not evict a newer one.
+			if( instances[ instance.project ] == instance )
 				instances.Remove( instance.project );
 		}
 		#endregion

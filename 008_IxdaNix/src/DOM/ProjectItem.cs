@@ -684,7 +684,8 @@ namespace IxdaNix.DOM
 		}
 		private static void RemoveInstance(ProjectItem instance)
 		{
-			if( instances.ContainsKey( instance.item ) )
+			// Only its own entry: a wrapper dropped by OnRemoved must not evict a newer one.
+			if( instances[ instance.item ] == instance )
 				instances.Remove( instance.item );
 		}
 

@@ -308,10 +308,8 @@ namespace IxdaNix.DOM
 		/// <see cref="AddFromFileText"/>
 		public ProjectItem AddFromFile( string filename )
 		{
-			// Despite its name this copies the file into the project, exactly as AddFromFileCopy
-			// does.
 			return ProjectItem.GetInstance( 
-				this.projectItems.AddFromFileCopy( filename ) );
+				this.projectItems.AddFromFile( filename ) );
 		}
 		#endregion
 		#region AddFromFileText

@@ -57,9 +57,10 @@ namespace IxdaNix.DOM
 
 		~Solution()
 		{
-			// The finalizer calls the static Dispose, which clears whichever instance is currently
-			// cached, not necessarily the one being finalized.
-			Dispose();
+			// The static Dispose clears whichever instance is cached, so it runs only when that is
+			// this one; a wrapper already replaced was disposed when it was dropped.
+			if (activeSolution == this)
+				Dispose();
 		}
 
 		public void Close(bool saveFirst)

@@ -22,13 +22,14 @@ namespace IxdaNix.DOM
 			instances = new Hashtable();
 		}
 		/// <summary>
-		/// Looks in the table first and creates a new wrapper when no entry is found.
+		/// Looks in the table first and creates and registers a new wrapper when no entry is found.
 		/// </summary>
 		internal static TextPoint GetInstance(EnvDTE.TextPoint TextPoint)
 		{
 			TextPoint instance = instances[TextPoint] as TextPoint;
 			if(instance == null){
 				instance = new TextPoint(TextPoint);
+				TrackInstance(instance);
 			}
 			return instance;
 		}

@@ -21,6 +21,7 @@ namespace IxdaNix.DOM
 			VirtualPoint instance = instances[VirtualPoint] as VirtualPoint;
 			if(instance == null){
 				instance = new VirtualPoint(VirtualPoint);
+				TrackInstance(instance);
 			}
 			return instance;
 		}

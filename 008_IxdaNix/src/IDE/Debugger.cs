@@ -54,7 +54,8 @@ namespace IxdaNix.IDE
 		}
 		/// <summary>
 		/// Static, so it clears the shared instance and not only this object. The finalizer calls
-		/// it as well. Because of that, a collected orphaned instance also resets the shared one.
+		/// it only while this object is the shared instance, so a collected orphaned instance
+		/// leaves the shared one alone.
 		/// </summary>
 		internal static void Dispose()
 		{
@@ -69,7 +70,10 @@ namespace IxdaNix.IDE
 
 		~Debugger()
 		{
-			Dispose();
+			if (instance == this)
+			{
+				Dispose();
+			}
 		}
 		#endregion
 

@@ -429,7 +429,11 @@ public partial class Window
 	internal static Window GetInstance(EnvDTE.Window window)
 	{
 		// Cached by COM reference, so the same window returns the same wrapper and the events
-		// attached to it.
+		// attached to it. No window, such as no frame or no window losing focus, gives null.
+		if(window == null)
+		{
+			return null;
+		}
 		Window instance = (Window)instances[window];
 		if(instance == null)
 		{
@@ -464,7 +468,8 @@ public partial class Window
 	/// </remarks>
 	private static void RemoveInstance(Window window)
 	{
-		if(instances.ContainsKey(window.window))
+		// Only its own entry: a wrapper dropped at WindowClosing must not evict a newer one.
+		if(instances[window.window] == window)
 		{
 			instances.Remove(window.window);
 		}
@@ -547,8 +552,8 @@ public partial class Window
 			catch
 			{
 			}
-			// Dispose closes the real window and saves it, so finalizing a wrapper closes a window
-			// that is still open.
+			// Dispose closes the real window and saves it: its callers release the add-in's own
+			// tool windows (Toolwindow.DisposeAll at shutdown, a plugin's unload).
 			Close(IxdaNix.DOM.SaveMode.Yes);
 			events = null;
 			// Cleared last, because Close above still needs the COM window.
@@ -558,11 +563,15 @@ public partial class Window
 	}
 	
 	/// <summary>
-	/// Called upon garbage collection.
+	/// Called upon garbage collection. Only the cache entry is dropped: the real window may be open
+	/// under a newer wrapper, and it is not to be hidden or closed from the finalizer thread.
 	/// </summary>
 	~Window()
 	{
-		Dispose();
+		if(!IsDisposed)
+		{
+			RemoveInstance(this);
+		}
 	}
 
 	/// <summary>

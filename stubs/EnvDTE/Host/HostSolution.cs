@@ -590,6 +590,16 @@ namespace EnvDTE.Host
 			return folder;
 		}
 
+		/// <summary>Adds a file where it is, without copying it.</summary>
+		public ProjectItem AddFromFile(string FileName)
+		{
+			string path = System.IO.Path.GetFullPath(FileName);
+			HostProjectItem existing = Find(System.IO.Path.GetFileName(path));
+			if(existing != null)
+				return existing;
+			return AddFile(path);
+		}
+
 		/// <summary>Adds a file, copying it into the collection's folder unless it is there already.</summary>
 		public ProjectItem AddFromFileCopy(string FilePath)
 		{
