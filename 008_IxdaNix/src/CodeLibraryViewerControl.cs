@@ -362,7 +362,7 @@ namespace IxdaNix
 			// tbUndoNotes
 			// 
 			this.tbUndoNotes.ImageIndex = 9;
-			this.tbUndoNotes.Tag = "tbUndo";
+			this.tbUndoNotes.Tag = "tbUndoNotes";
 			this.tbUndoNotes.ToolTipText = "Undo";
 			this.tbUndoNotes.Visible = false;
 			// 
@@ -1456,7 +1456,7 @@ namespace IxdaNix
 						// filter and title each time.
 						ofd.Filter = "Graphics Files|*.gif;*.jpg;*.bmp";
 						ofd.Title = "Insert Picture";
-						ofd.ShowDialog(this);
+						if(ofd.ShowDialog(this) != DialogResult.OK) break;
 						if(ofd.FileName != "" && File.Exists(ofd.FileName))
 						{
 							Image i = Image.FromFile(ofd.FileName);

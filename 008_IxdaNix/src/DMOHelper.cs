@@ -141,7 +141,7 @@ class DMOHelper : IDisposable
 			int pos = arg.IndexOf('=');
 			if(pos != -1)
 			{
-				string name = arg.Substring(0,pos).ToLower(), val = arg.Substring(pos+1);
+				string name = arg.Substring(0,pos).Trim().ToLower(), val = arg.Substring(pos+1);
 
 				if(name == "server" || name == "data source")server = val;
 				else if(name == "uid" || name == "user id")username = val;
@@ -204,8 +204,10 @@ class DMOHelper : IDisposable
 			//Start SQLServer service		
 			object Object1 = Missing.Value;
 			sqlServer = new SQLServer2Class();
-			// Missing.Value stands in for the optional COM arguments.
-			sqlServer.Start(false, Object1, Object1, Object1);
+			// Starts the named server and connects to it with a secure login, as Connect does
+			// without a login; Missing.Value stands in for the optional login and password.
+			sqlServer.LoginSecure = true;
+			sqlServer.Start(true, server, Object1, Object1);
 			return true;
 		}
 		catch(System.Exception e)

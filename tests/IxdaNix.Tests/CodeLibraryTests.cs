@@ -266,6 +266,37 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
+		public void J19_IntegratedSecurityFalseKeepsTheSqlLogin()
+		{
+			IxdaNix.Connections.EditConnectionUI ui = new IxdaNix.Connections.EditConnectionUI();
+			using(Form window = new Form())
+			{
+				window.Controls.Add(ui);
+				window.Show();
+				ui.ConnectionString = "Data Source=(local);Integrated Security=False;User ID=sa;Password=pw;Initial Catalog=CodeLibrary";
+				Assert.True(ui.UseSQLServerAuthentication);
+				Assert.Equal("sa", ui.UserID);
+				Assert.Contains("User ID=sa;Password=pw;", ui.ConnectionString);
+				ui.ConnectionString = connection;
+				Assert.True(ui.UseWindowsAuthentication);
+			}
+		}
+
+		[Fact]
+		public void J19_StartedNamedInstanceIsTheServerConnected()
+		{
+			DMOHelper dmo = new DMOHelper();
+			Assert.True(dmo.Start("(local)\\SECOND"));
+			Assert.NotNull(dmo.CreateDatabase("Started"));
+			dmo.Disconnect();
+
+			dmo.Connect("(local)\\SECOND", "", "");
+			Assert.Contains("Started", (object[])dmo.Databases);
+			dmo.Connect("(local)", "", "");
+			Assert.DoesNotContain("Started", (object[])dmo.Databases);
+		}
+
+		[Fact]
 		public void J20_EditorButtonsEditTheCodeAndSaveIt()
 		{
 			Item item = MakeFolder(new Library(), "Loops", "fori20").Items["Loop"];
@@ -509,6 +540,46 @@ namespace IxdaNix.Tests
 			target.Categories["Loops"].Delete();
 			Assert.False(target.Categories.Contains("Loops"));
 			Assert.False(new Library().Categories["Target"].Categories.Contains("Loops"));
+		}
+
+		[Fact]
+		public void DuplicateNameAddsNoRow()
+		{
+			Library library = new Library();
+			Category folder = library.Categories.AddNew("Twice");
+			folder.Items.AddNew("Once");
+			Assert.Throws<ArgumentException>(() => library.Categories.AddNew("Twice"));
+			Assert.Throws<ArgumentException>(() => folder.Items.AddNew("Once"));
+
+			Assert.Equal(1, (int)Scalar("SELECT COUNT(*) FROM Category WHERE Name = @Name", new SqlParameter("@Name", "Twice")));
+			Assert.Equal(1, (int)Scalar("SELECT COUNT(*) FROM Item WHERE Name = @Name", new SqlParameter("@Name", "Once")));
+		}
+
+		[Fact]
+		public void CancelledPictureDialogInsertsNoEarlierPicture()
+		{
+			MakeFolder(new Library(), "Loops", "forpicture");
+			string picture = Path.Combine(root, "red.bmp");
+			using(System.Drawing.Bitmap red = new System.Drawing.Bitmap(4, 4))
+				red.Save(picture, System.Drawing.Imaging.ImageFormat.Bmp);
+			CodeLibraryViewerControl viewer = new CodeLibraryViewerControl();
+			using(Form window = new Form())
+			{
+				window.Controls.Add(viewer);
+				window.Show();
+				viewer.LoadLibrary(new Library());
+				Field<TreeView>(viewer, "tvwLib").SelectedNode = Field<TreeView>(viewer, "tvwLib").Nodes[0].Nodes[0];
+				// the picture picked the time before
+				Field<OpenFileDialog>(viewer, "ofd").FileName = picture;
+				Clipboard.SetDataObject("copied text", true);
+
+				using(Answer cancel = new Answer("Insert Picture", DialogResult.Cancel))
+				{
+					Call(viewer, "tbrNotes_ButtonClick", null, new ToolBarButtonClickEventArgs(Field<ToolBarButton>(viewer, "tbPicture")));
+					Assert.True(cancel.Answered);
+				}
+				Assert.Equal("copied text", Clipboard.GetText());
+			}
 		}
 
 		[Fact]

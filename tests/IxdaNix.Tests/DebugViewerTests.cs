@@ -105,7 +105,7 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void Cancel_in_the_project_dialog_adds_nothing()
+		public void Cancel_in_the_project_dialog_adds_nothing_and_the_next_click_asks_again()
 		{
 			HostDTE dte = Ide.Start();
 			string folder = Path.GetDirectoryName(Ide.Project("Program.cs", Program));
@@ -133,10 +133,37 @@ namespace IxdaNix.Tests
 				Assert.False(File.Exists(Path.Combine(folder, "DebugViewerUtility.cs")));
 				Assert.False(File.Exists(Path.Combine(folder, "Tools", "DebugViewerUtility.vb")));
 				Assert.Null(Solution.GetInstance().Projects["Demo"].Find("DebugViewerUtility.cs"));
+
+				dte.HostDebugger.BreakAtBreakpoint();
+				List<string> asked = Ide.Box("Data Viewer Requirements", DialogResult.No);
+				Ide.Button("IxdaNix", "Data Viewer").PerformClick();
+				Assert.Single(asked);
 			}
 			finally
 			{
 				dte.HostDebugger.Stop(false);
+			}
+		}
+
+		[Fact]
+		public void Unloaded_viewer_leaves_a_closing_solution_alone()
+		{
+			HostDTE dte = Ide.Start();
+			Open(dte, "Program.cs", Program);
+			string log = Path.Combine(Path.GetTempPath(), "errors-" + Guid.NewGuid().ToString("N") + ".log");
+			string oldLog = Environment.GetEnvironmentVariable("IXDANIX_ERROR_LOG");
+			PluginManagerLists.Plugin plugin = PluginManager.GetInstance().Plugins.FindByType(typeof(DebugViewer).FullName);
+			Environment.SetEnvironmentVariable("IXDANIX_ERROR_LOG", log);
+			try
+			{
+				plugin.Disconnect(PluginInterface.DisconnectMode.UserClosed);
+				dte.Solution.Close(false);
+				Assert.DoesNotContain("DebugViewer", File.Exists(log) ? File.ReadAllText(log) : "");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("IXDANIX_ERROR_LOG", oldLog);
+				plugin.Connect();
 			}
 		}
 

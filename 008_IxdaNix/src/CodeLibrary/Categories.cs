@@ -223,11 +223,13 @@ namespace IxdaNix.CodeLibrary
 		}
 
 		/// <summary>
-		/// Writes the row first and only then adds it in memory, so a duplicate name throws after
-		/// the row already exists in the database.
+		/// A duplicate name throws before the row is written; the row is written first and only
+		/// then added in memory.
 		/// </summary>
 		public Category AddNew(string name)
 		{
+			if(this.Contains(name))
+				throw new ArgumentException("The list already contains an item with the name '" + name + "'");
 			Guid id = Guid.NewGuid();
 
 			SqlParameter parentID = new SqlParameter("@Parent", null);

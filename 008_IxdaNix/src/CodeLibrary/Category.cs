@@ -238,7 +238,7 @@ namespace IxdaNix.CodeLibrary
 
 		public IXmlPersistable CreateFromXml(XmlElement Element)
 		{
-			return new Category(codeLibrary, this.collection, this, Element);
+			return new Category(codeLibrary, this.collection, this.parent, Element);
 		}
 
 		public XmlElement WriteToXml(XmlDocument Document)

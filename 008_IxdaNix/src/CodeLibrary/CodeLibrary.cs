@@ -327,9 +327,9 @@ namespace IxdaNix.CodeLibrary
 			System.Windows.Forms.Application.DoEvents();
 
 			IxdaNix.DOM.EditPoint templatePoint = selection.AnchorPoint.CreateEditPoint();
-			// The search starts at the top of the document, so a {CURSOR} text earlier in the file
-			// is matched before the one in the template.
-			templatePoint.StartOfDocument();
+			// The search starts at the top of the inserted template, so a {CURSOR} text earlier in
+			// the file is left alone.
+			templatePoint.MoveToPoint(selection.TopPoint);
 			string pattern = "{CURSOR}";
 			if(templatePoint.FindPattern(pattern, IxdaNix.DOM.FindOptions.MatchWholeWord))
 			{

@@ -249,10 +249,12 @@ internal class Items:System.Collections.ICollection,System.Collections.IEnumerab
 
  public Item AddNew(string name)
  {
+  if (Contains(name))
+   throw new System.ArgumentException("The list already contains an item with the name '"+
+    name+"'");
   Guid ItemID = Guid.NewGuid();
         
-  // The row is written before the item is added in memory, so if a duplicate name makes Add throw,
-  // the database row already exists.
+  // A duplicate name has thrown above, before the row is written and the item added in memory.
   SqlHelper.ExecuteNonQuery(codeLibrary.ConnectionString,
       CommandType.StoredProcedure,
       "AddItem",

@@ -134,8 +134,8 @@ namespace IxdaNix.Connections
 		/// <summary>
 		/// Resets every field to its default first: server "(local)", SQL authentication, empty
 		/// login and database. An empty string therefore leaves the control in that default state.
-		/// Keys are matched case-insensitively, values are taken as written, and the last
-		/// occurrence of a key wins.
+		/// Keys are matched case-insensitively and without the spaces around them, values are
+		/// taken as written, and the last occurrence of a key wins.
 		/// </summary>
 		internal void ParseConnection(string connection)
 		{
@@ -156,9 +156,9 @@ namespace IxdaNix.Connections
 				int pos = arg.IndexOf('=');
 				if(pos != -1)
 				{
-					// Only the name is lowercased. The value keeps everything after the first '=',
-					// so "Password=a=b" gives "a=b".
-					string name = arg.Substring(0,pos).ToLower(), val = arg.Substring(pos+1);
+					// Only the name is trimmed and lowercased. The value keeps everything after the
+					// first '=', so "Password=a=b" gives "a=b".
+					string name = arg.Substring(0,pos).Trim().ToLower(), val = arg.Substring(pos+1);
 
 					// Determine connection argument
 					switch(name)
@@ -168,9 +168,9 @@ namespace IxdaNix.Connections
 							cboServer.Text = val;
 							break;
 						case "integrated security":
-							// Any non-empty value selects Windows authentication, including
-							// "false".
-							if(val != "")this.chkWindowsAuth.Checked = true;
+							// True, yes and SSPI select Windows authentication; false and no keep
+							// the SQL login.
+							if(Array.IndexOf(new string[]{"true", "yes", "sspi"}, val.Trim().ToLower()) != -1)this.chkWindowsAuth.Checked = true;
 							break;
 						case "initial catalog":
 						case "database":

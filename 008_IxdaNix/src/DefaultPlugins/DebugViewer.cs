@@ -288,6 +288,7 @@ namespace IxdaNix.DefaultPlugins
 			debugger.EnterBreakMode -= new IxdaNix.IDE.Debugger.EnterBreakModeEventHandler(Debugger_EnterBreakMode);
 			debugger.EnterDesignMode -= new IxdaNix.IDE.Debugger.EnterDesignModeEventHandler(Debugger_EnterDesignMode);
 			debugger.EnterRunMode -= new IxdaNix.IDE.Debugger.EnterRunModeEventHandler(Debugger_EnterRunMode);
+			Solution.GetInstance().BeforeClosing -= new System.EventHandler(Solution_BeforeClosing);
 
 			if( this.toolbar != null )
 			{
@@ -456,6 +457,7 @@ namespace IxdaNix.DefaultPlugins
 
 				//ask for the project
 				Project[] projects = ProjectSelectDialog.SelectProjects("Add Debug Viewer support code to which Project?");
+				bool added = false;
 				if(projects != null)
 				{
 					foreach(Project proj in projects)
@@ -481,6 +483,7 @@ namespace IxdaNix.DefaultPlugins
 
 							if(newitem != null)
 								newitem.Open(ViewMode.Code);
+							added |= newitem != null;
 						}
 						catch(Exception e)
 						{
@@ -499,9 +502,10 @@ namespace IxdaNix.DefaultPlugins
 
 				//restart debugger
 				debugger.Go(false);
-				// Cached so later clicks skip the search and the prompt.
-				requirementsMet = true;
-				return true;
+				// Cached so later clicks skip the search and the prompt; when no class was added
+				// (cancelled, or no supported project) the next click asks again.
+				requirementsMet = added;
+				return added;
 			}
 			catch(Exception e)
 			{
