@@ -266,7 +266,7 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void J19_IntegratedSecurityFalseKeepsTheSqlLogin()
+		public void J19_ParsedConnectionKeepsItsLoginAndDatabase()
 		{
 			IxdaNix.Connections.EditConnectionUI ui = new IxdaNix.Connections.EditConnectionUI();
 			using(Form window = new Form())
@@ -279,6 +279,9 @@ namespace IxdaNix.Tests
 				Assert.Contains("User ID=sa;Password=pw;", ui.ConnectionString);
 				ui.ConnectionString = connection;
 				Assert.True(ui.UseWindowsAuthentication);
+				ui.ConnectionString = "Data Source=(local); Initial Catalog=CodeLibrary; Integrated Security=SSPI";
+				Assert.True(ui.UseWindowsAuthentication);
+				Assert.Equal("CodeLibrary", ui.Database);
 			}
 		}
 

@@ -141,13 +141,18 @@ namespace IxdaNix.Tests
 		{
 			// a second server, listed after the local one
 			Directory.CreateDirectory(Path.Combine(root, "Other"));
-			Ide.Answer<Installer::IxdaNix.EditConnection>(delegate(Installer::IxdaNix.EditConnection form)
+			Action<Installer::IxdaNix.EditConnection> ok = delegate(Installer::IxdaNix.EditConnection form)
 			{
 				// OK is on only while a server and a database are filled in
 				Ide.Find<Button>(form, Ide.Find<Button>(form, "cmdOK").Enabled ? "cmdOK" : "cmdCancel").PerformClick();
-			});
+			};
+			Ide.Answer(ok);
 			Assert.Equal("Persist Security Info=False;Data Source=Other;Integrated Security=SSPI;Initial Catalog=Lib;",
 				Installer::IxdaNix.EditConnection.Edit("Data Source=Other;Initial Catalog=Lib;Integrated Security=SSPI"));
+			// a SQL login, written with spaces after the semicolons
+			Ide.Answer(ok);
+			Assert.Equal("Persist Security Info=False;Data Source=Other;User ID=sa;Password=pw;Initial Catalog=Lib;",
+				Installer::IxdaNix.EditConnection.Edit("Data Source=Other; Integrated Security=False; User ID=sa; Password=pw; Initial Catalog=Lib"));
 
 			// no database typed or chosen
 			using (Installer::IxdaNix.EditConnection form = new Installer::IxdaNix.EditConnection())

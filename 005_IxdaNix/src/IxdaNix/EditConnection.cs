@@ -339,7 +339,7 @@ namespace IxdaNix
 			txtPassword.Text = "";
 			cboDatabase.Items.Clear();
 			cboDatabase.Text = "";
-			// SQL authentication is the default. Any non-empty Integrated Security value switches
+			// SQL authentication is the default. Integrated Security true, yes or SSPI switches
 			// to Windows authentication.
 			chkSQLAuth.Checked = true;
 
@@ -355,7 +355,7 @@ namespace IxdaNix
 				sep = part.IndexOf('=');
 				if (sep != -1)
 				{
-					string key = part.Substring(0, sep).ToLower();
+					string key = part.Substring(0, sep).Trim().ToLower();
 					// Splits on the first '=' only, so a password containing '=' stays whole.
 					string val = part.Substring(sep+1);
 
@@ -366,7 +366,7 @@ namespace IxdaNix
 							cboServer.Text = val;
 							break;
 						case "integrated security":
-							if (val != "")
+							if (Array.IndexOf(new string[] {"true", "yes", "sspi"}, val.Trim().ToLower()) != -1)
 								chkWindowsAuth.Checked = true;
 							break;
 						case "initial catalog":

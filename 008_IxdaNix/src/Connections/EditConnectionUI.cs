@@ -192,6 +192,14 @@ namespace IxdaNix.Connections
 				}
 			}
 
+			// Integrated Security, a login or a password after the database key empties the list
+			// through their handlers.
+			if(db != "" && cboDatabase.Items.Count == 0)
+			{
+				cboDatabase.Items.Add(db);
+				cboDatabase.SelectedIndex = 0;
+			}
+
 			// Get the databases on this server
 			if(db != "" && Connect(false) == false)
 			{
