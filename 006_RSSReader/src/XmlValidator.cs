@@ -118,11 +118,8 @@ public class XmlValidator
 
 	private void ValidationError(object sender, System.Xml.Schema.ValidationEventArgs args)
 	{
-		// Only warnings are recorded.  There seems to be a bug with how declarations are handled 
-		// which class them as warnings when they are really errors.
-		if (Convert.ToInt32(args.Severity) != (int)XmlSeverityType.Warning)
-			return;
-
+		// Errors and warnings are both recorded.  There seems to be a bug with how declarations are
+		// handled which class them as warnings when they are really errors.
 		// The position is taken from the inner text reader at the moment the event fires.
 		errorLine = xmlReader.LineNumber;
 		errorPosition = xmlReader.LinePosition;

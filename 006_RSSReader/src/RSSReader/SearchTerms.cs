@@ -89,8 +89,12 @@ namespace RSSReader{
 			Tokenizer tokenizer = new Tokenizer(Keywords);
 			searchTerms = new ArrayList();
 
-			while(!tokenizer.EOF)
-				searchTerms.Add(new SearchTerm(tokenizer.ReadNext(), IsCaseSensitive, matchWholeWord));
+			while(!tokenizer.EOF){
+				// An empty quoted term ("") would match everywhere, so it is not kept.
+				string token = tokenizer.ReadNext();
+				if (token != "")
+					searchTerms.Add(new SearchTerm(token, IsCaseSensitive, matchWholeWord));
+			}
 		}
 		
 		/// <summary>

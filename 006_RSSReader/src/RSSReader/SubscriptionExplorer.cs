@@ -975,6 +975,7 @@ namespace RSSReader
 
 			// Five minutes gives an interval of 300000 ms.
 			refreshTimer = new System.Timers.Timer(TimeSpan.FromMinutes(5).TotalMilliseconds);
+			refreshTimer.SynchronizingObject = this;
 			refreshTimer.Elapsed +=new ElapsedEventHandler(refreshTimer_Elapsed);
 			refreshTimer.Enabled = true;
 			refreshTimer.Start();
@@ -1002,9 +1003,10 @@ namespace RSSReader
 		}
 
 		/// <summary>
-		/// Runs on a thread-pool thread from System.Timers.Timer, not on the UI thread. It skips
-		/// work while the debugger is not in design mode, and stops the timer for good once the
-		/// control is disposed or hidden.
+		/// Runs on the UI thread: the timer raises it through this control (SynchronizingObject),
+		/// so the downloads it starts call back on the UI thread too. It skips work while the
+		/// debugger is not in design mode, and stops the timer for good once the control is
+		/// disposed or hidden.
 		/// </summary>
 		private void refreshTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
@@ -1021,18 +1023,15 @@ namespace RSSReader
 				ArrayList nodes = TreeViewHelper.GetAllNodes(this.tvwSubscriptions);
 				foreach(TreeNode node in nodes)
 				{
-					// Sleeps briefly between nodes and re-checks disposal and visibility, so a
-					// long walk ends soon after the panel goes away.
+					// Sleeps briefly between nodes and re-checks disposal and visibility.
 					System.Threading.Thread.Sleep(5);
 					if(this.IsDisposed || !this.Visible)
 						return;
 
-					// Only subscription nodes count toward the per-tick limit. Because the check
-					// comes before the break, at most nine feeds are examined on each five minute
-					// tick, always the first nine in tree order.
+					// Only subscription nodes that are due count toward the per-tick limit, so at
+					// most nine feeds are fetched on each five minute tick and the later ones in
+					// tree order are fetched on the next ticks.
 					if(!(node is SubscriptionTreeNode)) continue;
-					numFeeds++;
-					if(numFeeds >= 10) break;
 					OPMLItemNode feedNode = (OPMLItemNode)node.Tag;
 					RSSFeed feed = FeedManager.GetCachedFeed(feedNode.XmlUrl);
 					if(feed==null) continue;
@@ -1042,6 +1041,8 @@ namespace RSSReader
 					// on any tick after 10:30.
 					if(feed.LastRefresh.Add(feed.RefreshRate) < DateTime.Now)
 					{
+						numFeeds++;
+						if(numFeeds >= 10) break;
 						ShowStatus("Checking RSS Feed for updates: " + feed.Title);
 						// A null tag is passed here, so the completion callback cannot tell a
 						// timer refresh from a user refresh. Both paths merge into the cached

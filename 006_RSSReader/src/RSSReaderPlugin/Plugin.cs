@@ -104,8 +104,10 @@ namespace RSSReaderPlugin
 			string baseNS = pluginAssembly.Namespace;
 			string resourceName = baseNS + ".MSINC.gif";
 			using (Stream iconStream = pluginAssembly.Assembly.GetManifestResourceStream(resourceName))
+			using (Image icon = Image.FromStream(iconStream))
 			{
-				return Image.FromStream(iconStream);
+				// A copy, since an image read from a stream needs the stream for as long as it lives.
+				return new Bitmap(icon);
 			}
 		}
 
@@ -136,7 +138,8 @@ namespace RSSReaderPlugin
 		private void LoadSubscriptions()
 		{
 			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(5));
-			tvwSubscriptions.SubscriptionFile = Path.Combine(IxdaNix.Globals.InstallPath, "RSSReader.opml");
+			// The file is set on the tree's own thread, since setting it may rebuild the tree.
+			tvwSubscriptions.Invoke(new System.Windows.Forms.MethodInvoker(delegate { tvwSubscriptions.SubscriptionFile = Path.Combine(IxdaNix.Globals.InstallPath, "RSSReader.opml"); }));
 			tvwSubscriptions.BeginInvoke(new System.Windows.Forms.MethodInvoker(tvwSubscriptions.RefreshTree));
 		}
 
@@ -189,7 +192,9 @@ namespace RSSReaderPlugin
 			using (StreamReader xslReader = new StreamReader(pluginAssembly.GetManifestResourceStream(transformResourceName)))
 			{
 				string renderedData = XmlHelper.RenderXML(new StringReader(outputBuilder.ToString()), xslReader, xslArgs);
-				string decoded = System.Web.HttpUtility.HtmlDecode(renderedData);
+				// Not HTML-decoded: text the feed escaped stays text in the page, so markup in it
+				// is shown, never run.
+				string decoded = renderedData;
 				decoded = decoded.Replace("’", "'");
 				decoded = decoded.Replace("‘", "'");
 				decoded = decoded.Replace("“", "\"");

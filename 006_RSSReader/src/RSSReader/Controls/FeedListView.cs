@@ -284,13 +284,15 @@ namespace RSSReader.Controls
 		// Get the feed corresponding to the subscription
 		private void RefreshFeed()
 		{
-			// A feed missing from the cache leaves the previous feed in place, so its rows are
-			// redrawn rather than cleared.
+			// A feed missing from the cache leaves no feed and an empty list, not the rows of the
+			// previous subscription.
 			if (subscription != null)
 				feed = FeedManager.GetCachedFeed(subscription.XmlUrl);
 
 			if (feed != null)
 				RefreshFeed(feed);
+			else
+				Clear();
 		}
 		
 		public void Clear()
@@ -643,8 +645,9 @@ namespace RSSReader.Controls
 			mnuFollowUp.Visible = !item.MarkedForFollowUp;
 			mnuRemoveFollowUp.Visible = item.MarkedForFollowUp;
 			
-			// Delete keeps whatever visibility it had; only the empty-menu branch above hides it.
+			// Delete and open are shown again after the empty-menu branch above hid them.
 			mnuOpenExternal.Visible = true;
+			mnuDeleteItem.Visible = true;
 		}
 
 		private void mnuMarkAsRead_Click(object sender, System.EventArgs e)

@@ -360,7 +360,9 @@ namespace RSSReader.Controls
 			Rectangle rect = ClientRectangle;
 
 			Bitmap bmp = new Bitmap(rect.Width, rect.Height);
-			Image retimg = Image.FromHbitmap(bmp.GetHbitmap(Color.White));
+			// Drawn into directly: Clear below paints every pixel, so no native bitmap handle,
+			// which nothing would release, is made for a white start.
+			Image retimg = bmp;
 
 			Graphics gr = Graphics.FromImage(retimg);
 			gr.Clear(BackColor);
@@ -375,7 +377,10 @@ namespace RSSReader.Controls
 					node.NodeBounds.Width+img.Width+5, node.NodeBounds.Height);
 			}
 
-			return ClipImage(retimg, ret);
+			Image clip = ClipImage(retimg, ret);
+			gr.Dispose();
+			retimg.Dispose();
+			return clip;
 		}
 
 		private Image ClipImage(Image img, Rectangle ClipRect)
@@ -386,6 +391,7 @@ namespace RSSReader.Controls
 
 			Bitmap imgClip = new Bitmap(img);
 			Image retimg = imgClip.Clone(ClipRect, img.PixelFormat);
+			imgClip.Dispose();
 
 			return retimg;
 		}
@@ -418,7 +424,11 @@ namespace RSSReader.Controls
 		protected override void OnResize(System.EventArgs e)
 		{
 			// The off-screen buffer must match the client size, because WM_PAINT copies it to the
-			// screen at 0,0.
+			// screen at 0,0. The previous buffer is released first.
+			if (graphicsInternal != null)
+				graphicsInternal.Dispose();
+			if (bitmapInternal != null)
+				bitmapInternal.Dispose();
 			bitmapInternal = new Bitmap(ClientRectangle.Width, ClientRectangle.Height);
 			graphicsInternal = System.Drawing.Graphics.FromImage(bitmapInternal);
 

@@ -49,15 +49,15 @@ namespace RSSReader.Controls
 			ListViewItem item2 = (ListViewItem)y;
 
 			// Threaded items keep their order (returning 0) unless both are top-level. Replies are
-			// never reordered relative to each other, and items missing the sort column also
-			// compare as equal.
+			// never reordered relative to each other, and items missing the sort column, threaded
+			// or not, also compare as equal.
+			if (item1.SubItems.Count <= SortColumn || item2.SubItems.Count <= SortColumn)
+				return 0;
 			if (item1 is ThreadListItem && item2 is ThreadListItem) {
 				// handle threads
 				int level1 = ((ThreadListItem)item1).IndentLevel;
 				int level2 = ((ThreadListItem)item2).IndentLevel;
 
-				if (item1.SubItems.Count <= SortColumn || item2.SubItems.Count <= SortColumn)
-					return 0;
 				if (level1 != level2)
 					return 0;
 				if (level1 > 0 || level2 > 0)

@@ -123,7 +123,7 @@ namespace RSSReader.HTTP
 			request.Referer = "http://www.feedreader.example";
 			
 			// Set field-value headers
-			request.Headers.Add( "ETag", etag );
+			request.Headers.Add( "If-None-Match", etag );
 			
 			// This only advertises compression. WebResponse still checks the actual
 			// Content-Encoding before inflating.
@@ -138,6 +138,8 @@ namespace RSSReader.HTTP
 				request.Proxy = GlobalProxySelection.GetEmptyWebProxy();
 				request.Proxy.Credentials = CredentialCache.DefaultCredentials;
 			}
+			else
+				request.Proxy = proxy;
 
 			// We have to use authentication so we must keep alives to keep the connection open
 			// for as many requests as we need until authenticated

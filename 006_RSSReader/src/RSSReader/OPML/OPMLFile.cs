@@ -160,13 +160,13 @@ namespace RSSReader.OPML
 		}
 		
 		/// <summary>
-		/// Path must already be lower-case, because only the node side is lowered before comparing.
+		/// Paths are compared without regard to case: both sides are lowered before comparing.
 		/// </summary>
 		private bool PathExists( OPMLNodeCollection collection, string Path )
 		{
 			foreach( OPMLNode node in collection )
 			{
-				if( node.Path.ToLower() == Path )
+				if( node.Path.ToLower() == Path.ToLower() )
 					return true;
 					
 				if( node is OPMLCategoryNode )

@@ -128,7 +128,7 @@ namespace RSSReader.RSS
 						htmlData = responseReader.ReadToEnd();
 					}
 
-					CheckForRSSLinkElement(htmlData);
+					CheckForRSSLinkElement(htmlData, url);
 
 					// Link elements are checked at every level, but plain links in the page are
 					// followed only while the crawl level is above zero.
@@ -151,8 +151,8 @@ namespace RSSReader.RSS
 		private StringDictionary ParseAttributes(string element)
 		{
 			StringDictionary dict = new StringDictionary();
-			// Quoted values are taken whole, while an unquoted value captures one character only.
-			Regex attribs = new Regex(@"(\s*(\w*\s*)=\s*(""[^""]*""|'[^']'|[^>]))?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			// Quoted values are taken whole, and an unquoted value runs to the next space or '>'.
+			Regex attribs = new Regex(@"(\s*(\w*\s*)=\s*(""[^""]*""|'[^']*'|[^\s>]+))?", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
 			foreach(Match attrib in attribs.Matches(element))
 			{
@@ -169,7 +169,7 @@ namespace RSSReader.RSS
 			return dict;
 		}
 
-		private void CheckForRSSLinkElement(string htmlData)
+		private void CheckForRSSLinkElement(string htmlData, string pageUrl)
 		{
 			Regex regex = new Regex("<([^\\s>]*)(\\s[^<]*)>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
@@ -183,8 +183,9 @@ namespace RSSReader.RSS
 				{
 					string link = dict["href"];
 
-					// A relative href reaches HttpWebRequest.Create as is, and the catch in
-					// CheckForRSSLinks absorbs the error.
+					// A relative href is resolved against the page's own address.
+					if (link != null && link != "")
+						link = new Uri(new Uri(pageUrl), link).AbsoluteUri;
 					if (link != null && link != "" && !searched.ContainsKey(link.ToLower()))
 						CheckForRSSLinks(link, 0);
 				}

@@ -216,7 +216,7 @@ namespace RSSReader.RSS
 			this.title = GetValue("", new string[] {"rss:title"});
 			this.link = GetValue("", new string[] {"rss:link", "rss:guid"});
 			this.subject = GetValue("", new string[] {"dc:subject", "rss:category", "subject"});
-			this.description = GetValueXml("", new string[] {"content:encoded", "rss:description", "dc:descripton"});
+			this.description = GetValueXml("", new string[] {"content:encoded", "rss:description", "dc:description"});
 			this.commentPostUrl = GetValue("", new string[] {"rss:comments", "wfw:comment", "comments"});
 			this.commentFeedUrl = GetValue("", new string[] {"wfw:commentRss", "commentRss"});
 
@@ -413,9 +413,9 @@ namespace RSSReader.RSS
 		/// <returns>Result of comparison</returns>
 		public int CompareTo(object obj)
 		{
-			// A deleted item always compares as greater, whatever the sort order, so sort results
-			// with deleted items may not be consistent.
-			if (isDeleted) return 1;
+			// A deleted item always compares as greater than a live one, whatever the sort order,
+			// and two deleted items compare as equal.
+			if (isDeleted || ((RSSItem)obj).isDeleted) return isDeleted.CompareTo(((RSSItem)obj).isDeleted);
 			int result = 0;
 
 			RSSItem argument = (RSSItem)obj;

@@ -301,19 +301,21 @@ namespace RSSReaderPlugin.Forms {
 			try {
 				names = new Hashtable();
 
-				listView1.Items.Clear();
+				// The dialog's controls are read and changed on its own thread, through Invoke.
+				this.Invoke(new MethodInvoker(listView1.Items.Clear));
 
-				string search = SearchUrl.Text.Trim();
+				string search = null;
+				this.Invoke(new MethodInvoker(delegate { search = SearchUrl.Text.Trim(); }));
 
 				// Blank keywords end the worker without touching the status bar.
 				if (search == "")
 					return;
 
-				Status.Panels[0].Text = "Searching Syndic8 for keywords: " + search;
+				this.Invoke(new MethodInvoker(delegate { Status.Panels[0].Text = "Searching Syndic8 for keywords: " + search; }));
 
 				RSSReader.Syndic8 syndic8 = new RSSReader.Syndic8();
 				int[] feedIds = syndic8.FindFeeds(search, "feedid", 150);
-				Status.Panels[0].Text = feedIds.Length + " sites returned.  Processing...";
+				this.Invoke(new MethodInvoker(delegate { Status.Panels[0].Text = feedIds.Length + " sites returned.  Processing..."; }));
 
 				CookComputing.XmlRpc.XmlRpcStruct[] feeds = syndic8.GetFeedInfo(feedIds);
 				foreach(CookComputing.XmlRpc.XmlRpcStruct feed in feeds){
@@ -354,26 +356,26 @@ namespace RSSReaderPlugin.Forms {
 								names.Add(siteName.ToLower(), true);
 						}
 
-						Status.Panels[0].Text = "Retrieving feed: " + url;
+						this.Invoke(new MethodInvoker(delegate { Status.Panels[0].Text = "Retrieving feed: " + url; }));
 
 						RSSReader.RSS.RSSFeed f = RSSReader.RSS.FeedManager.RetrieveFeed(url);
 
 						// Only feeds that can be fetched and have at least one item are listed.
 						if (f != null && f.Items.Count > 0)
-							FeedFound(f, null);
+							this.Invoke(new MethodInvoker(delegate { FeedFound(f, null); }));
 						
 					}
 				}
 
 				// This counts the listed feeds, not the number the directory returned.
-				Status.Panels[0].Text = "Search complete. " + listView1.Items.Count + " feeds found.";
+				this.Invoke(new MethodInvoker(delegate { Status.Panels[0].Text = "Search complete. " + listView1.Items.Count + " feeds found."; }));
 
 			} catch (ThreadAbortException) {
 			} catch (Exception ex) {
 				// notify user so they dont think its the code taking forever to return/throw
 				string s = "There was an error getting the results from Syndic8: " + ex.Message;
-				MessageBox.Show(s, "RSSReader");
-				this.Status.Panels[0].Text = s;
+				this.Invoke(new MethodInvoker(delegate { MessageBox.Show(s, "RSSReader"); }));
+				this.Invoke(new MethodInvoker(delegate { this.Status.Panels[0].Text = s; }));
 
 			}
 

@@ -2,8 +2,8 @@
 <!--
 	The RSS Reader's item preview: an HTML page from one <item> as RSSItem.WriteToXml writes it.
 	Parameters (Plugin.BuildItemPreview): FeedUrl, FeedName, ItemUrl, CommentUrl, CommentCount,
-	ImageUrl. The description is copied as it is; the plugin HTML-decodes the whole page after
-	the transform, so escaped HTML in a description turns back into markup there.
+	ImageUrl. The description is copied as it is: its elements stay markup, and its text, escaped
+	HTML included, stays text (the plugin does not decode the page after the transform).
 -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
 	<xsl:output method="html" indent="yes"/>
