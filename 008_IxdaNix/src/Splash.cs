@@ -173,6 +173,8 @@ namespace IxdaNix
 			// The interval is TimeSpan.FromSeconds(5).TotalMilliseconds, which is 5000 ms and
 			// matches the "5 seconds" label text.
 			dismissTimer.Elapsed += new System.Timers.ElapsedEventHandler(dismissTimer_Elapsed);
+			// Elapsed is raised on the form's own thread, which alone may close it.
+			dismissTimer.SynchronizingObject = this;
 
 			dismissTimer.Enabled = true;
 			dismissTimer.Start();

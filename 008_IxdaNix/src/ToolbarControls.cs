@@ -167,6 +167,11 @@ namespace IxdaNix
 					ctype = MsoControlType.msoControlPopup;
 					break;
 			}
+			// A duplicate id is refused before the host control is made, so none is left behind.
+			if (Contains(id))
+			{
+				throw new ArgumentException("The list already contains a control with the id '" + id + "'");
+			}
 			CommandBarControl control = parentControls.Add(ctype, val, val, val, val);
 			ToolbarControl item = null;
 			switch (type)

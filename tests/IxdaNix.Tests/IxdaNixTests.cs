@@ -2,9 +2,11 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using EnvDTE.Host;
 using IxdaNix.IDE;
+using IxdaNix.Settings;
 using IxdaNix.UserInput;
 using Microsoft.CSharp;
 using Xunit;
@@ -32,7 +34,18 @@ namespace IxdaNix.Tests
 			Assert.Contains("Verifying plugin : GUID Generator", Ide.Output());
 			Assert.Contains("IxdaNix.DefaultPlugins.GuidGeneratorPlugin", Settings());
 			Assert.NotNull(Ide.Button("IxdaNix", "Create GUID"));
-			Assert.NotNull(Ide.Open<Splash>());
+			// Activated as a window manager activates it when shown (the tests run without one), the
+			// splash closes itself after 5 s, from its own thread: cross-thread calls are checked, as
+			// on Windows.
+			Splash splash = Ide.Open<Splash>();
+			bool closed = false;
+			splash.FormClosed += delegate { closed = true; };
+			Control.CheckForIllegalCrossThreadCalls = true;
+			typeof(Form).GetMethod("OnActivated", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(splash, new object[] { EventArgs.Empty });
+			for (int i = 0; i < 100 && !closed; i++)
+				Ide.Pump(100);
+			Control.CheckForIllegalCrossThreadCalls = false;
+			Assert.True(closed);
 			Assert.DoesNotContain("Key=\"RowIndex\"", Settings());
 
 			Ide.Stop();
@@ -118,6 +131,19 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
+		public void J3_A_settings_collection_finds_a_top_level_key_and_keeps_accented_text()
+		{
+			string file = Path.GetTempFileName();
+			SettingsCollection written = new SettingsCollection();
+			Setting folder = written.Add("Folder", "C:\\Données\\Café");
+			Assert.Same(folder, written.GetSetting("Folder"));
+			SettingsCollection.WriteToFile(written, file);
+
+			Assert.Equal("C:\\Données\\Café", SettingsCollection.ReadFromFile(file).GetSetting("folder").Value);
+			File.Delete(file);
+		}
+
+		[Fact]
 		public void J3_An_old_format_file_is_converted()
 		{
 			string file = Path.GetTempFileName();
@@ -150,6 +176,11 @@ namespace IxdaNix.Tests
 			Assert.Equal(1, clicks);
 			Assert.Equal(1, changes);
 			Assert.Equal("two", combo.Text);
+
+			// A second control with an id the list holds is refused and leaves nothing on the bar.
+			int shown = bar.HostControls.List.Count;
+			Assert.Throws<ArgumentException>(() => toolbar.Controls.Add(ControlType.Button, "run"));
+			Assert.Equal(shown, bar.HostControls.List.Count);
 
 			// Two bars in a row after a bar that two plugins share, made in the order plugins connect:
 			// the two keep their order over two starts.

@@ -98,9 +98,8 @@ namespace IxdaNix.Settings
 				// exactly.
 				if(setting.Key.ToLower() == rootKey.ToLower())
 				{
-					// A key with no "/" leaves key equal to the root, so this branch also runs
-					// then and looks the whole key up again under the matched setting's subkeys.
-					if(key != "")
+					// A key with no "/" names the matched setting itself.
+					if(index != -1 && key != "")
 					{
 						// still more steps
 						return setting.GetKey(key);
@@ -172,11 +171,11 @@ namespace IxdaNix.Settings
 					serializer = null;
 
 					string bufferString = buffer.ToString();
-					// Drops the encoding declaration, since the text is then written as ASCII
-					// rather than UTF-16; characters outside ASCII come out as '?'.
+					// Drops the encoding declaration, since the text is then written as UTF-8
+					// rather than UTF-16, the encoding XML assumes when none is declared.
 					bufferString = bufferString.Replace("encoding=\"utf-16\"", "");
 
-					byte[] b = System.Text.Encoding.ASCII.GetBytes(bufferString);
+					byte[] b = System.Text.Encoding.UTF8.GetBytes(bufferString);
 
 
 					// FileMode.Create truncates an existing file, so a write that fails partway
