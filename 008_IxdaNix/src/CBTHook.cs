@@ -247,7 +247,11 @@ namespace IxdaNix
 							CBTHookInvoked(this, e);
 						}
 					}
-					catch{}
+					catch(System.Exception ex)
+					{
+						// A subscriber's failure is reported; it must not reach the native caller.
+						Globals.PublishError(ex);
+					}
 				}
 			}
 		

@@ -242,7 +242,8 @@ namespace IxdaNix
           toolWindow = new GUIDGenerator ();
           toolWindow.Closing += new CancelEventHandler (onToolClosing);
         }
-        toolWindow.ShowDialog ();
+        // Closing clears toolWindow; the modal form is released once it returns.
+        using (GUIDGenerator window = toolWindow) window.ShowDialog ();
       } catch (Exception e) {
         Globals.PublishError (e);
       }

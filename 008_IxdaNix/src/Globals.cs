@@ -164,11 +164,11 @@ namespace IxdaNix
 				{
 					profile = ConnectionManager.SelectConnection();
 					if(profile == null)
-						return connectionString;
+						return "";
 					
 					string test = profile.ToString();
 					if(test == "")
-						return connectionString;
+						return "";
 					else
 						connectionString = test;
 				}

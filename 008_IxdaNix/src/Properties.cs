@@ -97,10 +97,9 @@ namespace IxdaNix
 			}
 			catch (Exception e)
 			{
-				// Failures return null. The typed overloads then throw NullReferenceException on
-				// ToString.
+				// Failures are reported and passed on to the caller.
 				Globals.PublishError(e, "Error reading application setting");
-				return null;
+				throw;
 			}
 		}
 
@@ -329,9 +328,9 @@ namespace IxdaNix
 			string key;
 			bool isComplex;
 			XmlNode value;
-			// Every child is cast to XmlElement, so a comment or text node here throws
-			// InvalidCastException. Later duplicate keys overwrite earlier ones.
-			foreach (XmlElement child in Element.ChildNodes)
+			// Comments and text nodes among the children are passed over. Later duplicate keys
+			// overwrite earlier ones.
+			foreach (XmlNode child in Element.ChildNodes)
 			{
 				if (child.Name == "Property")
 				{

@@ -131,6 +131,7 @@ namespace IxdaNix
 				PropertyPageUI ui = new PropertyPageUI();
 				
 				DialogResult result = ui.ShowDialog();
+				ui.Dispose();
 				if(result == DialogResult.OK)
 				{
 					// Settings are written only when the dialog closes with OK.

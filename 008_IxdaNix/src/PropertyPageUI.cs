@@ -50,6 +50,9 @@ namespace IxdaNix
 				{
 					components.Dispose();
 				}
+				// The shown page belongs to its plugin and is shown again next time, so it is taken
+				// out before the form disposes its controls.
+				this.pnlProperties.Controls.Clear();
 			}
 			base.Dispose( disposing );
 		}

@@ -149,7 +149,7 @@ namespace IxdaNix
 		/// </summary>
 		protected internal ToolbarControl(){}			
 		
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			
 			if(control != null)

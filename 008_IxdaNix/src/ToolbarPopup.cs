@@ -22,10 +22,10 @@ namespace IxdaNix
 		}
 
 		/// <summary>
-		/// "new" hides the base method, so calling Dispose through a ToolbarControl reference skips
-		/// clearing the child controls.
+		/// Overrides the base method, so disposing through a ToolbarControl reference also clears the
+		/// child controls.
 		/// </summary>
-		public new void Dispose()
+		public override void Dispose()
 		{
 			if (control != null)
 			{

@@ -25,6 +25,8 @@ namespace IxdaNix.DefaultPlugins
 		private System.ComponentModel.Container components = null;
 
     private bool initializeComplete = false;
+    // Load-on-startup choices made in the dialog, by plugin; applied only by OK.
+    private System.Collections.Hashtable startup = new System.Collections.Hashtable();
 
 		public PluginManagerDialog()
 		{
@@ -220,9 +222,9 @@ namespace IxdaNix.DefaultPlugins
         if (!(item.Tag is PluginManagerLists.Plugin)) return;
         PluginManagerLists.Plugin plugin = (PluginManagerLists.Plugin)item.Tag;
 
-        // Setting Checked raises LoadOnStartup_CheckedChanged, which writes this same value back
-        // to the plugin.
-        LoadOnStartup.Checked = plugin.LoadAtStartup;
+        // Setting Checked raises LoadOnStartup_CheckedChanged, which keeps this same value as the
+        // plugin's choice.
+        LoadOnStartup.Checked = startup.Contains(plugin) ? (bool)startup[plugin] : plugin.LoadAtStartup;
         Description.Text = plugin.Description;
         LoadOnStartup.Enabled = true;
         Description.Enabled = true;
@@ -248,7 +250,7 @@ namespace IxdaNix.DefaultPlugins
         LoadOnStartup.Checked = true;
         return; // Ignore the setting (this plugin will always load )
       }
-      plugin.LoadAtStartup = LoadOnStartup.Checked;
+      startup[plugin] = LoadOnStartup.Checked;
     } //LoadOnStartup_CheckedChanged
 
     /// <summary>
@@ -263,6 +265,7 @@ namespace IxdaNix.DefaultPlugins
         foreach (ListViewItem item in lvwPlugins.Items) {
           if (item.Tag is PluginManagerLists.Plugin) {
             plugin = (PluginManagerLists.Plugin)item.Tag;
+            if (startup.Contains(plugin)) plugin.LoadAtStartup = (bool)startup[plugin];
             try {
               if (item.Checked) {
                 // User wants to load this plugin (if its not already)
