@@ -397,6 +397,7 @@ namespace IxdaNix.Tests
 			Assert.Equal(url, linked.XmlUrl);
 			Assert.Equal("Linked story", linked.Items[0].Title);
 		}
+
 		[Fact]
 		public void J29_Locator_follows_single_quoted_unquoted_and_relative_links()
 		{

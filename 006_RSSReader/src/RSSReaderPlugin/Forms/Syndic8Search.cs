@@ -374,8 +374,7 @@ namespace RSSReaderPlugin.Forms {
 			} catch (Exception ex) {
 				// notify user so they dont think its the code taking forever to return/throw
 				string s = "There was an error getting the results from Syndic8: " + ex.Message;
-				this.Invoke(new MethodInvoker(delegate { MessageBox.Show(s, "RSSReader"); }));
-				this.Invoke(new MethodInvoker(delegate { this.Status.Panels[0].Text = s; }));
+				this.Invoke(new MethodInvoker(delegate { MessageBox.Show(s, "RSSReader"); this.Status.Panels[0].Text = s; }));
 
 			}
 
