@@ -344,9 +344,9 @@ namespace IxdaNix
 					}
 					else
 					{
-						// Only the first child is kept. The writer appends the complex node first,
-						// so this matches what WriteToXml produces.
-						properties[key] =  child.FirstChild;
+						// Only the first child element is kept. The writer appends the complex node
+						// first, so this matches what WriteToXml produces.
+						properties[key] =  child.SelectSingleNode("*");
 					}
 				}
 			}
