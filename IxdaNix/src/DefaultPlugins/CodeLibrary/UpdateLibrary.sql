@@ -2,7 +2,7 @@
 -- it holds. Run by CodeLibraryPlugin.PerformUpdate through SqlObjects.SqlHelper, whose SQL Server stand-in
 -- (stubs/SqlServer) keeps a database in SQLite: a stored procedure is a row of SysObjects (type 'P') holding
 -- its SQLite text, with @-parameters, whose last SELECT gives its rows. Guids are kept as lower-case text.
--- 005_IxdaNix/src/CodeLibrary.sql builds the installer's CodeLibrary.db with this script.
+-- CodeLibraryInstaller/src/CodeLibrary.sql builds the installer's CodeLibrary.db with this script.
 
 -- Tables that are missing are made; tables that exist are left as they are.
 CREATE TABLE IF NOT EXISTS Category (
