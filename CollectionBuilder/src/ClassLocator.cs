@@ -25,12 +25,12 @@ namespace CollectionBuilder
 		public static ArrayList FindClasses()
 		{
 			// With no active project the result is an empty list, never null.
-			Project p = Globals.ActiveProject;
-			if(p == null)
+			Project project = Globals.ActiveProject;
+			if(project == null)
 				return new ArrayList();
 
 			ClassLocator locator = new ClassLocator();
-			foreach(ProjectItem item in p.ProjectItems)
+			foreach(ProjectItem item in project.ProjectItems)
 				locator.FindClassesForItem(item);
 
             ArrayList list = locator.classes;
@@ -50,22 +50,22 @@ namespace CollectionBuilder
 				CodeFile file = item.CodeFile;
 				if(file != null)
 				{
-					foreach(CodeClass cl in file.Classes)
+					foreach(CodeClass codeClass in file.Classes)
                     {
                         Globals.OutputWindow.WriteLine("IxdaNix CollectionBuilder Plugin found class : " +
-                            cl.FullName);
+                            codeClass.FullName);
 
-						classes.Add(cl);
+						classes.Add(codeClass);
                         // Pumps messages so the editor stays responsive during a long scan; this
                         // can let a click re-enter the handler mid-walk.
                         Application.DoEvents();
 					}
-					foreach(CodeInterface i in file.GetChildrenOfType(typeof(CodeInterface)))
+					foreach(CodeInterface codeInterface in file.GetChildrenOfType(typeof(CodeInterface)))
                     {
                         Globals.OutputWindow.WriteLine("IxdaNix CollectionBuilder Plugin found interface : " +
-                            i.FullName);
+                            codeInterface.FullName);
 
-						classes.Add(i);
+						classes.Add(codeInterface);
                         Application.DoEvents();
                     }
 				}

@@ -30,8 +30,7 @@ namespace CollectionBuilder
 		{
 			get
 			{
-				string text = "Builds a strongly-typed collection from any class in the current Project.";
-				return text;
+				return "Builds a strongly-typed collection from any class in the current Project.";
 			}
 		}
 
@@ -107,8 +106,8 @@ namespace CollectionBuilder
 		{
 			// The project is checked at click time, since one may be opened or closed after the
 			// plugin connects.
-			Project p = Globals.ActiveProject;
-			if(p == null)
+			Project project = Globals.ActiveProject;
+			if(project == null)
 				MessageBox.Show("Please load a project before running this plugin", "IxdaNix Collection Builder");
 			else
 				CollectionProperties.ShowUI();
