@@ -382,9 +382,9 @@ namespace CollectionBuilder
 				// Takes the extension from the selected class's own source file, so the new file
 				// matches the project language. For example, "Order.cs" with the name
 				// "OrderCollection" gives "OrderCollection.cs".
-				string fileName = Path.GetExtension( ((GenerationTarget)cboClassName.SelectedItem).CodeElement.ProjectItem.FileName );
+				string extension = Path.GetExtension( ((GenerationTarget)cboClassName.SelectedItem).CodeElement.ProjectItem.FileName );
 
-				string fullName = collectionName + fileName;
+				string fullName = collectionName + extension;
 
 				// Looks for an existing project file with the same name. If one exists, the user
 				// must confirm the replacement.
