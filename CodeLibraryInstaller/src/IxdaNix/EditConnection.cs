@@ -329,12 +329,12 @@ namespace IxdaNix
 		/// </summary>
 		internal void ParseConnection(string connection)
 		{
-			const string WindowsConstrained = "(local)";
+			const string DefaultServer = "(local)";
 
 			string database = "";
 
 			// initialize dialog
-			cboServer.Text = WindowsConstrained;
+			cboServer.Text = DefaultServer;
 			txtLogin.Text = "";
 			txtPassword.Text = "";
 			cboDatabase.Items.Clear();
@@ -346,8 +346,7 @@ namespace IxdaNix
 			if (connection == "")
 				return;
 
-			string conn = connection;
-			string [] parts = conn.Split(new char[] {';'});
+			string [] parts = connection.Split(new char[] {';'});
   
 			foreach (string part in parts)
 			{
