@@ -15,8 +15,7 @@ namespace Discovery
 			{
 				// Needs a public parameterless constructor; a missing one is reported by the
 				// MissingMethodException handler.
-				object p = Plugin.Assembly.CreateInstance(Plugin.FullName);
-				return (IIxdaNixPlugin)p;
+				return (IIxdaNixPlugin)Plugin.Assembly.CreateInstance(Plugin.FullName);
 			}
 			catch (MissingMethodException)
 			{
