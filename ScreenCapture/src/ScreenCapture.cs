@@ -136,7 +136,7 @@ namespace ScreenCapture {
 			Debugger d = Debugger.GetInstance();
 			if (d.CurrentMode != IxdaNix.IDE.DebuggerMode.Run) {
 				// Only capture screen shots of the program when in run mode.
-				MessageBox.Show("You are currently in " + ((System.Enum)d.CurrentMode).ToString().ToLower() + " mode.  Please enter run mode and use this plugin to capture snapshots of " + filename + ".","IxdaNix Screen Capture");
+				MessageBox.Show("You are currently in " + d.CurrentMode.ToString().ToLower() + " mode.  Please enter run mode and use this plugin to capture snapshots of " + filename + ".","IxdaNix Screen Capture");
 				return IntPtr.Zero;
 			}			
 			EnvDTE.Debugger edd = (EnvDTE.Debugger)(d.Object);
