@@ -185,12 +185,12 @@ namespace IxdaNix.DOM
 				name = name.ToLower();
 				if( project.Properties != null )
 				{
-					foreach( EnvDTE.Property foo in project.Properties )
+					foreach( EnvDTE.Property prop in project.Properties )
 					{
-						if( foo.Name.ToLower() == name )
+						if( prop.Name.ToLower() == name )
 						{
-							if( foo.Value != null )
-								return foo.Value;
+							if( prop.Value != null )
+								return prop.Value;
 						}
 					}
 				}
@@ -216,11 +216,11 @@ namespace IxdaNix.DOM
 				name = name.ToLower();
 				if( project.Properties != null )
 				{
-					foreach( EnvDTE.Property foo in project.Properties )
+					foreach( EnvDTE.Property prop in project.Properties )
 					{
-						if( foo.Name.ToLower() == name )
+						if( prop.Name.ToLower() == name )
 						{
-							foo.Value = value;
+							prop.Value = value;
 							break;
 						}
 					}
@@ -238,12 +238,12 @@ namespace IxdaNix.DOM
 				name = name.ToLower();
 				if( project.Properties != null )
 				{
-					foreach( EnvDTE.Property foo in project.Properties )
+					foreach( EnvDTE.Property prop in project.Properties )
 					{
-						if( foo.Name.ToLower() == name )
+						if( prop.Name.ToLower() == name )
 						{
-							if( foo.Value != null )
-								return foo.Value.ToString();
+							if( prop.Value != null )
+								return prop.Value.ToString();
 						}
 					}
 				}

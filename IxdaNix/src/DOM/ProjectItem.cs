@@ -76,9 +76,7 @@ namespace IxdaNix.DOM
 					{
 						if( pi.SubType.ToLower() == "aspxcodebehind" )
 						{
-							EnvDTE.ProjectItem epi;
-							epi = (EnvDTE.ProjectItem) pi.Object;
-							return CodeFile.GetInstance( epi );
+							return CodeFile.GetInstance( (EnvDTE.ProjectItem) pi.Object );
 						}
 					}
 				}
@@ -559,7 +557,7 @@ namespace IxdaNix.DOM
 						window = (EnvDTE.Window) viewWindows[ ViewType ];
 						// attempt to get a property to see if this will throw a com exception
 						// meaning we need to remove the window and reopen it.
-						int foo = window.Top;
+						int top = window.Top;
 					}
 					catch( System.Runtime.InteropServices.COMException )
 					{
@@ -747,14 +745,14 @@ namespace IxdaNix.DOM
 				name = name.ToLower();
 				if( item.Properties != null )
 				{
-					foreach( EnvDTE.Property foo in item.Properties )
+					foreach( EnvDTE.Property prop in item.Properties )
 					{
-						if( foo.Name.ToLower() == name )
+						if( prop.Name.ToLower() == name )
 						{
 							// A matching property whose value is null does not stop the scan; a
 							// later property with the same name can still supply a value.
-							if( foo.Value != null )
-								return foo.Value;
+							if( prop.Value != null )
+								return prop.Value;
 						}
 					}
 				}
@@ -777,13 +775,13 @@ namespace IxdaNix.DOM
 				name = name.ToLower();
 				if( item.Properties != null )
 				{
-					foreach( EnvDTE.Property foo in item.Properties )
+					foreach( EnvDTE.Property prop in item.Properties )
 					{
 						// Only the first matching property is set; no match, or any exception, is
 						// ignored silently.
-						if( foo.Name.ToLower() == name )
+						if( prop.Name.ToLower() == name )
 						{
-							foo.Value = value;
+							prop.Value = value;
 							break;
 						}
 					}
@@ -801,12 +799,12 @@ namespace IxdaNix.DOM
 				name = name.ToLower();
 				if( item.Properties != null )
 				{
-					foreach( EnvDTE.Property foo in item.Properties )
+					foreach( EnvDTE.Property prop in item.Properties )
 					{
-						if( foo.Name.ToLower() == name )
+						if( prop.Name.ToLower() == name )
 						{
-							if( foo.Value != null )
-								return foo.Value.ToString();
+							if( prop.Value != null )
+								return prop.Value.ToString();
 						}
 					}
 				}
