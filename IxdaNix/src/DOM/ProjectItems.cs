@@ -193,11 +193,10 @@ namespace IxdaNix.DOM
 		/// <param name="name">The name of the element to remove from the list.</param>
 		public void Remove(string name)
 		{
-			string ProjectName = name;
 			// Only the first match is removed; names are unique anyway because of Add.
 			for( int Index = 0; Index < items.Count; Index++ )
 			{
-				if( this[Index].Name == ProjectName )
+				if( this[Index].Name == name )
 				{
 					this.RemoveAt( Index );
 					break;

@@ -16,7 +16,7 @@ namespace IxdaNix.DOM
 	{
 		#region THOU SHALT NOT EAT OF THY API
 		// Properties
-		public int Count { get { return (int) items.Count; } }
+		public int Count { get { return items.Count; } }
 		public bool IsSynchronized { get { return false; } }
 		public object SyncRoot { get { return items.SyncRoot; } }
 		public void CopyTo( System.Array array, int index ) { items.CopyTo(array, index); }
