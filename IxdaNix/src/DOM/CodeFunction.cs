@@ -105,9 +105,9 @@ namespace IxdaNix.DOM
 		{
 			get
 			{
-				TextPoint StartPoint = this.GetStartPoint(ElementPart.Body);
-				TextPoint EndPoint = this.GetEndPoint(ElementPart.Body);
-				return new FileSpan(StartPoint, EndPoint);
+				TextPoint bodyStart = this.GetStartPoint(ElementPart.Body);
+				TextPoint bodyEnd = this.GetEndPoint(ElementPart.Body);
+				return new FileSpan(bodyStart, bodyEnd);
 			}
 		}
 		
@@ -150,7 +150,7 @@ namespace IxdaNix.DOM
 			// layout characters and the opening brace trimmed off.
 			get
 			{
-				EditPoint StartPoint = this.StartPoint.CreateEditPoint();
+				EditPoint declarationStart = this.StartPoint.CreateEditPoint();
 				EnvDTE.TextPoint UIHeaderEndPoint = element.GetStartPoint(vsCMPart.vsCMPartBody);
 				EnvDTE.EditPoint CursorPoint = UIHeaderEndPoint.CreateEditPoint();
 				// In the DTE, the UI function header includes whitespace
@@ -162,7 +162,7 @@ namespace IxdaNix.DOM
 					}
 					CursorPoint.CharRight(1);
 				}
-				return new FileSpan(StartPoint, 
+				return new FileSpan(declarationStart, 
 					TextPoint.GetInstance(CursorPoint));
 			}
 		}

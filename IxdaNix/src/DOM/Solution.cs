@@ -408,8 +408,8 @@ namespace IxdaNix.DOM
 		{
 			try
 			{
-				ProjectItem i = ProjectItem.GetInstance(item);
-				i.ContainingProject.OnItemAdded(i);
+				ProjectItem projectItem = ProjectItem.GetInstance(item);
+				projectItem.ContainingProject.OnItemAdded(projectItem);
 			}
 			catch
 			{
@@ -420,11 +420,11 @@ namespace IxdaNix.DOM
 		{
 			try
 			{
-				ProjectItem i = ProjectItem.GetInstance(item);
+				ProjectItem projectItem = ProjectItem.GetInstance(item);
 				// Project listeners are told first, then the item itself; any failure silently
 				// ends the notification.
-				i.ContainingProject.OnItemRemoved(i);
-				i.OnRemoved();
+				projectItem.ContainingProject.OnItemRemoved(projectItem);
+				projectItem.OnRemoved();
 			}
 			catch
 			{
@@ -435,9 +435,9 @@ namespace IxdaNix.DOM
 		{
 			try
 			{
-				ProjectItem i = ProjectItem.GetInstance(item);
-				i.ContainingProject.OnItemRenamed(i, OldName);
-				i.OnRenamed(OldName);
+				ProjectItem projectItem = ProjectItem.GetInstance(item);
+				projectItem.ContainingProject.OnItemRenamed(projectItem, OldName);
+				projectItem.OnRenamed(OldName);
 			}
 			catch
 			{
