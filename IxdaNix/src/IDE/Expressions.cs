@@ -21,13 +21,10 @@ namespace IxdaNix.IDE
 		/// </summary>
 		internal Expressions(EnvDTE.Expressions list)
 		{
-			EnvDTE.Expression item;
-
 			items = new ArrayList();
 
-			foreach (EnvDTE.Expression item2 in list)
+			foreach (EnvDTE.Expression item in list)
 			{
-				item = item2;
 				Add(new Expression(item));
 			}
 			items.Sort();
@@ -147,10 +144,9 @@ namespace IxdaNix.IDE
 
 		private Expression FindItem(string name)
 		{
-			string match = name;
 			foreach (Expression item in items)
 			{
-				if (item.Name == match)
+				if (item.Name == name)
 				{
 					return item;
 				}
@@ -201,11 +197,9 @@ namespace IxdaNix.IDE
 		/// </summary>
 		public void Remove(string name)
 		{
-			string match = name;
-
 			for (int i = 0; i < items.Count; i++)
 			{
-				if (this[i].Name == match)
+				if (this[i].Name == name)
 				{
 					RemoveAt (i);
 					return;

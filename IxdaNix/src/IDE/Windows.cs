@@ -266,8 +266,7 @@ public class Windows : ICollection
 		get
 		{
 			// A new snapshot on every read; windows opened later do not appear in it.
-			Windows windows = new Windows(Globals.Application.Windows);
-			return windows;
+			return new Windows(Globals.Application.Windows);
 		}
 	}
 }
