@@ -34,15 +34,15 @@ namespace IxdaNix.UserInput {
 		}
 
 		/// <summary>
-		/// Compares all five fields; ShortcutKeyHandler matches registrations with this. v must not
-		/// be null.
+		/// Compares all five fields; ShortcutKeyHandler matches registrations with this. other must
+		/// not be null.
 		/// </summary>
-		public bool Equals(KeyDefinition v) {
-			return (this.KeyState == v.KeyState
-				&& this.KeyCode == v.KeyCode
-				&& this.IsAltDown == v.IsAltDown
-				&& this.IsCtrlDown == v.IsCtrlDown 
-				&& this.IsShiftDown == v.IsShiftDown);
+		public bool Equals(KeyDefinition other) {
+			return (this.KeyState == other.KeyState
+				&& this.KeyCode == other.KeyCode
+				&& this.IsAltDown == other.IsAltDown
+				&& this.IsCtrlDown == other.IsCtrlDown 
+				&& this.IsShiftDown == other.IsShiftDown);
 		}
 
 	}
