@@ -104,11 +104,9 @@ namespace IxdaNix.CodeLibrary
 		/// </summary>
 		private Category FindItem(string name)
 		{
-			string checkName = name;
-
 			foreach(Category cat in items)
 			{
-				if(cat.Name == checkName) return cat;
+				if(cat.Name == name) return cat;
 			}
 			return null;
 		}

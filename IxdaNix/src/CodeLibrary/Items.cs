@@ -115,10 +115,8 @@ internal class Items:System.Collections.ICollection,System.Collections.IEnumerab
  private Item FindItem(string name)
  {
   // Comparison is exact and case-sensitive; names differing only in case count as different items.
-  string uname = name;
-
   foreach(Item citem in items)
-   if (citem.Name == uname)
+   if (citem.Name == name)
    {
     return citem;
    }
@@ -226,7 +224,7 @@ internal class Items:System.Collections.ICollection,System.Collections.IEnumerab
 /// <returns>true if so, else false</returns>
   public bool Contains(Item item)
  {
-  return items.Contains((Item)item);
+  return items.Contains(item);
  }
 
 /// <summary>
@@ -735,7 +733,7 @@ internal class CodeItems:System.Collections.ICollection,System.Collections.IEnum
 /// <returns>true if so, else false</returns>
   public bool Contains(ItemCode item)
  {
-  return items.Contains((ItemCode)item);
+  return items.Contains(item);
  }
 
 /// <summary>
@@ -923,24 +921,24 @@ public IXmlPersistable CreateFromXml(XmlElement Element)
 
 public XmlElement WriteToXml(XmlDocument Document)
 {
-	XmlElement xmlIpsumChunk = Document.CreateElement("ItemCode");
+	XmlElement xmlItemCode = Document.CreateElement("ItemCode");
   
   XmlElement xmlLanguageID = Document.CreateElement("Language");
   xmlLanguageID.InnerText = languageID.ToString();
-  xmlIpsumChunk.AppendChild(xmlLanguageID);
+  xmlItemCode.AppendChild(xmlLanguageID);
 
   XmlElement xmlKeyword = Document.CreateElement("Keyword");
   xmlKeyword.InnerText = keyword;
-  xmlIpsumChunk.AppendChild(xmlKeyword);
+  xmlItemCode.AppendChild(xmlKeyword);
 
   XmlElement xmlCode = Document.CreateElement("Code");
   // Base64 keeps the compressed bytes intact in XML text; a null body becomes an empty element.
   if (code != null)
     xmlCode.InnerText = Convert.ToBase64String(code);
-  xmlIpsumChunk.AppendChild(xmlCode);
+  xmlItemCode.AppendChild(xmlCode);
 
 	
-  return xmlIpsumChunk;
+  return xmlItemCode;
 }
 
 #endregion

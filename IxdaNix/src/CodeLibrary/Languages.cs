@@ -107,10 +107,8 @@ internal class Languages:System.Collections.ICollection,System.Collections.IEnum
  private Language FindItem(string name)
  {
   // Name matching is exact and case-sensitive.
-  string uname = name;
-
   foreach(Language lang in items)
-   if (lang.Name == uname)
+   if (lang.Name == name)
    {
     return lang;
    }
@@ -245,7 +243,7 @@ public Language this[Guid LanguageID]
 /// <returns>true if so, else false</returns>
   public bool Contains(Language item)
  {
-  return items.Contains((Language)item);
+  return items.Contains(item);
  }
 
 /// <summary>
