@@ -76,7 +76,7 @@ namespace IxdaNix.CodeLibrary
 			ToolbarButton button = (ToolbarButton)this.toolbar.Controls.Add(ControlType.Button, "CodeLibrary");
 			button.Caption = "Code Library";
 			button.Tooltip = "Personal code library";
-			button.Picture = 0x24E;
+			button.Picture = 590;
 			button.Click += new EventHandler(this.Button_Click);
 
 			this.propertyPage = new DefaultPlugins.CodeLibrary.CodeLibraryConnection();

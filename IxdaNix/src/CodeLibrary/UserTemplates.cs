@@ -105,15 +105,15 @@ namespace IxdaNix.CodeLibrary
 			ep1.WordLeft(1);
 			EditPoint ep2 = ep1.CreateEditPoint();
 			ep2.WordRight(1);
-			string raw = ep1.GetText(ep2).Trim();
-			Globals.OutputWindow.WriteLine("Retrieving CodeLibrary template for keyword '" + raw + "'");
-			string text = this.RetrieveTemplate(raw);
+			string keyword = ep1.GetText(ep2).Trim();
+			Globals.OutputWindow.WriteLine("Retrieving CodeLibrary template for keyword '" + keyword + "'");
+			string text = this.RetrieveTemplate(keyword);
 			if (text == null) 
 			{
-				Globals.OutputWindow.WriteLine("\tNo CodeLibrary template defined for keyword '" + raw + "'");
+				Globals.OutputWindow.WriteLine("\tNo CodeLibrary template defined for keyword '" + keyword + "'");
 				return;
 			}
-			Globals.OutputWindow.WriteLine("\tInserting CodeLibrary template for keyword '" + raw + "'");
+			Globals.OutputWindow.WriteLine("\tInserting CodeLibrary template for keyword '" + keyword + "'");
 
 			// Selecting the keyword span before inserting makes the template replace the keyword
 			// instead of following it.
