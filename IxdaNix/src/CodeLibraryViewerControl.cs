@@ -694,12 +694,12 @@ namespace IxdaNix
 			pnlCode.Enabled = true;
 			CodeLibrary.Item item = (CodeLibrary.Item)SelectedObject();
 
-			int further = 1;
+			int tabIndex = 1;
 			foreach(CodeLibrary.ItemCode ic in item.CodeItems)
 			{
-				// further starts at 1 because Controls[0] is the Notes tab. CodeItems must line up
+				// tabIndex starts at 1 because Controls[0] is the Notes tab. CodeItems must line up
 				// one to one with the language tabs.
-				TabPage tp = (TabPage)tabControl1.Controls[further++];
+				TabPage tp = (TabPage)tabControl1.Controls[tabIndex++];
 				CodeEditor ce = (CodeEditor)tp.Controls[0];
 				ce.SourceCodeItem = ic;
 			}
@@ -962,22 +962,22 @@ namespace IxdaNix
 			selectedItemID = item.ID.ToString();
 
 			ShowSelectedNotes(item.Notes);
-			int further = 0;
+			int languageIndex = 0;
 			foreach(CodeLibrary.ItemCode ic in item.CodeItems)
 			{
 				// This assumes CodeItems are in the same order as library.Languages and that there
-				// is no more than one per language tab. Tab further + 1 skips the Notes tab, so a
+				// is no more than one per language tab. Tab languageIndex + 1 skips the Notes tab, so a
 				// longer list would index past the last tab.
-				TabPage tp = (TabPage)tabControl1.Controls[further + 1];
+				TabPage tp = (TabPage)tabControl1.Controls[languageIndex + 1];
 				CodeLibrary.Language lang =(CodeLibrary.Language)tp.Tag;
 				if(ic.Code != "")
-					tp.ImageIndex = further;
+					tp.ImageIndex = languageIndex;
 				else
-					tp.ImageIndex = further + disabledIndex;
+					tp.ImageIndex = languageIndex + disabledIndex;
 				CodeEditor ce = (CodeEditor)tp.Controls[0];
 				ce.SourceCodeItem = ic;
 				tp.Refresh();
-				further++;
+				languageIndex++;
 			}
 			// activeTab comes from the stored property and defaults to 1, the first language tab.
 			// It is applied only to items; categories always show Notes.
@@ -1393,8 +1393,7 @@ namespace IxdaNix
 
 		private Font SetFontStyle(Font original, FontStyle style)
 		{
-			Font newFont = new Font(original.FontFamily, original.Size, style, original.Unit, original.GdiCharSet,original.GdiVerticalFont);
-			return newFont;
+			return new Font(original.FontFamily, original.Size, style, original.Unit, original.GdiCharSet,original.GdiVerticalFont);
 		}
 
 		private void ToggleStyle(FontStyle style)
