@@ -39,7 +39,7 @@ namespace IxdaNix.Connections
 		/// Backing delegate for ValidChanged. It is only invoked when the validity flag actually
 		/// flips.
 		/// </summary>
-		private ValidChangedHandler h;
+		private ValidChangedHandler validChanged;
 
 		public EditConnectionUI()
 		{
@@ -61,12 +61,12 @@ namespace IxdaNix.Connections
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add
 			{
-				h += value;
+				validChanged += value;
 			}
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			remove
 			{
-				h -= value;
+				validChanged -= value;
 			}
 		}
 
@@ -88,9 +88,9 @@ namespace IxdaNix.Connections
                     if (value != isConnectionValid)
                     {
                         isConnectionValid = value;
-                        if (h != null)
+                        if (validChanged != null)
                         {
-                            h(this, value);
+                            validChanged(this, value);
                         }
                     }
                 }
