@@ -202,12 +202,12 @@ class DMOHelper : IDisposable
 		try
 		{
 			//Start SQLServer service		
-			object Object1 = Missing.Value;
+			object oMissing = Missing.Value;
 			sqlServer = new SQLServer2Class();
 			// Starts the named server and connects to it with a secure login, as Connect does
 			// without a login; Missing.Value stands in for the optional login and password.
 			sqlServer.LoginSecure = true;
-			sqlServer.Start(true, server, Object1, Object1);
+			sqlServer.Start(true, server, oMissing, oMissing);
 			return true;
 		}
 		catch(System.Exception e)
@@ -458,7 +458,7 @@ class DMOHelper : IDisposable
         restore.ReplaceDatabase = true;
 
         //Restore database
-        using (RestoreSink pb = new RestoreSink(this, restore))
+        using (new RestoreSink(this, restore))
         {
             try
             {
