@@ -85,9 +85,7 @@ namespace IxdaNix.DefaultPlugins
 		/// <returns>returns a new CodeObjectCreateExpression object</returns>
 		public System.CodeDom.CodeObjectCreateExpression CreateObject(Type Type)
 		{
-			CodeObjectCreateExpression statement = new CodeObjectCreateExpression(Type);
-			
-			return statement;
+			return new CodeObjectCreateExpression(Type);
 		}
 
 		/// <summary>
@@ -98,8 +96,7 @@ namespace IxdaNix.DefaultPlugins
 		/// <returns></returns>
 		public CodeVariableDeclarationStatement CreateVariable(Type Type, string Name)
 		{
-			System.CodeDom.CodeVariableDeclarationStatement statement = new CodeVariableDeclarationStatement(Type, Name);
-			return statement;
+			return new CodeVariableDeclarationStatement(Type, Name);
 		}
 
 		/// <summary>
@@ -113,8 +110,7 @@ namespace IxdaNix.DefaultPlugins
 		/// <returns>returns a code variable declaration object </returns>
 		public CodeVariableDeclarationStatement CreateVariable(Type Type, string Name, CodeExpression InitialValue)
 		{
-			System.CodeDom.CodeVariableDeclarationStatement statement = new CodeVariableDeclarationStatement(Type, Name, InitialValue);
-			return statement;
+			return new CodeVariableDeclarationStatement(Type, Name, InitialValue);
 		}
 
 		/// <summary>

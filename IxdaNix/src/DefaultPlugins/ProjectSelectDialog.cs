@@ -197,14 +197,12 @@ namespace IxdaNix.DefaultPlugins
 		private Font SetFontStyle(Font original, FontStyle style)
 		{
 			//create the new font
-			Font newFont = new Font(original.FontFamily, 
+			return new Font(original.FontFamily, 
 				original.Size,
 				style,
 				original.Unit,
 				original.GdiCharSet,
 				original.GdiVerticalFont);
-
-			return newFont;
 		}
 
 		//adds a project (Project) to the list
