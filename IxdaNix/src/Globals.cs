@@ -147,7 +147,7 @@ namespace IxdaNix
 				string connectionString = "";
 				if(Globals.Properties.GetProperty("ConnectionString", "") != "")
 				{
-					connectionString = (string)Globals.Properties.GetProperty("ConnectionString", "");
+					connectionString = Globals.Properties.GetProperty("ConnectionString", "");
 					if(TestConnectionString(connectionString))
 						return connectionString;
 					else

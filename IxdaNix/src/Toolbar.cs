@@ -35,12 +35,12 @@ namespace IxdaNix
 				{
 					// Reuses a command bar that already exists with this name; a failed lookup is
 					// taken to mean it does not exist yet.
-					toolbar = (CommandBar)Globals.Application.CommandBars[id];
+					toolbar = Globals.Application.CommandBars[id];
 				}
 				catch(Exception)
 				{
 					// create the control
-					toolbar = (CommandBar)Globals.Application.CommandBars.Add(id, MsoBarPosition.msoBarTop, System.Reflection.Missing.Value, true);
+					toolbar = Globals.Application.CommandBars.Add(id, MsoBarPosition.msoBarTop, System.Reflection.Missing.Value, true);
 				}
 
 				this.id = id;
@@ -272,21 +272,21 @@ namespace IxdaNix
 				IProperties toolbars = (Properties) Globals.Properties.GetProperty("Toolbars", new Properties());
 				IProperties props = (Properties) toolbars.GetProperty(this.id, new Properties());
 
-				string toolbarId = (string) props.GetProperty("ID", "");
+				string toolbarId = props.GetProperty("ID", "");
 				
 				// An empty ID means no layout was saved for this toolbar, so the host's layout
 				// stays.
 				if(toolbarId == "")
 					return; // not a saved toolbar
 
-				this.Position =	(ToolbarPosition) ((int) props.GetProperty("Position", (int) ToolbarPosition.Top));
+				this.Position =	(ToolbarPosition) props.GetProperty("Position", (int) ToolbarPosition.Top);
 				// Defaults apply only to missing values: top position, row 3, offset 0,0, visible.
-				this.RowIndex = (int) props.GetProperty("RowIndex", 3);
-				this.Left = (int) props.GetProperty("Left", 0);
-				this.Top = (int) props.GetProperty("Top", 0);
+				this.RowIndex = props.GetProperty("RowIndex", 3);
+				this.Left = props.GetProperty("Left", 0);
+				this.Top = props.GetProperty("Top", 0);
 				// Sets the bar itself rather than this.Visible, which with shared wrappers would
 				// toggle only the controls.
-				toolbar.Visible = (bool) props.GetProperty("Visible", true);
+				toolbar.Visible = props.GetProperty("Visible", true);
 			}
 			catch(Exception ex)
 			{
