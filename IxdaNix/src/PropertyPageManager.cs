@@ -54,18 +54,16 @@ namespace IxdaNix
 
 		public void RegisterPropertyPage(PropertyPageBase PropertyPage)
 		{
-			PropertyPageBase page = (PropertyPageBase)PropertyPage;
 			// Pages are keyed as "Section / Heading", so two pages with the same section and
 			// heading cannot both be registered; Hashtable.Add throws on the second.
-			string key = page.Section + " / " + page.Heading;
+			string key = PropertyPage.Section + " / " + PropertyPage.Heading;
 			
 			propertyPages.Add(key, PropertyPage);
 		}
 
 		public void UnRegisterPropertyPage(PropertyPageBase PropertyPage)
 		{
-			PropertyPageBase page = (PropertyPageBase)PropertyPage;
-			string key = page.Section + " / " + page.Heading;
+			string key = PropertyPage.Section + " / " + PropertyPage.Heading;
 
 			// Removal is by the same composed key, so the page removed is whichever one holds that
 			// section and heading, not necessarily this instance.
@@ -76,9 +74,8 @@ namespace IxdaNix
 		{
 			// Reads the section, then the heading, building an empty Properties at each level
 			// whose key is missing.
-			Properties PageProperties = (Properties)properties.GetProperty(page.Section, new Properties());
-			Properties HeadingProperties = (Properties)PageProperties.GetProperty(page.Heading, new Properties());
-			return HeadingProperties;
+			Properties SectionProperties = (Properties)properties.GetProperty(page.Section, new Properties());
+			return (Properties)SectionProperties.GetProperty(page.Heading, new Properties());
 		}
 
 		internal ArrayList GetSections()

@@ -231,15 +231,13 @@ namespace IxdaNix
 		#endregion
 
 		/// <summary>
-		/// Only one page is shown at a time: the panel is emptied before the new page is added, so
-		/// a page must also be a Control or the cast gives null and setting Dock fails.
+		/// Only one page is shown at a time: the panel is emptied before the new page is added.
 		/// </summary>
 		private void HostControl( PropertyPageBase Page )
 		{
-			Control ctl = Page as Control;
-			ctl.Dock = DockStyle.Fill;
+			Page.Dock = DockStyle.Fill;
 			this.pnlProperties.Controls.Clear();
-			this.pnlProperties.Controls.Add( ctl );
+			this.pnlProperties.Controls.Add( Page );
 		}
 
 		private void PropertyPageUI_Load(object sender, System.EventArgs e)
@@ -263,8 +261,6 @@ namespace IxdaNix
 				foreach( string section in sections )
 				{
 					TreeNode parentNode;
-					// index is not read again.
-					int index = tvwSections.Nodes.Count;
 					parentNode = tvwSections.Nodes.Add( section );
 					parentNode.ImageIndex = (int)icons.FolderClosed;
 					parentNode.SelectedImageIndex = (int)icons.FolderClosed;
@@ -277,7 +273,7 @@ namespace IxdaNix
 						childNode = parentNode.Nodes.Add( page.Heading );
 						childNode.ImageIndex = (int)icons.PageIcon;
 						childNode.SelectedImageIndex = (int)icons.PageIcon;
-						childNode.Tag = (object)page;
+						childNode.Tag = page;
 						// A page is identified as "Section / Heading", the same form stored in
 						// LastSelected, so renaming a section or heading loses the remembered
 						// page.
