@@ -17,15 +17,15 @@ namespace IxdaNix
 		
 		static internal void DisplayAbout(bool Modal, int DismissAfter)
 		{
-			About bob = new About();
-			bob.TopMost = true;
+			About about = new About();
+			about.TopMost = true;
 			if(Modal)
 			{
-				bob.ShowDialog();
+				about.ShowDialog();
 			}
 			else
 			{
-				bob.Show();
+				about.Show();
 			}
 		}
 

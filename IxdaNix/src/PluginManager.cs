@@ -169,28 +169,25 @@ namespace IxdaNix
 		//necessary toolbar command buttons for any implemented 
 		//DefinedCommand objects.
 		//
-		private IIxdaNixPlugin CreatePluginInstance(Type Plugin) 
+		private IIxdaNixPlugin CreatePluginInstance(Type pluginType) 
 		{
 			try 
 			{
 				//
 				//call the constructor of the plug-in object
 				//
-				object o = Plugin.Assembly.CreateInstance(Plugin.FullName);
-
-				//return the pointer to the plugin object
-				return (IIxdaNixPlugin)o;
+				return (IIxdaNixPlugin)pluginType.Assembly.CreateInstance(pluginType.FullName);
 			}
 			catch(MissingMethodException) 
 			{
 				//
 				//unable to find a accessable default constructor for the plugin
 				//
-				Globals.PublishError(new Exception("Inaccessable default constructor: " + Plugin.FullName));
+				Globals.PublishError(new Exception("Inaccessable default constructor: " + pluginType.FullName));
 			}catch(Exception e)
 			{
 				Globals.PublishError(new Exception("Could not instantiate '" +
-					Plugin.FullName + "' found in assembly " + Plugin.Assembly.Location + " :  " + e.Message));
+					pluginType.FullName + "' found in assembly " + pluginType.Assembly.Location + " :  " + e.Message));
 			}
 
 			//the plugin could not be created

@@ -150,8 +150,7 @@ namespace IxdaNix
 				
 				CommandBarButton button = (CommandBarButton) control;
 
-				ButtonStyle buttonStyle = value;
-				switch(buttonStyle)
+				switch(value)
 				{
 					case IxdaNix.ButtonStyle.Automatic:
 						button.Style = MsoButtonStyle.msoButtonAutomatic;

@@ -94,13 +94,13 @@ namespace IxdaNix
 				{
 					throw new Exception("Cannot load assembly " + AssemblyPath + ".  File does not exist");
 				}
-				Assembly a = Assembly.LoadFrom(AssemblyPath);
-				object o = a.CreateInstance(ProgID, IgnoreCase);
-				if (!(o is Control))
+				Assembly assembly = Assembly.LoadFrom(AssemblyPath);
+				object instance = assembly.CreateInstance(ProgID, IgnoreCase);
+				if (!(instance is Control))
 				{
 					throw new Exception("The class " + ProgID + " is not a valid System.Windows.Forms.Control type");
 				}
-				return (Control)o;
+				return (Control)instance;
 			}
 			catch (Exception ex)
 			{

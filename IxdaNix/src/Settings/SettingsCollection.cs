@@ -175,14 +175,14 @@ namespace IxdaNix.Settings
 					// rather than UTF-16, the encoding XML assumes when none is declared.
 					bufferString = bufferString.Replace("encoding=\"utf-16\"", "");
 
-					byte[] b = System.Text.Encoding.UTF8.GetBytes(bufferString);
+					byte[] bytes = System.Text.Encoding.UTF8.GetBytes(bufferString);
 
 
 					// FileMode.Create truncates an existing file, so a write that fails partway
 					// leaves it incomplete.
 					using(FileStream fs = System.IO.File.Open(filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
 					{
-						fs.Write(b, 0, b.Length);
+						fs.Write(bytes, 0, bytes.Length);
 					}
 				}
 				catch(Exception ex)
@@ -335,7 +335,6 @@ namespace IxdaNix.Settings
 		private Setting GetKey(String[] keys)
 		{
 			Setting setting = this;
-			SettingsCollection settings = this.SubKeys;
 			for (int i = 0; i < keys.Length; i++)
 			{
 				bool foundKey = false;
