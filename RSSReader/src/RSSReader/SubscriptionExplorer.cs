@@ -461,11 +461,11 @@ namespace RSSReader
 		{
 			if(node is RSSReader.Controls.CategoryTreeNode)
 				if(node.IsExpanded){
-					node.ImageIndex = 4;
-					node.SelectedImageIndex = 4;
+					node.ImageIndex = FOLDER_OPEN;
+					node.SelectedImageIndex = FOLDER_OPEN;
 				}else{
-					node.ImageIndex = 3;
-					node.SelectedImageIndex = 3;
+					node.ImageIndex = FOLDER_CLOSED;
+					node.SelectedImageIndex = FOLDER_CLOSED;
 				}
 			else
 				if(node is RSSReader.Controls.SubscriptionTreeNode)

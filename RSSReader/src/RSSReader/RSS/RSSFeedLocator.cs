@@ -86,7 +86,7 @@ namespace RSSReader.RSS
 
 				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				{
-					if ((int)response.StatusCode != 200) return;
+					if (response.StatusCode != HttpStatusCode.OK) return;
 					// ContentLength is -1 when the server sends no length, so only an explicit
 					// zero is skipped here.
 					if (response.ContentLength == 0) return;
