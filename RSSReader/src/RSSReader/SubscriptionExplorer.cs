@@ -660,10 +660,10 @@ namespace RSSReader
 					if(feed==null) continue;
 					foreach(RSSItem item in feed.Items)
 					{
-						int itemControl = Terms.GetRank(item.Title);
-						int subjectControl = Terms.GetRank(item.Subject);
-						int descControl = Terms.GetRank(item.Description);
-						int rank = itemControl + subjectControl + descControl;
+						int titleRank = Terms.GetRank(item.Title);
+						int subjectRank = Terms.GetRank(item.Subject);
+						int descriptionRank = Terms.GetRank(item.Description);
+						int rank = titleRank + subjectRank + descriptionRank;
 
 						if(rank>0)
 							Results.Add(new FeedSearchResult(rank, item));

@@ -100,10 +100,10 @@ namespace RSSReaderPlugin
 
 		private Image GetToolwindowIcon()
 		{
-			Type pluginAssembly = GetType();
-			string baseNS = pluginAssembly.Namespace;
+			Type plugin = GetType();
+			string baseNS = plugin.Namespace;
 			string resourceName = baseNS + ".MSINC.gif";
-			using (Stream iconStream = pluginAssembly.Assembly.GetManifestResourceStream(resourceName))
+			using (Stream iconStream = plugin.Assembly.GetManifestResourceStream(resourceName))
 			using (Image icon = Image.FromStream(iconStream))
 			{
 				// A copy, since an image read from a stream needs the stream for as long as it lives.

@@ -117,10 +117,10 @@ namespace RSSReader.RSS
 		{
 			// The copy is shallow: both collections share the same RSSItem objects, and only the
 			// list itself is copied.
-			RSSItemCollection RSSItemCollection = new RSSItemCollection();
-			RSSItemCollection.items = (ArrayList)(this.items.Clone());
-			RSSItemCollection.listVersion = listVersion;
-			return RSSItemCollection;
+			RSSItemCollection clone = new RSSItemCollection();
+			clone.items = (ArrayList)(this.items.Clone());
+			clone.listVersion = listVersion;
+			return clone;
 		}
 
 		/// <summary>
