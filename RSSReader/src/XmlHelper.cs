@@ -53,8 +53,7 @@ public sealed class XmlHelper
 		try
 		{
 			StringReader reader = new StringReader(XmlText);
-			XmlTextReader textreader = new XmlTextReader(reader);
-			return textreader;
+			return new XmlTextReader(reader);
 		}
 		catch(Exception ex)
 		{throw ex;}
@@ -189,8 +188,7 @@ public sealed class XmlHelper
 			StringWriter sw = new StringWriter();
 			XmlTextWriter writer = XmlHelper.CreateXmlWriter(sw);
 			ArrayToXml(writer, data, rootElement, rowElement, dateFormat, numberFormat);
-			StringReader sr = new StringReader(sw.ToString());
-			return sr;
+			return new StringReader(sw.ToString());
 		}
 
 		public static StringReader ArrayToXml(IEnumerable data, string rootElement, string rowElement)
@@ -222,8 +220,7 @@ public sealed class XmlHelper
 			XmlTextWriter writer = CreateXmlWriter(sw);
 			CollectionToXml(writer, data, rootElement, rowElement, dateFormat, numberFormat);
 			
-			StringReader sr = new StringReader(sw.ToString());
-			return sr;
+			return new StringReader(sw.ToString());
 		}
 
 		public static StringReader CollectionToXml(ICollection data, string rootElement, string rowElement)
@@ -253,8 +250,7 @@ public sealed class XmlHelper
 			StringWriter sw = new StringWriter();
 			XmlTextWriter writer = XmlHelper.CreateXmlWriter(sw);
 			DictionaryToXml(writer, data, rootElement, dateFormat, numberFormat);
-			StringReader sr = new StringReader(sw.ToString());
-			return sr;
+			return new StringReader(sw.ToString());
 		}
 
 		public static StringReader DictionaryToXml(IDictionary data, string rootElement)

@@ -39,13 +39,11 @@ namespace RSSReader
 		private LinearGradientBrush CreateBackgroundBrush()
 		{
 			// Vertical gradient from startColor at the top to endColor at the bottom edge.
-			LinearGradientBrush brush = new LinearGradientBrush(
+			return new LinearGradientBrush(
 				new Point(0, 0),
 				new Point(0, Height),
 				startColor,
 				endColor);
-
-			return brush;
 		}
 		#endregion
 

@@ -912,18 +912,11 @@ namespace RSSReader
 		/// </summary>
 		private void mnuTree_Popup(object sender, System.EventArgs e)
 		{
-			bool hasSelection;
 			if(this.tvwSubscriptions.ContextNode==null)
 				foreach(MenuItem mnu in this.mnuTree.MenuItems)
 					mnu.Visible = false;
 			else
 			{
-				hasSelection = true;
-				if(this.tvwSubscriptions.ContextNode==null)
-				{
-					hasSelection = false;
-				}
-
 				this.mnuAddCategory.Visible = this.tbNewCategory.Enabled;
 				this.mnuAddSubscription.Visible = this.tbNewSubscription.Enabled;
 				this.mnuDelete.Visible = this.tbDelete.Enabled;

@@ -225,7 +225,7 @@ namespace RSSReaderPlugin
 		{			
 			string data = BuildItemPreview(item);
 			string url = WritePreviewToFile(data);			
-			EnvDTE.Window browser = (EnvDTE.Window)VSIDE.ItemOperations.Navigate(url, EnvDTE.vsNavigateOptions.vsNavigateOptionsDefault); 
+			EnvDTE.Window browser = VSIDE.ItemOperations.Navigate(url, EnvDTE.vsNavigateOptions.vsNavigateOptionsDefault); 
 			if(browser != browserWindow)
 				AttachBrowserEvents(browser);
 

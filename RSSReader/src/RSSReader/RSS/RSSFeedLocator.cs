@@ -93,8 +93,6 @@ namespace RSSReader.RSS
 
 					if (IsRSSContentType(response.ContentType))
 					{
-						string val = "";
-
 						using (System.IO.Stream stream = response.GetResponseStream()) 
 						{
 							XmlTextReader reader = new XmlTextReader(stream);

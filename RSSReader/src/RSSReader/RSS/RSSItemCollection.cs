@@ -72,8 +72,7 @@ namespace RSSReader.RSS
 		public virtual int Add(RSSItem value)
 		{
 			IncrementVersion();
-			int result = items.Add(value);
-			return result;
+			return items.Add(value);
 		}
 
 		/// <summary>Removes an item from the collection</summary>
@@ -88,8 +87,7 @@ namespace RSSReader.RSS
 		{
 			// This routes through Remove, which removes the first item equal to this one, so the
 			// version is bumped in one place.
-			object value = items[index];
-			this.Remove((RSSItem)value);
+			this.Remove((RSSItem)items[index]);
 		}
 
 		/// <summary>Inserts an item at the specified index</summary>

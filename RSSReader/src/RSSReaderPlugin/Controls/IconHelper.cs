@@ -44,7 +44,7 @@ namespace RSSReaderPlugin.Controls
 				SizeOfStruct = 0;
 				// SizeOfStruct must hold the marshalled size of the whole structure, measured
 				// after every field is set.
-				SizeOfStruct = (int)Marshal.SizeOf(this.GetType());
+				SizeOfStruct = Marshal.SizeOf(this.GetType());
 			}
 		}
 

@@ -319,13 +319,13 @@ namespace RSSReaderPlugin.Forms {
 
 				CookComputing.XmlRpc.XmlRpcStruct[] feeds = syndic8.GetFeedInfo(feedIds);
 				foreach(CookComputing.XmlRpc.XmlRpcStruct feed in feeds){
-					if (!ValidStatus(((Hashtable)feed)["status"].ToString().ToLower().Trim()))
+					if (!ValidStatus(feed["status"].ToString().ToLower().Trim()))
 						continue;
 
 					// The names table holds both lower-cased URLs and lower-cased site names. The
 					// first feed seen for a given URL or site name wins, and later ones are
 					// skipped.
-					string url = (string)((Hashtable)feed)["dataurl"];
+					string url = (string)feed["dataurl"];
 					
 					// Make sure url isn't empty.
 					if (url != null && url != ""){
@@ -343,8 +343,8 @@ namespace RSSReaderPlugin.Forms {
 					
 						// The URL is recorded before this check, so a feed skipped here still
 						// blocks later feeds with the same URL.
-						if (((Hashtable)feed)["sitename"] != null){
-							string siteName = ((Hashtable)feed)["sitename"].ToString().ToLower();
+						if (feed["sitename"] != null){
+							string siteName = feed["sitename"].ToString().ToLower();
 							// Skip topix
 							if (siteName.EndsWith("topix.net"))
 								continue;
