@@ -461,11 +461,11 @@ namespace RSSReader
 		{
 			if(node is RSSReader.Controls.CategoryTreeNode)
 				if(node.IsExpanded){
-					node.ImageIndex = 4;
-					node.SelectedImageIndex = 4;
+					node.ImageIndex = FOLDER_OPEN;
+					node.SelectedImageIndex = FOLDER_OPEN;
 				}else{
-					node.ImageIndex = 3;
-					node.SelectedImageIndex = 3;
+					node.ImageIndex = FOLDER_CLOSED;
+					node.SelectedImageIndex = FOLDER_CLOSED;
 				}
 			else
 				if(node is RSSReader.Controls.SubscriptionTreeNode)
@@ -660,10 +660,10 @@ namespace RSSReader
 					if(feed==null) continue;
 					foreach(RSSItem item in feed.Items)
 					{
-						int itemControl = Terms.GetRank(item.Title);
-						int subjectControl = Terms.GetRank(item.Subject);
-						int descControl = Terms.GetRank(item.Description);
-						int rank = itemControl + subjectControl + descControl;
+						int titleRank = Terms.GetRank(item.Title);
+						int subjectRank = Terms.GetRank(item.Subject);
+						int descriptionRank = Terms.GetRank(item.Description);
+						int rank = titleRank + subjectRank + descriptionRank;
 
 						if(rank>0)
 							Results.Add(new FeedSearchResult(rank, item));
@@ -912,18 +912,11 @@ namespace RSSReader
 		/// </summary>
 		private void mnuTree_Popup(object sender, System.EventArgs e)
 		{
-			bool hasSelection;
 			if(this.tvwSubscriptions.ContextNode==null)
 				foreach(MenuItem mnu in this.mnuTree.MenuItems)
 					mnu.Visible = false;
 			else
 			{
-				hasSelection = true;
-				if(this.tvwSubscriptions.ContextNode==null)
-				{
-					hasSelection = false;
-				}
-
 				this.mnuAddCategory.Visible = this.tbNewCategory.Enabled;
 				this.mnuAddSubscription.Visible = this.tbNewSubscription.Enabled;
 				this.mnuDelete.Visible = this.tbDelete.Enabled;
