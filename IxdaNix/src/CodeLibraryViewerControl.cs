@@ -986,6 +986,8 @@ namespace IxdaNix
 
 		private void tvwLib_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
+			if(e.Node == null)
+				return;
 			ProcessNodeClick(e.Node);
 		}
 

@@ -509,7 +509,7 @@ namespace IxdaNix.Tests
 		}
 
 		[Fact]
-		public void ViewingAnItemIsNoChangeToSave()
+		public void ViewingAnItemOrNoNodeIsNoChangeToSave()
 		{
 			MakeFolder(new Library(), "Loops", "forview");
 			CodeLibraryViewerControl viewer = new CodeLibraryViewerControl();
@@ -525,6 +525,8 @@ namespace IxdaNix.Tests
 				foreach(TreeNode n in folder.Nodes)
 					if(n.Tag is Item) tree.SelectedNode = n;
 				Application.DoEvents();
+				// Mono's TreeView raises it so on a right-button release after the tree was rebuilt
+				typeof(TreeView).GetMethod("OnAfterSelect", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { new TreeViewEventArgs(null) });
 				tree.SelectedNode = folder;
 				Assert.False(no.Answered);
 			}
