@@ -526,7 +526,7 @@ namespace IxdaNix.Tests
 					if(n.Tag is Item) tree.SelectedNode = n;
 				Application.DoEvents();
 				// Mono's TreeView raises it so on a right-button release after the tree was rebuilt
-				typeof(TreeView).GetMethod("OnAfterSelect", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { new TreeViewEventArgs(null) });
+				Call(tree, "OnAfterSelect", new TreeViewEventArgs(null));
 				tree.SelectedNode = folder;
 				Assert.False(no.Answered);
 			}
